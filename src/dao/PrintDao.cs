@@ -292,6 +292,18 @@ namespace MilaLin.dao
             SQLiteHelper.ExecuteNonQuery(sql, paras);
         }
 
+        /// <summary>
+        /// 设置打印队列状态
+        /// </summary>
+        public void setPrintQueue(string cfmainkey, int status)
+        {
+            SQLiteHelper.ConnectionString = dbpath;
+            sql = "update dd_printerQueue set status=? where cfmainkey=?";
+            object[] paras = { status, cfmainkey };
+
+            SQLiteHelper.ExecuteNonQuery(sql, paras);
+        }
+
         public void setAutoConfrim(String shopkey,String status)
         {
 

@@ -9,8 +9,6 @@ using Newtonsoft.Json.Linq;
 using System.Data.SQLite;
 using Milalin.util;
 using System.Data.Common;
-using MilaLin.entity;
-using Milalin.message;
 
 namespace MilaLin.dao
 {

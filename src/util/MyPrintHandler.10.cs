@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using MilaLinService;
 using PosPrintService;
 using POSApi = PosPrintService;
 using Newtonsoft.Json.Linq;

@@ -8,13 +8,11 @@ using System.Drawing.Printing;
 using System.Drawing.Text;
 using Milalin;
 using Newtonsoft.Json.Linq;
-using Milalin.service;
 using System.IO.Ports;
 using System.Text;
 using PosPrintService;
 using System.Threading;
 
-using MilaLin.pojo;
 using MilaLin.dao;
 using log4net;
 using Microsoft.VisualBasic;

@@ -2,9 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Net.NetworkInformation;
 using System.Windows.Forms;
-using MilaLin.database;
 using Newtonsoft.Json;
-using MilaLin.util.PosPrintService;
+using PosPrintService;
 using System.Threading;
 using Newtonsoft.Json.Linq;
 

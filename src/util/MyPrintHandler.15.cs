@@ -1,5 +1,3 @@
-using MilaLin.print;
-using MilaLin.sys;
 using Milalin;
 using Newtonsoft.Json.Linq;
 using System;

@@ -1,5 +1,4 @@
 using Milalin;
-using MilaLin.bean;
 using MilaLin.dao;
 using Microsoft.Win32.SafeHandles;
 using Newtonsoft.Json.Linq;

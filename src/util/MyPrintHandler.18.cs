@@ -6,11 +6,9 @@ using System.Data.SQLite;
 using System.IO;
 using System.Threading;
 using System.Drawing.Printing;
-using MilaLin.log;
 using PosPrintService;
 using MilaLin.dao;
 using Milalin;
-using MilaLin.bean;
 using System.IO.Ports;
 using Microsoft.Win32.SafeHandles;
 

@@ -8,7 +8,6 @@ using System.IO.Ports;
 using System.Text;
 using System.Threading;
 using MilaLin.dao;
-using MilaLin.models;
 using log4net;
 using Microsoft.Win32.SafeHandles;
 using Newtonsoft.Json.Linq;

@@ -1,5 +1,4 @@
 using Milalin;
-using Milalin.coffeeshop;
 using Milalin.util;
 using MilaLin.dao;
 using Newtonsoft.Json.Linq;

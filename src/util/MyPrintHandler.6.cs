@@ -15,10 +15,7 @@ using System.Management;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;
 using System.Security.Cryptography;
-using Quartz.Impl;
-using Quartz;
 using MilaLin;
-using MilaLin.server;
 using MilaLin.dao;
 namespace MilaLin.util
 {

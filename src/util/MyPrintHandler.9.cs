@@ -1,7 +1,3 @@
-using MilaLin.net;
-using MilaLin.purchase;
-using Renvaro.Raltavo.Service.StockControl.Shared.Printer;
-using Renvaro.Raltavo.Service.StockControl.Shared.Printer.Core;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;

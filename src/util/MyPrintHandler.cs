@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 using System.Drawing.Printing;
-using Milalin.Utils;
 using System.Text.RegularExpressions;
 using System.Data;
 using System.Threading;

@@ -1,0 +1,9 @@
+namespace PosPrintService
+{
+	/// <summary>
+	/// The name the handlers use for the receipt-printer SDK wrapper.
+	/// </summary>
+	public class BeiYangOPOS : ComBeiYangOPOS
+	{
+	}
+}
