@@ -814,6 +814,7 @@ namespace MilaLin.util
                         printDocument1.PrinterSettings.PrinterName = printname;
                     }
                     printDocument1.DocumentName = "test划单" + DateTime.Now.TimeOfDay.ToString();
+                    printDocument1.PrintPage += new PrintPageEventHandler(printDocument1_PageUnit);
                     printDocument1.PrintPage += new System.Drawing.Printing.PrintPageEventHandler
                 (this.printDocument1_bookPrintPage);
                     printDocument1.Print();

@@ -862,6 +862,7 @@ namespace MilaLin.util
                         }
 
                         printDocument1.DocumentName = "test";
+                        printDocument1.PrintPage += new PrintPageEventHandler(printDocument1_PageUnit);
                         printDocument1.PrintPage += new PrintPageEventHandler(printDocument1_yingyePrintPage);
                         printDocument1.Print();
                         // This pause happens while thisLock is held, so it delays the next queued

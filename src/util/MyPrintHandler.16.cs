@@ -206,6 +206,7 @@ namespace MilaLin.util
 
                     }
                     printDocument1.DocumentName = "test";
+                    printDocument1.PrintPage += new PrintPageEventHandler(printDocument1_PageUnit);
                     printDocument1.PrintPage += new PrintPageEventHandler(printDocument1_jiaobanPrintPage);
                     printDocument1.Print();
                     System.Threading.Thread.Sleep(1000);

@@ -216,6 +216,7 @@ namespace MilaLin.util
                     }
                     // The time of day makes each spooler job name distinct.
                     printDocument1.DocumentName = "test窗口票" + DateTime.Now.TimeOfDay.ToString();
+                    printDocument1.PrintPage += new PrintPageEventHandler(printDocument1_PageUnit);
                     printDocument1.PrintPage += new PrintPageEventHandler(printDocument1_tuiPrintPage);
                     printDocument1.Print();
                     // thisLock is still held during this pause, so the next slip waits at least

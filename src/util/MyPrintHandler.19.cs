@@ -330,6 +330,7 @@ namespace MilaLin.util
                     }
 
                     printDocument1.DocumentName = "test窗口票" + DateTime.Now.TimeOfDay.ToString();
+                    printDocument1.PrintPage += new PrintPageEventHandler(printDocument1_PageUnit);
                     printDocument1.PrintPage += new PrintPageEventHandler(printDocument1_tuiPrintPage);
                     // Print raises the PrintPage event synchronously on this thread while the lock
                     // is still held.

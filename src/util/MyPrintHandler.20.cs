@@ -485,6 +485,7 @@ namespace MilaLin.util
                     }
                     // The time of day keeps each spooler entry's name distinct.
                     printDocument1.DocumentName = "test窗口票" + DateTime.Now.TimeOfDay.ToString();
+                    printDocument1.PrintPage += new PrintPageEventHandler(printDocument1_PageUnit);
                     printDocument1.PrintPage += new PrintPageEventHandler(printDocument1_paiduiPrintPage);
                     printDocument1.Print();
 

@@ -461,6 +461,7 @@ namespace MilaLin.util
 
                     // The page content is drawn by printDocument1_cuiPrintPage. The handler is
                     // attached to a fresh PrintDocument on every job, so handlers never pile up.
+                    printDocument1.PrintPage += new PrintPageEventHandler(printDocument1_PageUnit);
                     printDocument1.PrintPage += new PrintPageEventHandler(this.printDocument1_cuiPrintPage);
 
                     //一定注意打印调用的顺序哦 

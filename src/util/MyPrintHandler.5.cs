@@ -611,6 +611,7 @@ namespace MilaLin.util
 									this.printDocument1.PrinterSettings.PrinterName = printname;
 								}
 								this.printDocument1.DocumentName = "test";
+								this.printDocument1.PrintPage += new PrintPageEventHandler(printDocument1_PageUnit);
 								this.printDocument1.PrintPage += new PrintPageEventHandler(this.printDocument1_PrintPage);
 								this.printDocument1.Print();
 								Thread.Sleep(1000);

@@ -282,6 +282,7 @@ namespace MilaLin.util
                         // queue.
                         this.printDocument1.DocumentName = "test划单" + DateTime.Now.TimeOfDay.ToString();
 
+                        this.printDocument1.PrintPage += new PrintPageEventHandler(printDocument1_PageUnit);
                         this.printDocument1.PrintPage += new System.Drawing.Printing.PrintPageEventHandler(printDocument1_huadanPrintPage);
 
                         this.printDocument1.Print();

@@ -792,6 +792,7 @@ namespace MilaLin.util
                     }
 
                     printDocument1.DocumentName = "test";
+                    printDocument1.PrintPage += new PrintPageEventHandler(printDocument1_PageUnit);
                     printDocument1.PrintPage += new PrintPageEventHandler(this.printDocument1_jiedanPrintPage);
                     printDocument1.Print();
                     // The lock stays held for one more second after Print returns, delaying the

@@ -159,6 +159,17 @@ namespace MilaLin.util
 
 
         /// <summary>
+        /// Runs before each page handler: sets the page to 1/100 inch, the unit the handlers draw
+        /// in. Mono draws a printer page in points, and clips text laid out in a rectangle away
+        /// in its Display unit.
+        /// </summary>
+        private void printDocument1_PageUnit(object sender, PrintPageEventArgs e)
+        {
+            e.Graphics.PageUnit = System.Drawing.GraphicsUnit.Point;
+            e.Graphics.ScaleTransform(0.72f, 0.72f);
+        }
+
+        /// <summary>
         /// 窗口打印模式
         /// </summary>
         public void windowPrint(String printname)
@@ -400,6 +411,7 @@ namespace MilaLin.util
                         if (printname != null && !"".Equals(printname) && !"default".Equals(printname))
                             printDocument1.PrinterSettings.PrinterName = printname;
                         printDocument1.DocumentName = "test窗口票" + DateTime.Now.TimeOfDay.ToString();
+                        printDocument1.PrintPage += new PrintPageEventHandler(printDocument1_PageUnit);
                         printDocument1.PrintPage += new PrintPageEventHandler(printDocument1_windowPrintPage);
                         printDocument1.Print();
 

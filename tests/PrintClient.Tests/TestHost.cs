@@ -138,6 +138,37 @@ namespace PrintClient.Tests
         }
 
         /// <summary>
+        /// Starts the network printer stand-in on address:9100, answering status queries with
+        /// the given byte; what it receives is appended to the returned file. Kill it when done.
+        /// </summary>
+        public static Process NetPrinter(string address, out string file, string status = "0x01")
+        {
+            file = Path.Combine(Dir, "net-" + address + ".out");
+            Process p = Process.Start(new ProcessStartInfo(Path.Combine(Root, "stubs", "netprinter"), address + " " + file + " " + status) { UseShellExecute = false, RedirectStandardOutput = true });
+            p.StandardOutput.ReadLine();
+            return p;
+        }
+
+        /// <summary>
+        /// Text of the PDFs that the CUPS queue PDF wrote since the given time (pdftotext).
+        /// </summary>
+        public static string PdfText(DateTime since)
+        {
+            string dir = Path.Combine(Environment.GetEnvironmentVariable("HOME") ?? "/root", "PDF");
+            if (!Directory.Exists(dir))
+            {
+                return "";
+            }
+            return string.Concat(new DirectoryInfo(dir).GetFiles("*.pdf").Where(f => f.LastWriteTimeUtc >= since.ToUniversalTime()).Select(f =>
+            {
+                Process p = Process.Start(new ProcessStartInfo("pdftotext", "\"" + f.FullName + "\" -") { UseShellExecute = false, RedirectStandardOutput = true });
+                string text = p.StandardOutput.ReadToEnd();
+                p.WaitForExit();
+                return text;
+            }));
+        }
+
+        /// <summary>
         /// The repository's folder, for the stand-ins built under stubs/.
         /// </summary>
         public static string Root
