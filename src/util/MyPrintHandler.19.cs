@@ -331,7 +331,7 @@ namespace MilaLin.util
 
                     printDocument1.DocumentName = "test窗口票" + DateTime.Now.TimeOfDay.ToString();
                     printDocument1.PrintPage += new PrintPageEventHandler(printDocument1_PageUnit);
-                    printDocument1.PrintPage += new PrintPageEventHandler(printDocument1_tuiPrintPage);
+                    printDocument1.PrintPage += new PrintPageEventHandler(printDocument1_qtuiPrintPage);
                     // Print raises the PrintPage event synchronously on this thread while the lock
                     // is still held.
                     printDocument1.Print();
