@@ -190,7 +190,7 @@ namespace MilaLin.util
 
                 string text4 = "取号时间：" + DateTime.Now.ToString();
 
-                RectangleF rectangf4 = new RectangleF(0, 35, width, e.Graphics.MeasureString(text4, KaiTi9ft).Height);
+                RectangleF rectangf4 = new RectangleF(0, 0, width, e.Graphics.MeasureString(text4, KaiTi9ft).Height);
                 e.Graphics.DrawString(text4, KaiTi9ft, Brushes.Black, rectangf4, format);
                 RectangleF rectangf3 = new RectangleF(0, 35, width, e.Graphics.MeasureString(shopname, KaiTi12ft).Height);
                 e.Graphics.DrawString(shopname, KaiTi12ft, Brushes.Black, rectangf3, format);
