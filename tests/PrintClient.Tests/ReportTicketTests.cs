@@ -1,0 +1,185 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using Xunit;
+
+namespace PrintClient.Tests
+{
+    /// <summary>
+    /// Reports and slips through the main window's queue: yingye (7), cui (8), jiaoban (9),
+    /// paidui (10), and the test print from the main window's box.
+    /// </summary>
+    public class ReportTicketTests
+    {
+        static Dictionary<string, object> Yingye()
+        {
+            return new Dictionary<string, object>
+            {
+                { "shopname", "营业七号店" }, { "ydate", "2026-12-14" }, { "yingyenums", "37" }, { "yingyee", "1234.5" },
+                { "lines", new[] {
+                    new { name = "微信七", nums = "20", svalue = "800", tnums = "1", tvalue = "30", cvalue = "0" },
+                    new { name = "现金七", nums = "17", svalue = "434.5", tnums = "0", tvalue = "0", cvalue = "0" } } },
+                { "xiaofeinums", "5" }, { "xiaofei", "210" }, { "chongzhiunms", "3" }, { "chongzhi", "500" }, { "yhnums", "4" }, { "youhui", "25.5" },
+            };
+        }
+
+        static Dictionary<string, object> Cui(string table)
+        {
+            return new Dictionary<string, object>
+            {
+                { "shopname", "催菜七号店" }, { "tablename", table }, { "createdate", "2026-12-14 11:30" }, { "ctime", "2026-12-14 11:55" },
+                { "items", new[] { new { name = "水煮鱼七", num = "1" }, new { name = "特别长的一道菜名字要折行七", num = "2" } } },
+            };
+        }
+
+        static Dictionary<string, object> Jiaoban()
+        {
+            return new Dictionary<string, object>
+            {
+                { "shopname", "交班七号店" }, { "sdate", "2026-12-14 08:00至16:00" }, { "overplus", "100" }, { "pettycash", "200" },
+                { "xianjin", "1300.5" }, { "totalmoney", "2888.8" },
+                { "payways", new[] {
+                    new { id = "1", payway = "现金七", money = "1300.5" },
+                    new { id = "2", payway = "微信七", money = "1588.3" },
+                    new { id = "3", payway = "会员卡七", money = "99" } } },
+                { "todaySalesList", new[] {
+                    new { name = "红烧肉七", proUnit = "份", count = "12", expCount = "1", expWeight = "0", multPrice = "456" },
+                    new { name = "鲈鱼七", proUnit = "斤", count = "3", expCount = "0", expWeight = "0.5", multPrice = "180" } } },
+            };
+        }
+
+        static Dictionary<string, object> Paidui()
+        {
+            return new Dictionary<string, object> { { "shopname", "排队七号店" }, { "tablesize", "B" }, { "number", "27" }, { "cnt", "4" } };
+        }
+
+        static void AssertAll(string text, params string[] parts)
+        {
+            foreach (string part in parts)
+            {
+                Assert.True(text.Contains(part), part + " missing in:\n" + text);
+            }
+        }
+
+        static int Failures(string host)
+        {
+            return TestHost.Messages().Count(m => m.Contains("初始化" + host + "的打印机参数失败"));
+        }
+
+        [Fact]
+        public void YingyeReportOnWindowsPrinter()
+        {
+            DateTime start = DateTime.Now.AddSeconds(-1);
+            TestHost.AddPrinter("PDF");
+            TestHost.Queue("PDF", 7, Yingye());
+            Assert.True(TestHost.WaitFor(() => TestHost.PdfText(start).Contains("营业七号店"), 60), TestHost.PdfText(start));
+            AssertAll(TestHost.PdfText(start), "营业明细", "1234.50", "—微信七", "800.00", "——微信七退款", "—现金七", "434.50",
+                "—会员消费", "210", "—会员充值", "500", "—优惠", "25.5");
+        }
+
+        [Fact]
+        public void CuiSlipOnUsb()
+        {
+            string file = Path.GetFullPath("usb-test.prn");
+            File.Delete(file);
+            TestHost.AddPrinter(@"USB\VID_0416&PID_5011\TEST");
+            TestHost.Queue(@"USB\VID_0416&PID_5011\TEST", 8, Cui("U7"));
+            Assert.True(TestHost.WaitFor(() => TestHost.Read(file).Contains("水煮鱼七")), TestHost.Read(file));
+            Assert.True(TestHost.WaitFor(() => TestHost.Read(file).Contains("\u001bm")), TestHost.Read(file));
+            AssertAll(TestHost.Read(file), "【催菜】", "U7号桌", "下单时间     2026-12-14 11:30", "催菜时间     2026-12-14 11:55",
+                "特别长的一道菜名字要折行", "2七");
+        }
+
+        [Fact]
+        public void CuiSlipSkipsPrintersWithCuicaiOff()
+        {
+            string off = Path.Combine(TestHost.Dir, "COM71"), on = Path.Combine(TestHost.Dir, "COM72");
+            TestHost.AddPrinter("COM71", isprintcuicai: "0");
+            TestHost.AddPrinter("COM72", isprintcuicai: "1");
+            TestHost.Queue("COM71", 8, Cui("R71"));
+            TestHost.Queue("COM72", 8, Cui("R72"));
+            // taken in order: once COM72 has its slip, COM71's job is done
+            Assert.True(TestHost.WaitFor(() => TestHost.Read(on, "GB18030").Contains("\u001dV")), TestHost.Read(on, "GB18030"));
+            AssertAll(TestHost.Read(on, "GB18030"), "R72号桌", "水煮鱼七");
+            Assert.False(File.Exists(off));
+        }
+
+        [Fact]
+        public void JiaobanHandoverOnNetwork()
+        {
+            string file;
+            Process np = TestHost.NetPrinter("127.0.3.1", out file);
+            try
+            {
+                TestHost.AddPrinter("ip127.0.3.1", psize: "80");
+                TestHost.Queue("ip127.0.3.1", 9, Jiaoban());
+                Assert.True(TestHost.WaitFor(() => TestHost.Read(file, "GB18030").Contains("\u001dV")), TestHost.Read(file, "GB18030"));
+                AssertAll(TestHost.Read(file, "GB18030"), "交班七号店", "交班小票", "2026-12-14 08:00至16:00", "班前现金金额", "100.00元",
+                    "备用金", "200.00元", "本班现金余额", "1300.50元", "本班营收", "2888.80元", "——现金七", "——微信七", "1588.30元",
+                    "——会员卡七消费", "99.00元", "今日销量", "红烧肉七", "12份", "1份", "456元", "鲈鱼七", "3斤", "0.5斤", "180元");
+            }
+            finally
+            {
+                np.Kill();
+            }
+        }
+
+        [Fact]
+        public void PaiduiNumberOnSerial()
+        {
+            string port = Path.Combine(TestHost.Dir, "COM73");
+            TestHost.AddPrinter("COM73", psize: "80");
+            TestHost.Queue("COM73", 10, Paidui());
+            Assert.True(TestHost.WaitFor(() => TestHost.Read(port, "GB18030").Contains("\u001dV")), TestHost.Read(port, "GB18030"));
+            AssertAll(TestHost.Read(port, "GB18030"), "取号时间：", "排队七号店", "3-4人用餐", "B27号", "当前等待4桌");
+        }
+
+        [Fact]
+        public void TestPrintFromTheWindowOnLpt()
+        {
+            string file = Path.GetFullPath("lpt1-test.prn");
+            File.Delete(file);
+            TestHost.Form.Invoke(new Action(() =>
+            {
+                TestHost.Form.Controls.OfType<TextBox>().First().Text = "LPT1";
+                TestHost.Form.Controls.OfType<Button>().First().PerformClick();
+            }));
+            Assert.True(TestHost.WaitFor(() => TestHost.Read(file).Contains("ok test")), TestHost.Read(file));
+            AssertAll(TestHost.Read(file), "菜单 【455】", "So You Want？", "厨房:123", "我找到了哈哈哈");
+        }
+
+        [Fact]
+        public void FailedSlipsAreRetriedAsTheirKindButTheReportIsDropped()
+        {
+            TestHost.AddPrinter("ip127.0.3.2");
+            TestHost.AddPrinter("ip127.0.3.3");
+            TestHost.Queue("ip127.0.3.2", 8, Cui("N8"));
+            TestHost.Queue("ip127.0.3.2", 9, Jiaoban());
+            TestHost.Queue("ip127.0.3.2", 10, Paidui());
+            TestHost.Queue("ip127.0.3.3", 7, Yingye());
+            // nothing listening: each slip fails, is requeued and fails again; the report once
+            Assert.True(TestHost.WaitFor(() => Failures("127.0.3.2") >= 6, 60), string.Join("\n", TestHost.Messages()));
+            Assert.Equal(1, Failures("127.0.3.3"));
+
+            string file2, file3;
+            Process np2 = TestHost.NetPrinter("127.0.3.2", out file2);
+            Process np3 = TestHost.NetPrinter("127.0.3.3", out file3);
+            try
+            {
+                // back under their own ptype and "ip" name: each prints as its kind
+                Assert.True(TestHost.WaitFor(() => new[] { "N8号桌", "交班小票", "B27号" }.All(TestHost.Read(file2, "GB18030").Contains), 60), TestHost.Read(file2, "GB18030"));
+                AssertAll(TestHost.Read(file2, "GB18030"), "水煮鱼七", "交班七号店", "红烧肉七", "排队七号店", "当前等待4桌");
+                Assert.Equal("", TestHost.Read(file3));
+                Assert.Equal(1, Failures("127.0.3.3"));
+            }
+            finally
+            {
+                np2.Kill();
+                np3.Kill();
+            }
+        }
+    }
+}
