@@ -429,8 +429,7 @@ namespace MilaLin.util
                 BeiYangOPOS.POS_S_TextOut(bu, (uint)0, 1, 1, BeiYangOPOS.POS_FONT_TYPE_STANDARD, BeiYangOPOS.POS_FONT_STYLE_NORMAL);
                 BeiYangOPOS.POS_FeedLine();
 
-                // pcontent["items"] must hold a List<JToken>; any other type throws here.
-                List<JToken> beans = (List<JToken>)pcontent["items"];
+                JArray beans = (JArray)pcontent["items"];
                 int fontsize = int.Parse(printer["fontsize"].ToString());
                 uint wi = 2;
                 uint he=fw;

@@ -130,9 +130,7 @@ namespace MilaLin.util
             PosPrintService.ComBeiYangOPOS.POS_FeedLine();
             PosPrintService.ComBeiYangOPOS.POS_S_TextOut(line, (uint)(0), 1, 1, PosPrintService.ComBeiYangOPOS.POS_FONT_TYPE_STANDARD, PosPrintService.ComBeiYangOPOS.POS_FONT_STYLE_NORMAL);
             PosPrintService.ComBeiYangOPOS.POS_FeedLine();
-            // The cast requires pcontent["items"] to hold a List<JToken>. Any other type throws
-            // InvalidCastException before the items are printed.
-            List<JToken> items = (List<JToken>)pcontent["items"];
+            JArray items = (JArray)pcontent["items"];
 
             int fontsize = int.Parse(printer["fontsize"].ToString());
             uint fs = 2; //大字
@@ -425,7 +423,7 @@ namespace MilaLin.util
                     OnWriteData(outfile, line, false, false, false, 1);
                     OnWriteData(outfile, "项目              数量      金额", false, false, false, 1);
                     OnWriteData(outfile, line, false, false, false, 1);
-                    List<JToken> items = (List<JToken>)pcontent["items"];
+                    JArray items = (JArray)pcontent["items"];
                     if (items.Count > 0)
                     {
                         for (int i = 0; i < items.Count; i++)

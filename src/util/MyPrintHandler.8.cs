@@ -127,9 +127,7 @@ namespace MilaLin.util
                 ser.OnWriteData("项目              " + jianx + "数量      金额\n", false, false, false, 1);
                 ser.OnWriteData(leftt + "\n", false, false, false, 1);
 
-                // The cast requires pcontent["items"] to hold a List<JToken>. Any other type
-                // throws InvalidCastException.
-                List<JToken> items = (List<JToken>)pcontent["items"];
+                JArray items = (JArray)pcontent["items"];
                 if (items.Count > 0)
                 {
                     // fontsize 3 means double and big, 2 means big only, 1 means double only, and
@@ -452,7 +450,7 @@ namespace MilaLin.util
 
                 heightLine = heightLine + 5;
 
-                List<JToken> items = (List<JToken>)pcontent["items"];
+                JArray items = (JArray)pcontent["items"];
                 if (items.Count > 0)
                 {
                     for (int i1 = 0; i1 < items.Count; i1++)
