@@ -385,7 +385,7 @@ namespace MilaLin.util
                         // With a pays list, each payment prints, followed by any refunds. Without
                         // one, a single 实收 line shows the raw yifuamount text.
                         if (paylist!=null && paylist.Count>0) {
-                            POSApi.ComBeiYangOPOS.POS_S_TextOut(fenge, 0, 1, 1, POSApi.ComBeiYangOPOS.POS_FONT_TYPE_STANDARD, POSApi.ComBeiYangOPOS.POS_FONT_STYLE_NORMAL);
+                            POSApi.ComBeiYangOPOS.POS_S_TextOut(fenge + "\n", 0, 1, 1, POSApi.ComBeiYangOPOS.POS_FONT_TYPE_STANDARD, POSApi.ComBeiYangOPOS.POS_FONT_STYLE_NORMAL);
                             for (int i = 0; i < paylist.Count; i++) {
                                 String pricestr = paylist[i]["money"].ToString() + "元";
                                 String desp = "";
