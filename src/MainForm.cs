@@ -134,6 +134,7 @@ namespace Milalin
                 case "8": handler.cuiPrint(printname); break;
                 case "9": handler.jiaobanPrint(printname); break;
                 case "10": handler.paiduiPrint(printname); break;
+                case "": handler.print(printname); break;
             }
         }
 

@@ -152,6 +152,29 @@ namespace PrintClient.Tests
         }
 
         [Fact]
+        public void TestPrintOnAnAwayNetworkPrinterIsRetriedUntilItIsBack()
+        {
+            TestHost.Form.Invoke(new Action(() =>
+            {
+                TestHost.Form.Controls.OfType<TextBox>().First().Text = "ip127.0.3.4";
+                TestHost.Form.Controls.OfType<Button>().First().PerformClick();
+            }));
+            Assert.True(TestHost.WaitFor(() => Failures("127.0.3.4") >= 1, 60), string.Join("\n", TestHost.Messages()));
+
+            string file;
+            Process np = TestHost.NetPrinter("127.0.3.4", out file);
+            try
+            {
+                Assert.True(TestHost.WaitFor(() => TestHost.Read(file, "GB18030").Contains("\u001dV"), 60), TestHost.Read(file, "GB18030"));
+                AssertAll(TestHost.Read(file, "GB18030"), "菜单 【455】", "厨房:123 送单人:44");
+            }
+            finally
+            {
+                np.Kill();
+            }
+        }
+
+        [Fact]
         public void FailedSlipsAreRetriedAsTheirKindButTheReportIsDropped()
         {
             TestHost.AddPrinter("ip127.0.3.2");
