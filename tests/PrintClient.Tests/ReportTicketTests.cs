@@ -64,6 +64,18 @@ namespace PrintClient.Tests
             }
         }
 
+        /// <summary>
+        /// Types the printer name in the main window's box and clicks its test-print button.
+        /// </summary>
+        static void TestPrint(string name)
+        {
+            TestHost.Form.Invoke(new Action(() =>
+            {
+                TestHost.Form.Controls.OfType<TextBox>().First().Text = name;
+                TestHost.Form.Controls.OfType<Button>().First().PerformClick();
+            }));
+        }
+
         static int Failures(string host)
         {
             return TestHost.Messages().Count(m => m.Contains("初始化" + host + "的打印机参数失败"));
@@ -142,11 +154,7 @@ namespace PrintClient.Tests
         {
             string file = Path.GetFullPath("lpt1-test.prn");
             File.Delete(file);
-            TestHost.Form.Invoke(new Action(() =>
-            {
-                TestHost.Form.Controls.OfType<TextBox>().First().Text = "LPT1";
-                TestHost.Form.Controls.OfType<Button>().First().PerformClick();
-            }));
+            TestPrint("LPT1");
             Assert.True(TestHost.WaitFor(() => TestHost.Read(file).Contains("ok test")), TestHost.Read(file));
             AssertAll(TestHost.Read(file), "菜单 【455】", "So You Want？", "厨房:123", "我找到了哈哈哈");
         }
@@ -154,11 +162,7 @@ namespace PrintClient.Tests
         [Fact]
         public void TestPrintOnAnAwayNetworkPrinterIsRetriedUntilItIsBack()
         {
-            TestHost.Form.Invoke(new Action(() =>
-            {
-                TestHost.Form.Controls.OfType<TextBox>().First().Text = "ip127.0.3.4";
-                TestHost.Form.Controls.OfType<Button>().First().PerformClick();
-            }));
+            TestPrint("ip127.0.3.4");
             Assert.True(TestHost.WaitFor(() => Failures("127.0.3.4") >= 1, 60), string.Join("\n", TestHost.Messages()));
 
             string file;
