@@ -161,7 +161,7 @@ namespace PosPrintService
 			serialPort.DataBits = a_intDataBits;
 			serialPort.ReadTimeout = 2000;
 			serialPort.Parity = System.IO.Ports.Parity.None;
-			serialPort.StopBits = StopBits.OnePointFive;
+			serialPort.StopBits = StopBits.One;
 			try
 			{
 				serialPort.Open();
@@ -355,7 +355,7 @@ namespace PosPrintService
 			}
 			if (PrintSerialPort.Handshake == Handshake.RequestToSend)
 			{
-				num3 = POS_COM_DTR_DSR;
+				num3 = POS_COM_RTS_CTS;
 			}
 			if (PrintSerialPort.Handshake == Handshake.RequestToSendXOnXOff)
 			{

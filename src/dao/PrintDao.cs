@@ -371,8 +371,8 @@ namespace MilaLin.dao
         public ArrayList getPrintQueues()
         {
             SQLiteHelper.ConnectionString = dbpath;
-            // addtime comes from SQLite time(), which holds only HH:MM:SS in UTC. The order is
-            // therefore by time of day, not by date.
+            // addtime comes from SQLite datetime(), "YYYY-MM-DD HH:MM:SS" in UTC, so the order is
+            // by date and time.
             sql = "select * from dd_printerQueue order by addtime desc";
             SQLiteDataReader reader = SQLiteHelper.ExecuteReader(sql);
             ArrayList arr = new ArrayList();
@@ -443,7 +443,7 @@ namespace MilaLin.dao
             else
             {
                 // New entries start with status 0.
-                sql = "insert into dd_printerQueue(printername,cfmainkey,pcontent,status,printtype,addtime) values(?,?,?,0,?,time())";
+                sql = "insert into dd_printerQueue(printername,cfmainkey,pcontent,status,printtype,addtime) values(?,?,?,0,?,datetime())";
                 object[] paras = { printname, cfmainkey, pcontent, printtype };
                 SQLiteHelper.ExecuteNonQuery(sql, paras);
             }

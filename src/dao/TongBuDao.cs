@@ -63,6 +63,7 @@ namespace MilaLin.dao
                                 addDetail(mealarray, reader2["cfmainkey"].ToString());
                             }
                         }
+                        reader2.Close();
                         addTip(mealarray,reader["cfmealkey"].ToString());
                         string sqls = string.Join(";", (string[])mealarray.ToArray(typeof(string)));
                         meal["sql"] = sqls;
@@ -82,6 +83,8 @@ namespace MilaLin.dao
             catch (Exception e)
             {
                 Console.WriteLine("异常:" + e.ToString());
+                reader.Close();
+                throw;
             }
 
             reader.Close();
@@ -103,7 +106,7 @@ namespace MilaLin.dao
             SQLiteHelper.ExecuteNonQuery(sql, null);
             for (int i = 0; i < errmeals.Length; i++)
             {
-                sql = "update cf_meal set islocal=0 where cfmealkey=?";
+                sql = "update cf_meal set islocal=1 where cfmealkey=?";
                 object[] paras = { errmeals[i] };
                 SQLiteHelper.ExecuteNonQuery(sql, paras);
             }
@@ -118,13 +121,16 @@ namespace MilaLin.dao
                 while (reader2.Read())
                 {
                     string weight = "0";
-                    // An empty or NULL weight is sent as 0. youhui and weight go in unquoted as
-                    // numbers.
+                    string youhui = "0";
+                    // An empty or NULL weight or youhui is sent as 0. youhui and weight go in
+                    // unquoted as numbers.
                     if (null != reader2["weight"] && !("".Equals(reader2["weight"].ToString()))) weight = reader2["weight"].ToString();
-                    string sql = "insert into cf_detail (cfdetailkey,cfmainkey,createdate,itemkey,type,num,iscomplete,isexception,price,exceptionremark,youhui,weight) values ('" + esc(reader2["cfdetailkey"]) + "','" + esc(reader2["cfmainkey"]) + "','" + esc(reader2["cdate"]) + "','" + esc(reader2["itemkey"]) + "','" + esc(reader2["type"]) + "','" + esc(reader2["num"]) + "','" + esc(reader2["iscomplete"]) + "','" + esc(reader2["isexception"]) + "','" + esc(reader2["price"]) + "','" + esc(reader2["exceptionremark"]) + "'," + reader2["youhui"] + "," + weight + ")";
+                    if (null != reader2["youhui"] && !("".Equals(reader2["youhui"].ToString()))) youhui = reader2["youhui"].ToString();
+                    string sql = "insert into cf_detail (cfdetailkey,cfmainkey,createdate,itemkey,type,num,iscomplete,isexception,price,exceptionremark,youhui,weight) values ('" + esc(reader2["cfdetailkey"]) + "','" + esc(reader2["cfmainkey"]) + "','" + esc(reader2["cdate"]) + "','" + esc(reader2["itemkey"]) + "','" + esc(reader2["type"]) + "','" + esc(reader2["num"]) + "','" + esc(reader2["iscomplete"]) + "','" + esc(reader2["isexception"]) + "','" + esc(reader2["price"]) + "','" + esc(reader2["exceptionremark"]) + "'," + youhui + "," + weight + ")";
                     sqllist.Add(sql);
                 }
             }
+            reader2.Close();
         }
 
         public void addTip(ArrayList sqllist, string cfmealkey)
@@ -139,6 +145,7 @@ namespace MilaLin.dao
                     sqllist.Add(sql);
                 }
             }
+            readertip.Close();
         }
         public void updateTable(ArrayList sqllist)
         {
@@ -153,6 +160,7 @@ namespace MilaLin.dao
                     sqllist.Add(sql);
                 }
             }
+            readertip.Close();
         }
 
         /// <summary>

@@ -34,6 +34,15 @@ namespace PrintClient.Tests
             return rows;
         }
 
+        private static int OpenDbFiles()
+        {
+            string db = Milalin.dao.BaseDao.dbpath.Split('=', ';')[1];
+            System.Diagnostics.Process find = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("find", "/proc/" + System.Diagnostics.Process.GetCurrentProcess().Id + "/fd -lname " + db) { UseShellExecute = false, RedirectStandardOutput = true });
+            string links = find.StandardOutput.ReadToEnd();
+            find.WaitForExit();
+            return links.Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries).Length;
+        }
+
         [Fact]
         public void PrinterRecords()
         {
@@ -120,12 +129,15 @@ namespace PrintClient.Tests
             }
             SQLiteHelper.ExecuteNonQuery("insert into cf_meal(cfmealkey, createdate, shopkey, tableno, iscomplete, serialno, islocal) values('m1', '2026-12-01 10:00:00', 's1', 'A''1', 0, '001', 1), ('m2', '2026-12-01', 's1', 'B2', 1, '002', 1), ('m3', '', 's1', 'C3', 1, '003', 0)", null);
             SQLiteHelper.ExecuteNonQuery("insert into cf_main(cfmainkey, cfmealkey, createdate, remark) values('o1', 'm1', '2026-12-01T10:00:00', 'no ''spice''')", null);
-            SQLiteHelper.ExecuteNonQuery("insert into cf_detail(cfdetailkey, cfmainkey, createdate, itemkey, num, price, youhui, weight) values('d1', 'o1', '2026-12-01', 'fish', 1, 12.5, 0, null), ('d2', 'o1', '2026-12-01', 'rice', 2, 1, 0, 0.5)", null);
+            SQLiteHelper.ExecuteNonQuery("insert into cf_detail(cfdetailkey, cfmainkey, createdate, itemkey, num, price, youhui, weight) values('d1', 'o1', '2026-12-01', 'fish', 1, 12.5, null, null), ('d2', 'o1', '2026-12-01', 'rice', 2, 1, 0, 0.5)", null);
             SQLiteHelper.ExecuteNonQuery("insert into dd_meal_tips(cfmealkey, feiyong, addtime, state) values('m1', 5, '10:00', '1')", null);
             SQLiteHelper.ExecuteNonQuery("insert into table_pos(tableposkey, state, opentime, peoples) values('t1', 2, '10:00', '4'), ('t2', 1, '', '')", null);
 
             TongBuDao tb = new TongBuDao();
+            int open = OpenDbFiles();
             ArrayList all = tb.tongbu("s1");
+            // every reader the sync opens is closed again, with its connection
+            Assert.InRange(OpenDbFiles(), 0, open + 1);
             Assert.Equal(3, all.Count);
             Dictionary<string, object> m1 = (Dictionary<string, object>)all[0];
             string[] sqls = ((string)m1["sql"]).Split(new[] { ";insert" }, StringSplitOptions.None);
@@ -154,7 +166,7 @@ namespace PrintClient.Tests
 
             SQLiteHelper.ExecuteNonQuery("insert into cf_meal(cfmealkey, islocal, iscomplete) values('m4', 1, 0), ('m5', 1, 0)", null);
             tb.updateMeal(new[] { "m4" });
-            Assert.Empty(Rows("select * from cf_meal where islocal=1"));
+            Assert.Equal("m4", Assert.Single(Rows("select cfmealkey from cf_meal where islocal=1"))[0]);
             SQLiteHelper.ExecuteNonQuery("update cf_meal set islocal=1", null);
             tb.updateMealAll();
             Assert.Single(tb.tongbu("s1"));
