@@ -384,7 +384,7 @@ namespace MilaLin.dao
                     {
                         Dictionary<String, Object> print = new Dictionary<String, Object>();
                         print.Add("printername", reader.GetString(1));
-                        print.Add("cfmainkey", reader.GetInt16(2));
+                        print.Add("cfmainkey", reader.GetInt64(2));
                         print.Add("pcontent", reader.GetString(3));
                         print.Add("status", reader.GetInt16(4));
                         print.Add("printtype", reader.GetInt16(5));
@@ -414,7 +414,7 @@ namespace MilaLin.dao
                     while (reader.Read())
                     {
                         print.Add("printername", reader.GetString(1));
-                        print.Add("cfmainkey", reader.GetInt16(2));
+                        print.Add("cfmainkey", reader.GetInt64(2));
                         print.Add("pcontent", reader.GetString(3));
                         print.Add("status", reader.GetInt16(4));
                         print.Add("printtype", reader.GetInt16(5));

@@ -100,7 +100,7 @@ namespace PrintClient.Tests
             Assert.Equal("nosuchprinter", q["printername"]);
             Assert.Equal("{\"a\":1}", q["pcontent"]);
             Assert.Equal((short)2, q["printtype"]);
-            Assert.Single(dao.getPrintQueues().Cast<Dictionary<string, object>>(), p => p["cfmainkey"].Equals((short)777));
+            Assert.Single(dao.getPrintQueues().Cast<Dictionary<string, object>>(), p => p["cfmainkey"].Equals(777L));
         }
 
         [Fact]

@@ -25,7 +25,7 @@ namespace PrintClient.Tests
 
         private static MainForm form;
 
-        private static int key = 30000;
+        private static int key = 40000;
 
         public static MainForm Form
         {
