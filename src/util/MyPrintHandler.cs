@@ -180,8 +180,8 @@ namespace MilaLin.util
             {
                 try
                 {
-                    // Dispatch is by case-sensitive substring, checked in this order, so a name
-                    // containing both "ip" and "COM" is treated as a network printer.
+                    // Dispatch is case-sensitive, checked in this order: a name starting with "ip"
+                    // is a network printer, the others go by substring.
                     int pos = printname.IndexOf("ip");
                     int pos2 = printname.IndexOf("COM");
                     int pos3 = printname.IndexOf(@"USB\VID");
@@ -200,7 +200,7 @@ namespace MilaLin.util
 
                     Console.WriteLine(DateTime.Now.ToString() + "：档口小票的打印:" + printname);
 
-                    if (pos >= 0)
+                    if (pos == 0)
                     {
                         //网口的
                         PosPrintService.BeiYangOPOS posPrint = new PosPrintService.BeiYangOPOS();
