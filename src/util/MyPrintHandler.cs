@@ -232,9 +232,9 @@ namespace MilaLin.util
                                     pqitem.priority = 1;
                                     pqitem.pcontent = pcontent;
                                     Milalin.MainForm.printqueue.Enqueue(pqitem);
-
-                                    return;
                                 }
+
+                                return;
                             }
 
                             byte bys = 0;
