@@ -456,13 +456,13 @@ namespace MilaLin.util
 			{
 				Console.WriteLine("档口小票的打印:" + printname);
 				// Routing is decided by the first match in this order: "ip", "COM", "USB\VID",
-				// "LPT", and otherwise a Windows printer. The checks are case-sensitive and match
-				// anywhere in the name.
+				// "LPT", and otherwise a Windows printer. The checks are case-sensitive; "ip" must
+				// start the name, the others match anywhere in it.
 				int num = printname.IndexOf("ip");
 				int num2 = printname.IndexOf("COM");
 				int num3 = printname.IndexOf("USB\\VID");
 				int num4 = printname.IndexOf("LPT");
-				bool flag = num >= 0;
+				bool flag = num == 0;
 				if (flag)
 				{
 					BeiYangOPOS beiYangOPOS = new BeiYangOPOS();
