@@ -139,7 +139,7 @@ namespace MilaLin.util
                     BeiYangOPOS.POS_FeedLine();
                     // The table name uses the Chinese font at height 2, and each length unit is
                     // counted as 12 dots when centring.
-                    BeiYangOPOS.POS_S_TextOut(tablename, (uint)(ilen - (tablenamelen * 12)) - 12 * (uint)textlang, (uint)textlang, 2, BeiYangOPOS.POS_FONT_TYPE_CHINESE, BeiYangOPOS.POS_FONT_STYLE_NORMAL);
+                    BeiYangOPOS.POS_S_TextOut(tablename, (uint)Math.Max(0, ilen - tablenamelen * 12 - 12 * (int)textlang), (uint)textlang, 2, BeiYangOPOS.POS_FONT_TYPE_CHINESE, BeiYangOPOS.POS_FONT_STYLE_NORMAL);
                     BeiYangOPOS.POS_FeedLine();
                     BeiYangOPOS.POS_S_TextOut("订单编号", 0, 1, 1, BeiYangOPOS.POS_FONT_TYPE_STANDARD, BeiYangOPOS.POS_FONT_STYLE_NORMAL);
                     int orderlen = getStringLength(main["orderno"].ToString());
@@ -336,7 +336,7 @@ namespace MilaLin.util
                             }
                             int tablenamelen = getStringLength(tablename);
                             BeiYangOPOS.POS_FeedLine();
-                            BeiYangOPOS.POS_S_TextOut(tablename, (uint)(ilen - (tablenamelen * 12)) - 12 * (uint)textlang, (uint)textlang, 2, BeiYangOPOS.POS_FONT_TYPE_CHINESE, BeiYangOPOS.POS_FONT_STYLE_NORMAL);
+                            BeiYangOPOS.POS_S_TextOut(tablename, (uint)Math.Max(0, ilen - tablenamelen * 12 - 12 * (int)textlang), (uint)textlang, 2, BeiYangOPOS.POS_FONT_TYPE_CHINESE, BeiYangOPOS.POS_FONT_STYLE_NORMAL);
                             BeiYangOPOS.POS_FeedLine();
                             BeiYangOPOS.POS_S_TextOut("订单编号", 0, 1, 1, BeiYangOPOS.POS_FONT_TYPE_STANDARD, BeiYangOPOS.POS_FONT_STYLE_NORMAL);
                             int orderlen = getStringLength(main["orderno"].ToString());

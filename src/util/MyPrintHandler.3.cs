@@ -146,7 +146,7 @@ namespace MilaLin.util
                     // The label is printed at width fonttimes and height 2 in the Chinese font, so
                     // each unit is counted as 12. For example, on 80 mm paper with length 10, x =
                     // 286 - 120 - 24 = 142.
-                    PosPrintService.ComBeiYangOPOS.POS_S_TextOut(tableremark, (uint)(maxwei - tableremarklen * 12) - 12 * fonttimes, fonttimes, 2, PosPrintService.ComBeiYangOPOS.POS_FONT_TYPE_CHINESE, PosPrintService.ComBeiYangOPOS.POS_FONT_STYLE_NORMAL);
+                    PosPrintService.ComBeiYangOPOS.POS_S_TextOut(tableremark, (uint)Math.Max(0, maxwei - tableremarklen * 12 - 12 * (int)fonttimes), fonttimes, 2, PosPrintService.ComBeiYangOPOS.POS_FONT_TYPE_CHINESE, PosPrintService.ComBeiYangOPOS.POS_FONT_STYLE_NORMAL);
                     PosPrintService.ComBeiYangOPOS.POS_FeedLine();
 
 
@@ -408,7 +408,7 @@ namespace MilaLin.util
 
                             int tableremarklen = getStringLength(tableremark);
                             PosPrintService.ComBeiYangOPOS.POS_FeedLine();
-                            PosPrintService.ComBeiYangOPOS.POS_S_TextOut(tableremark, (uint)(maxwei - tableremarklen * 12) - 12 * fonttimes, fonttimes, 2, PosPrintService.ComBeiYangOPOS.POS_FONT_TYPE_CHINESE, PosPrintService.ComBeiYangOPOS.POS_FONT_STYLE_NORMAL);
+                            PosPrintService.ComBeiYangOPOS.POS_S_TextOut(tableremark, (uint)Math.Max(0, maxwei - tableremarklen * 12 - 12 * (int)fonttimes), fonttimes, 2, PosPrintService.ComBeiYangOPOS.POS_FONT_TYPE_CHINESE, PosPrintService.ComBeiYangOPOS.POS_FONT_STYLE_NORMAL);
                             PosPrintService.ComBeiYangOPOS.POS_FeedLine();
 
 
