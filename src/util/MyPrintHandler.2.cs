@@ -302,7 +302,7 @@ namespace MilaLin.util
                             // This check runs before the header, so a skipped dish produces no
                             // slip at all.
                             object isprint = zitem[i]["isprint"];
-                            if (isprint != null && !"0".Equals(isprint.ToString()))
+                            if ((isprint != null && !"0".Equals(isprint.ToString())) || (zitem[i]["isset"] != null && zitem[i]["isset"].ToString().Equals("1")))
                             {
                                 continue;
                             }

@@ -366,8 +366,8 @@ namespace MilaLin.util
                             Console.Write("：打印：" + i);
                             object objprint = zitems[i]["isprint"];
                             // This skip comes before the header is printed, so a dish that is
-                            // already printed produces no ticket and no cut.
-                            if (objprint != null && !"0".Equals(objprint.ToString()))
+                            // already printed, or a set part (isset "1"), produces no ticket.
+                            if ((objprint != null && !"0".Equals(objprint.ToString())) || (zitems[i]["isset"] != null && ((object)zitems[i]["isset"]).ToString().Equals("1")))
                             {
                                 continue;
                             }

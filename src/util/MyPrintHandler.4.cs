@@ -278,7 +278,7 @@ namespace MilaLin.util
                         }
                         else
                         {
-                            // Per-dish mode: each loop pass writes a full header, one dish, the
+                            // Per-dish mode: each printed dish gets a full header, the dish, the
                             // divider, the remark and a cut. Every ticket repeats the shop, table
                             // and order details.
                             JArray zitem = (JArray)pcontent["zitems"];
@@ -286,6 +286,10 @@ namespace MilaLin.util
                             {
                                 for (int ii = 0; ii < zitem.Count; ii++)
                                 {
+                                    if ((zitem[ii]["isprint"] != null && !"0".Equals(zitem[ii]["isprint"].ToString())) || (zitem[ii]["isset"] != null && zitem[ii]["isset"].ToString().Equals("1")))
+                                    {
+                                        continue;
+                                    }
                                     OnWriteData(filestream, shopname, false, false, false, 2);
                                     String table = main["tablename"].ToString();
                                     bool hasChinese = this.HasChinese(table);
@@ -652,7 +656,11 @@ namespace MilaLin.util
                         for (int ii = 0; ii < zitem.Count; ii++)
                         {
                             // The per-dish header is identical to the whole-order header and is
-                            // rebuilt on every pass.
+                            // rebuilt on every pass, for the dishes that print.
+                            if ((zitem[ii]["isprint"] != null && !"0".Equals(zitem[ii]["isprint"].ToString())) || (zitem[ii]["isset"] != null && zitem[ii]["isset"].ToString().Equals("1")))
+                            {
+                                continue;
+                            }
                             lpt.OnWriteData(shopname + "\n\n", false, false, false, 2);
                             String table = main["tablename"].ToString();
                             bool hasChinese = this.HasChinese(table);

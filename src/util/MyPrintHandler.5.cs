@@ -270,6 +270,10 @@ namespace MilaLin.util
 					{
 						for (int j = 0; j < jArray2.Count; j++)
 						{
+							if ((jArray2[j][(object)"isprint"] != null && !"0".Equals(jArray2[j][(object)"isprint"].ToString())) || (jArray2[j][(object)"isset"] != null && jArray2[j][(object)"isset"].ToString().Equals("1")))
+							{
+								continue;
+							}
 							System.Drawing.RectangleF rectangleF4 = new System.Drawing.RectangleF(0f, (float)num6, (float)width, e.Graphics.MeasureString(this.shopname, font).Height);
 							e.Graphics.DrawString(this.shopname, font, System.Drawing.Brushes.Black, rectangleF4, stringFormat);
 							num6 += 25;

@@ -77,24 +77,29 @@ namespace PrintClient.Tests
                 { "shopname", "米拉林伍" },
                 { "isyicaiyidan", "1" },
                 { "extra", "补" },
-                { "main", new { tablename = "W5", serialno = "7", orderno = "2026121400501", addtime = "2026-12-14 11:30", sctime = "2026-12-14 12:00", remark = "少辣伍", customremark = "快上伍" } },
+                { "main", new { tablename = "TERRACE-W5", serialno = "7", orderno = "2026121400501", addtime = "2026-12-14 11:30", sctime = "2026-12-14 12:00", remark = "少辣伍", customremark = "快上伍" } },
                 { "zitems", new object[] {
                     new { name = "酸菜鱼伍", num = "2", price = "28", zuofa = "微辣伍", isprint = "0", isset = "0", guigename = "大份", unit = "份" },
                     new { name = "已打印菜伍", num = "1", price = "9", zuofa = "", isprint = "1", isset = "0" },
+                    new { name = "套餐配菜伍", num = "1", price = "0", zuofa = "", isprint = "0", isset = "1" },
                     new { name = "鲜切牛肉伍", num = "1", price = "40", zuofa = "", isprint = "0", isset = "0", weight = "0.5", istaocan = "0" } } },
             });
             Assert.True(TestHost.WaitFor(() => Count(TestHost.Read(port, "GB18030"), "\u001dV") >= 2), TestHost.Read(port, "GB18030"));
             string[] slips = TestHost.Read(port, "GB18030").Split(new[] { "\u001dV" }, StringSplitOptions.None);
-            // two slips, each with the whole header and the remark; the dish already printed has none
+            // two slips, each with the whole header once and the remark; the dish already printed
+            // and the set part (isset "1") have none
             Assert.Equal(3, slips.Length);
             foreach (string slip in slips.Take(2))
             {
                 Assert.Contains("米拉林伍", slip);
-                Assert.Contains("W5号桌 007 (补)", slip);
+                Assert.Equal(1, Count(slip, "TERRACE-W5号桌 007 (补)"));
+                // a label wider than its centring room starts at the left edge (ESC $ 0 0)
+                Assert.Equal("\u001b$\0\0", slip.Substring(slip.IndexOf("TERRACE-W5号桌") - 13, 4));
                 Assert.Contains("2026121400501", slip);
                 Assert.Contains("2026-12-14 12:00", slip);
                 Assert.Contains("备注:少辣伍快上伍", slip);
                 Assert.DoesNotContain("已打印菜伍", slip);
+                Assert.DoesNotContain("套餐配菜伍", slip);
             }
             Assert.Contains("酸菜鱼伍(大份)", slips[0]);
             Assert.Contains("2份", slips[0]);
