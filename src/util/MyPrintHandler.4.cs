@@ -238,7 +238,7 @@ namespace MilaLin.util
                                     int numlen = this.getStringLength(num);
                                     // The quantity is right-aligned in five columns, so "2"
                                     // becomes four spaces then "2". Anything measuring over five
-                                    // is cut to its first five characters.
+                                    // keeps at most its first five characters, so "10小碗" stays whole.
                                     if (numlen <= 5)
                                     {
                                         String bkstr = String.Format("{0,-" + (5 - numlen) + "}", "");
@@ -246,7 +246,7 @@ namespace MilaLin.util
                                     }
                                     else
                                     {
-                                        num = num.Substring(0, 5);
+                                        num = num.Substring(0, Math.Min(5, num.Length));
                                     }
                                     if (ii == zitem.Count - 1)
                                         OnWriteData(filestream, zname + "  " + num + zuo, bold, UnderLine, isBlackWhiteTurn, 1);
@@ -401,7 +401,7 @@ namespace MilaLin.util
                                     }
                                     else
                                     {
-                                        num = num.Substring(0, 5);
+                                        num = num.Substring(0, Math.Min(5, num.Length));
                                     }
                                     if (ii == zitem.Count - 1)
                                         OnWriteData(filestream, zname + "  " + num + zuo, bold, UnderLine, isBlackWhiteTurn, 1);
@@ -620,7 +620,7 @@ namespace MilaLin.util
                             }
                             else
                             {
-                                num = num.Substring(0, 5);
+                                num = num.Substring(0, Math.Min(5, num.Length));
                             }
                             // The last dish line ends with one newline so no blank line sits
                             // before the closing divider. Every other dish line is followed by a
@@ -773,7 +773,7 @@ namespace MilaLin.util
                             }
                             else
                             {
-                                num = num.Substring(0, 5);
+                                num = num.Substring(0, Math.Min(5, num.Length));
                             }
                             // Here zitem.Count - 1 refers to the whole order, not the ticket. Only
                             // the ticket of the last item in the order drops the trailing blank

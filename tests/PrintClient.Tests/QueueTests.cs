@@ -20,9 +20,10 @@ namespace PrintClient.Tests
             {
                 { "shopname", "米拉林" },
                 { "main", new { tablename = table, serialno = "7", orderno = "2026121400017", addtime = "2026-12-14 11:30", sctime = "2026-12-14 12:00", remark = "少辣" } },
-                { "zitems", new[] {
+                // "10小碗" measures six columns in four characters
+                { "zitems", new object[] {
                     new { name = "宫保鸡丁", num = "2", price = "28", zuofa = "微辣", isprint = "0", isset = "0" },
-                    new { name = "米饭", num = "3", price = "2", zuofa = "", isprint = "0", isset = "0" } } },
+                    new { name = "米饭", num = "10", price = "2", zuofa = "", isprint = "0", isset = "0", unit = "小碗" } } },
             };
         }
 
