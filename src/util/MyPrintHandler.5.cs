@@ -540,10 +540,17 @@ namespace MilaLin.util
 						item2.priority = 1;
 						item2.pcontent = this.pcontent;
 						MainForm.printqueue.Enqueue(item2);
+						beiYangOPOS.ClosePrinterPort();
 						return;
 					}
-					this.testPrint(printname);
-					beiYangOPOS.ClosePrinterPort();
+					try
+					{
+						this.testPrint(printname);
+					}
+					finally
+					{
+						beiYangOPOS.ClosePrinterPort();
+					}
 				}
 				else
 				{

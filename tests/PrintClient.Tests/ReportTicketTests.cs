@@ -81,6 +81,17 @@ namespace PrintClient.Tests
             return TestHost.Messages().Count(m => m.Contains("初始化" + host + "的打印机参数失败"));
         }
 
+        /// <summary>
+        /// This machine's connections to host:9100 still open on our side (established or close
+        /// wait), from /proc/net/tcp.
+        /// </summary>
+        static int OpenTo(string host)
+        {
+            string remote = BitConverter.ToUInt32(System.Net.IPAddress.Parse(host).GetAddressBytes(), 0).ToString("X8") + ":238C";
+            return File.ReadAllLines("/proc/net/tcp").Select(l => l.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries))
+                .Count(f => f[2] == remote && (f[3] == "01" || f[3] == "08"));
+        }
+
         [Fact]
         public void YingyeReportOnWindowsPrinter()
         {
@@ -171,6 +182,37 @@ namespace PrintClient.Tests
             {
                 Assert.True(TestHost.WaitFor(() => TestHost.Read(file, "GB18030").Contains("\u001dV"), 60), TestHost.Read(file, "GB18030"));
                 AssertAll(TestHost.Read(file, "GB18030"), "菜单 【455】", "厨房:123 送单人:44");
+            }
+            finally
+            {
+                np.Kill();
+            }
+        }
+
+        [Fact]
+        public void TestPrintClosesTheNetworkPortWhenThePrinterReportsAFault()
+        {
+            string file;
+            // paper near end before printing: requeued, the port closed between the tries
+            Process np = TestHost.NetPrinter("127.0.9.1", out file, "0x40");
+            try
+            {
+                TestPrint("ip127.0.9.1");
+                System.Threading.Thread.Sleep(2000);
+                Assert.True(TestHost.WaitFor(() => OpenTo("127.0.9.1") == 0, 3));
+                Assert.Equal("", TestHost.Read(file));
+            }
+            finally
+            {
+                np.Kill();
+                np.WaitForExit();
+            }
+            // status 0 passes the check before printing but not the one after it: shown, the port closed
+            np = TestHost.NetPrinter("127.0.9.1", out file, "0x00");
+            try
+            {
+                Assert.True(TestHost.WaitFor(() => TestHost.Messages().Any(m => m.Contains("127.0.9.1打印异常打印机状态错误")), 60), string.Join("\n", TestHost.Messages()));
+                Assert.True(TestHost.WaitFor(() => OpenTo("127.0.9.1") == 0, 3));
             }
             finally
             {
