@@ -224,11 +224,11 @@ namespace MilaLin.util
 								}
 								System.Drawing.Point point = new System.Drawing.Point(0, num4);
 								// The name box is 40 pixels narrower than the page so it never
-								// runs into the quantity column. It is only 50 pixels high, and
-								// with LineLimit only the lines that fit fully inside it are
-								// drawn, even though the row advance computed above can be larger.
-								System.Drawing.Rectangle layoutRectangle = new System.Drawing.Rectangle(point, new Size(width - 40, 50));
-								e.Graphics.DrawString(text6, fo, new SolidBrush(System.Drawing.Color.Black), layoutRectangle, stringFormat2);
+								// runs into the quantity column. It is 50 pixels high or the row
+								// advance computed above if that is larger, so with LineLimit a
+								// long name keeps the lines that the row reserves for it.
+								System.Drawing.Rectangle layoutRectangle = new System.Drawing.Rectangle(point, new Size(width - 40, Math.Max(50, (int)val)));
+								e.Graphics.DrawString(text6, fo, System.Drawing.Brushes.Black, layoutRectangle, stringFormat2);
 								e.Graphics.DrawString(text4, fo, System.Drawing.Brushes.Black, (float)(width - 40) + ((float)40 - e.Graphics.MeasureString(text4, fo).Width) / 2f, (float)num4);
 								num4 += (int)val;
 								// Notes are indented under the dish in the small font and always
@@ -238,7 +238,7 @@ namespace MilaLin.util
 								{
 									System.Drawing.Point point2 = new System.Drawing.Point(0, num4);
 									System.Drawing.Rectangle layoutRectangle2 = new System.Drawing.Rectangle(point2, new Size(width, 50));
-									e.Graphics.DrawString("    <" + text7 + ">", font, new SolidBrush(System.Drawing.Color.Black), layoutRectangle2, stringFormat2);
+									e.Graphics.DrawString("    <" + text7 + ">", font, System.Drawing.Brushes.Black, layoutRectangle2, stringFormat2);
 									num4 += 20;
 								}
 							}
@@ -377,8 +377,8 @@ namespace MilaLin.util
 									val2 *= Math.Ceiling((double)stringLength2 / 12.0);
 								}
 								System.Drawing.Point point3 = new System.Drawing.Point(0, num6);
-								System.Drawing.Rectangle layoutRectangle3 = new System.Drawing.Rectangle(point3, new Size(width - 40, 50));
-								e.Graphics.DrawString(text16, fo, new SolidBrush(System.Drawing.Color.Black), layoutRectangle3, stringFormat3);
+								System.Drawing.Rectangle layoutRectangle3 = new System.Drawing.Rectangle(point3, new Size(width - 40, Math.Max(50, (int)val2)));
+								e.Graphics.DrawString(text16, fo, System.Drawing.Brushes.Black, layoutRectangle3, stringFormat3);
 								e.Graphics.DrawString(text13, fo, System.Drawing.Brushes.Black, (float)(width - 40) + ((float)40 - e.Graphics.MeasureString(text13, fo).Width) / 2f, (float)num6);
 								num6 += (int)val2;
 								bool flag39 = text15 != null && !"".Equals(text15);
@@ -386,7 +386,7 @@ namespace MilaLin.util
 								{
 									System.Drawing.Point point4 = new System.Drawing.Point(0, num6);
 									System.Drawing.Rectangle layoutRectangle4 = new System.Drawing.Rectangle(point4, new Size(width, 50));
-									e.Graphics.DrawString("    <" + text15 + ">", font, new SolidBrush(System.Drawing.Color.Black), layoutRectangle4, stringFormat3);
+									e.Graphics.DrawString("    <" + text15 + ">", font, System.Drawing.Brushes.Black, layoutRectangle4, stringFormat3);
 									num6 += 20;
 								}
 								num6 += 2;
@@ -407,6 +407,12 @@ namespace MilaLin.util
 						}
 					}
 				}
+				graphics.Dispose();
+				font.Dispose();
+				font2.Dispose();
+				pen.Dispose();
+				stringFormat.Dispose();
+				fo.Dispose();
 			}
 		}
 
@@ -479,7 +485,7 @@ namespace MilaLin.util
 					bool flag2 = !beiYangOPOS.OpenNetPort(printname);
 					if (flag2)
 					{
-						Console.WriteLine($"初始化{{0}}的打印机参数失败。请检测打印机配置");
+						Console.WriteLine($"初始化{printname}的打印机参数失败。请检测打印机配置");
 						bool flag3 = !beiYangOPOS.OpenNetPort(printname);
 						if (flag3)
 						{
@@ -533,7 +539,7 @@ namespace MilaLin.util
 					bool flag10 = stringBuilder.Length > 0;
 					if (flag10)
 					{
-						Console.WriteLine("Error", $"{printname}的打印机处于非正常状态：{stringBuilder.ToString()}。请检测打印机配置。");
+						Console.WriteLine("Error: {0}", $"{printname}的打印机处于非正常状态：{stringBuilder.ToString()}。请检测打印机配置。");
 						this.pcontent["printname"] = "ip" + printname;
 						this.pcontent["shopname"] = this.shopname;
 						Pqitem item2 = default(Pqitem);
