@@ -238,7 +238,7 @@ namespace MilaLin.util
                                     int numlen = this.getStringLength(num);
                                     // The quantity is right-aligned in five columns, so "2"
                                     // becomes four spaces then "2". Anything measuring over five
-                                    // is cut to its first five characters.
+                                    // keeps at most its first five characters, so "10小碗" stays whole.
                                     if (numlen <= 5)
                                     {
                                         String bkstr = String.Format("{0,-" + (5 - numlen) + "}", "");
@@ -246,7 +246,7 @@ namespace MilaLin.util
                                     }
                                     else
                                     {
-                                        num = num.Substring(0, 5);
+                                        num = num.Substring(0, Math.Min(5, num.Length));
                                     }
                                     if (ii == zitem.Count - 1)
                                         OnWriteData(filestream, zname + "  " + num + zuo, bold, UnderLine, isBlackWhiteTurn, 1);
@@ -278,7 +278,7 @@ namespace MilaLin.util
                         }
                         else
                         {
-                            // Per-dish mode: each loop pass writes a full header, one dish, the
+                            // Per-dish mode: each printed dish gets a full header, the dish, the
                             // divider, the remark and a cut. Every ticket repeats the shop, table
                             // and order details.
                             JArray zitem = (JArray)pcontent["zitems"];
@@ -286,6 +286,10 @@ namespace MilaLin.util
                             {
                                 for (int ii = 0; ii < zitem.Count; ii++)
                                 {
+                                    if ((zitem[ii]["isprint"] != null && !"0".Equals(zitem[ii]["isprint"].ToString())) || (zitem[ii]["isset"] != null && zitem[ii]["isset"].ToString().Equals("1")))
+                                    {
+                                        continue;
+                                    }
                                     OnWriteData(filestream, shopname, false, false, false, 2);
                                     String table = main["tablename"].ToString();
                                     bool hasChinese = this.HasChinese(table);
@@ -397,7 +401,7 @@ namespace MilaLin.util
                                     }
                                     else
                                     {
-                                        num = num.Substring(0, 5);
+                                        num = num.Substring(0, Math.Min(5, num.Length));
                                     }
                                     if (ii == zitem.Count - 1)
                                         OnWriteData(filestream, zname + "  " + num + zuo, bold, UnderLine, isBlackWhiteTurn, 1);
@@ -616,7 +620,7 @@ namespace MilaLin.util
                             }
                             else
                             {
-                                num = num.Substring(0, 5);
+                                num = num.Substring(0, Math.Min(5, num.Length));
                             }
                             // The last dish line ends with one newline so no blank line sits
                             // before the closing divider. Every other dish line is followed by a
@@ -652,7 +656,11 @@ namespace MilaLin.util
                         for (int ii = 0; ii < zitem.Count; ii++)
                         {
                             // The per-dish header is identical to the whole-order header and is
-                            // rebuilt on every pass.
+                            // rebuilt on every pass, for the dishes that print.
+                            if ((zitem[ii]["isprint"] != null && !"0".Equals(zitem[ii]["isprint"].ToString())) || (zitem[ii]["isset"] != null && zitem[ii]["isset"].ToString().Equals("1")))
+                            {
+                                continue;
+                            }
                             lpt.OnWriteData(shopname + "\n\n", false, false, false, 2);
                             String table = main["tablename"].ToString();
                             bool hasChinese = this.HasChinese(table);
@@ -765,7 +773,7 @@ namespace MilaLin.util
                             }
                             else
                             {
-                                num = num.Substring(0, 5);
+                                num = num.Substring(0, Math.Min(5, num.Length));
                             }
                             // Here zitem.Count - 1 refers to the whole order, not the ticket. Only
                             // the ticket of the last item in the order drops the trailing blank
