@@ -24,9 +24,9 @@ namespace MilaLin.util
                 try
                 {
                     Console.WriteLine("档口小票的打印:" + printname);
-                    // IndexOf is case-sensitive and matches anywhere in the name. A name
-                    // containing "ip" takes the network branch even if it also holds "COM",
-                    // "USB\VID" or "LPT", so the order of the checks below decides the port type.
+                    // IndexOf is case-sensitive. A name starting with "ip" takes the network
+                    // branch even if it also holds "COM", "USB\VID" or "LPT", so the order of the
+                    // checks below decides the port type.
                     int ipos = printname.IndexOf("ip");
                     int comindex = printname.IndexOf("COM");
                     int usbindex = printname.IndexOf("USB\\VID");
@@ -39,12 +39,12 @@ namespace MilaLin.util
                         return;
                     }
 
-                    if (ipos >= 0)
+                    if (ipos == 0)
                     {
                         BeiYangOPOS pos = new BeiYangOPOS();
                         try
                         {
-                            // Everything after the first "ip" is used as the network address. The
+                            // Everything after the leading "ip" is used as the network address. The
                             // config was looked up with the full name, so every requeue below puts
                             // "ip" back to keep the queued name matching that config entry and
                             // this branch.

@@ -17,7 +17,7 @@ namespace MilaLin.util
     partial class MyPrintHandler
     {
         /// <summary>
-        /// Routes one return slip by substrings of printname, tested in this order: "ip" anywhere,
+        /// Routes one return slip by substrings of printname, tested in this order: "ip" at the start,
         /// then "COM", then "USB\VID", then "LPT", else the Windows spooler. A name that matches
         /// several goes to the first branch. Everything runs under thisLock because all branches
         /// read and write the shared pcontent.
@@ -41,12 +41,12 @@ namespace MilaLin.util
                     {
                         return;
                     }
-                    if (ipindex >= 0)
+                    if (ipindex == 0)
                     {
                         BeiYangOPOS beiYang = new BeiYangOPOS();
                         try
                         {
-                            // This drops "ip" and everything before it, so "ipX" becomes "X". The
+                            // This drops the leading "ip", so "ipX" becomes "X". The
                             // address without the prefix is what OpenNetPort and the status query
                             // expect.
                             printname = printname.Substring(ipindex + 2);

@@ -150,7 +150,7 @@ namespace MilaLin.util
                         return;
                     }
 
-                    if (indexplpt >= 0)
+                    if (indexplpt == 0)
                     {
                         //网络打印
                         BeiYangOPOS PosPrinter = new BeiYangOPOS();

@@ -307,7 +307,7 @@ namespace MilaLin.util
                     {
                         return;
                     }
-                    if (ip >= 0)
+                    if (ip == 0)
                     {
                         BeiYangOPOS printer100 = new BeiYangOPOS();
                         try

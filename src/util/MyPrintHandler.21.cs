@@ -235,16 +235,15 @@ namespace MilaLin.util
                     {
                         return;
                     }
-                    if (inet >= 0)
+                    if (inet == 0)
                     {
                         //网口直接打
                         BeiYangOPOS bypos = new BeiYangOPOS();
 
                         try
                         {
-                            // Drops everything up to and including "ip", so "ipPRN1" becomes
-                            // "PRN1". Later steps prepend "ip" again so a requeued job still
-                            // routes to this branch.
+                            // Drops the leading "ip", so "ipPRN1" becomes "PRN1". Later steps
+                            // prepend "ip" again so a requeued job still routes to this branch.
                             printname = printname.Substring(inet + 2);
 
                             bool st = bypos.OpenNetPort(printname);
