@@ -78,8 +78,8 @@ namespace MilaLin.util
                 // An explicit cast throws InvalidCastException if "lines" is not a JArray. If
                 // "lines" is null, the Count check throws NullReferenceException.
                 JArray lines = (JArray)printcontent["lines"];
-				// The dashed line and the member, top-up and discount rows are inside this block.
-				// With an empty "lines" array none of them is drawn, unlike the thermal layouts.
+				// The dashed line and the member, top-up and discount rows are drawn after this
+				// block, so they appear even with an empty "lines" array, as in the thermal layouts.
 				if (lines.Count > 0)
 				{
 					for (int i = 0; i < lines.Count; i++)
@@ -121,6 +121,7 @@ namespace MilaLin.util
 							con_y += 20;
 						}
 					}
+				}
 					
 					// The dashed line separates payment rows from member rows. Only 5 is added
 					// after it because the line itself takes no text height.
@@ -140,7 +141,6 @@ namespace MilaLin.util
 					e.Graphics.DrawString("—优惠", printFont, Brushes.Black, 0f, con_y);
 					e.Graphics.DrawString(printcontent["yhnums"].ToString(), printFont, Brushes.Black, printWidth - 89 + (49 - e.Graphics.MeasureString(printcontent["yhnums"].ToString(), printFont).Width) / 2, con_y);
 					e.Graphics.DrawString(printcontent["youhui"].ToString(), printFont, Brushes.Black, printWidth - e.Graphics.MeasureString(printcontent["youhui"].ToString(), printFont).Width, con_y);
-				}
 			}
 		}
 	

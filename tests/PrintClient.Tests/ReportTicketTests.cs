@@ -90,6 +90,17 @@ namespace PrintClient.Tests
             Assert.True(TestHost.WaitFor(() => TestHost.PdfText(start).Contains("营业七号店"), 60), TestHost.PdfText(start));
             AssertAll(TestHost.PdfText(start), "营业明细", "1234.50", "—微信七", "800.00", "——微信七退款", "—现金七", "434.50",
                 "—会员消费", "210", "—会员充值", "500", "—优惠", "25.5");
+
+            // no payment lines: the member, top-up and discount rows still print
+            Dictionary<string, object> empty = Yingye();
+            empty["shopname"] = "营业空明细店";
+            empty["lines"] = new object[0];
+            empty["xiaofei"] = "321.7";
+            empty["chongzhi"] = "654.3";
+            empty["youhui"] = "9.75";
+            TestHost.Queue("PDF", 7, empty);
+            Assert.True(TestHost.WaitFor(() => TestHost.PdfText(start).Contains("营业空明细店"), 60), TestHost.PdfText(start));
+            AssertAll(TestHost.PdfText(start), "321.7", "654.3", "9.75");
         }
 
         [Fact]
