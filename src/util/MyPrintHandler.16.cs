@@ -93,7 +93,7 @@ namespace MilaLin.util
                             if ((pstatus & 0x80) == 0x80) { sb.AppendLine("缺纸！"); } // 缺纸
                             if (sb.Length > 0)
                             {
-                                Console.WriteLine("Error", $"{printname}的打印机处于非正常状态：{sb.ToString()}。请检测打印机配置。");
+                                Console.WriteLine("Error {0}", $"{printname}的打印机处于非正常状态：{sb.ToString()}。请检测打印机配置。");
                                 this.pcontent["ptype"] = "9";
 
                                 this.pcontent["printname"] = "ip" + printname;

@@ -372,11 +372,11 @@ namespace MilaLin.util
                                 {
                                     count = count + proUnit;
                                 }
-                                int pricelen = getStringLength(count);
+                                int pricelen = getStringLength(price);
                                 if (pricelen < 5)
                                 {
                                     int kognlen3 = 5 - pricelen;
-                                    price = string.Format("{0," + kognlen3 + "}", "" + price);
+                                    price = string.Format("{0," + kognlen3 + "}", "") + price;
                                 }
                                 if (float.Parse(item["expCount"] + "") > 0)
                                 {

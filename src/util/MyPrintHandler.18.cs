@@ -105,7 +105,7 @@ namespace MilaLin.util
                             if (sb.Length > 0)
                             {
                                 string error = printname + "的打印机处于非正常状态：" + sb.ToString() + "。请检测打印机配置。";
-                                Console.WriteLine("Error", error);
+                                Console.WriteLine("Error {0}", error);
                                 pcontent["ptype"] = "5";
                                 pcontent["printname"] = "ip" + printname;
                                 pcontent["shopname"] = this.shopname;

@@ -198,7 +198,7 @@ namespace MilaLin.util
                             if (result.Length > 0)
                             {
                                 string msg = printname + "的打印机处于非正常状态：" + result.ToString() + "。请检测打印机配置。";
-                                Console.WriteLine("Error", msg);
+                                Console.WriteLine("Error {0}", msg);
 
                                 pcontent["ptype"] = "6";
                                 pcontent["printname"] = "ip" + printname;

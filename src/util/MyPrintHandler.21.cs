@@ -313,7 +313,7 @@ namespace MilaLin.util
                             if (sb.Length > 0)
                             {
                                 string msg = printname + "的打印机处于非正常状态：" + sb.ToString() + "。请检测打印机配置。";
-                                Console.WriteLine("Error", msg);
+                                Console.WriteLine("Error {0}", msg);
 
 
                                 pcontent["ptype"] = "8";//表示是不能解决的错误
