@@ -98,7 +98,7 @@ namespace MilaLin.util
 						// count column. Rows still step only 20, so a name that wraps runs into
 						// the next row.
 						Rectangle recF = new Rectangle(ll, new Size(printWidth - 89, 50));
-						e.Graphics.DrawString(type, printFont, new SolidBrush(Color.Black), recF, strFmt);
+						e.Graphics.DrawString(type, printFont, Brushes.Black, recF, strFmt);
 						
 						string nums = line["nums"].ToString();
 						e.Graphics.DrawString(nums, printFont, Brushes.Black, printWidth - 89 + (49 - e.Graphics.MeasureString(nums, printFont).Width) / 2, con_y);
@@ -141,6 +141,7 @@ namespace MilaLin.util
 					e.Graphics.DrawString("—优惠", printFont, Brushes.Black, 0f, con_y);
 					e.Graphics.DrawString(printcontent["yhnums"].ToString(), printFont, Brushes.Black, printWidth - 89 + (49 - e.Graphics.MeasureString(printcontent["yhnums"].ToString(), printFont).Width) / 2, con_y);
 					e.Graphics.DrawString(printcontent["youhui"].ToString(), printFont, Brushes.Black, printWidth - e.Graphics.MeasureString(printcontent["youhui"].ToString(), printFont).Width, con_y);
+					G.Dispose();
 			}
 		}
 	
@@ -193,9 +194,8 @@ namespace MilaLin.util
 				//门店名称
 				int lenshop = this.getStringLength(shopname);
 				// The start x is wz1 minus six units per counted character. On 58 mm paper a
-				// length of 10 starts at 190 - 60 = 130. The result is cast to uint, so the
-				// subtraction must not go below zero.
-				PosPrintService.BeiYangOPOS.POS_S_TextOut(this.shopname, (uint)(wz1 - lenshop * 6), 1U, 1U, PosPrintService.BeiYangOPOS.POS_FONT_TYPE_STANDARD, PosPrintService.BeiYangOPOS.POS_FONT_STYLE_NORMAL);
+				// length of 10 starts at 190 - 60 = 130. A name too long for that starts at 0.
+				PosPrintService.BeiYangOPOS.POS_S_TextOut(this.shopname, (uint)Math.Max(0, wz1 - lenshop * 6), 1U, 1U, PosPrintService.BeiYangOPOS.POS_FONT_TYPE_STANDARD, PosPrintService.BeiYangOPOS.POS_FONT_STYLE_NORMAL);
 				PosPrintService.BeiYangOPOS.POS_FeedLine(); // 换行
 				
 				//主题
@@ -342,7 +342,7 @@ namespace MilaLin.util
 				
 				//门店名称
 				int lenshop = this.getStringLength(shopname);
-				PosPrintService.ComBeiYangOPOS.POS_S_TextOut(this.shopname, (uint)(wz1 - lenshop * 6), 1U, 1U, PosPrintService.ComBeiYangOPOS.POS_FONT_TYPE_STANDARD, PosPrintService.ComBeiYangOPOS.POS_FONT_STYLE_NORMAL);
+				PosPrintService.ComBeiYangOPOS.POS_S_TextOut(this.shopname, (uint)Math.Max(0, wz1 - lenshop * 6), 1U, 1U, PosPrintService.ComBeiYangOPOS.POS_FONT_TYPE_STANDARD, PosPrintService.ComBeiYangOPOS.POS_FONT_STYLE_NORMAL);
 				PosPrintService.ComBeiYangOPOS.POS_FeedLine(); // 换行
 				
 				//主题

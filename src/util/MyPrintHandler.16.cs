@@ -54,10 +54,9 @@ namespace MilaLin.util
                             if (!ret)
                             {
                                 Console.WriteLine("初始化" + printname + "的打印机参数失败。请检测打印机配置");
-                                // This is a single retry. The one-second pause comes after the
-                                // second attempt, not between the two.
-                                ret = pos.OpenNetPort(printname); //打开端口
+                                // This is a single retry, one second after the first attempt.
                                 System.Threading.Thread.Sleep(1000);
+                                ret = pos.OpenNetPort(printname); //打开端口
                                 if (!ret)
                                 {
                                     Console.WriteLine("初始化" + printname + "的打印机参数失败。请检测打印机配置");

@@ -648,7 +648,7 @@ namespace MilaLin.util
                             // draws only lines that fit completely in the box's 50-unit height, so
                             // anything past that is not drawn.
                             Rectangle rectangle1 = new Rectangle(p1, new Size(titleWidth - 89, 50));
-                            e.Graphics.DrawString(payway, NormalTextFont, new SolidBrush(System.Drawing.Color.Black), rectangle1, format2);
+                            e.Graphics.DrawString(payway, NormalTextFont, System.Drawing.Brushes.Black, rectangle1, format2);
                             e.Graphics.DrawString(money, NormalTextFont, System.Drawing.Brushes.Black, titleWidth - (e.Graphics.MeasureString(money, NormalTextFont).Width), gaodu);
                             gaodu += (int)gaoduplus;
                         }
@@ -673,13 +673,13 @@ namespace MilaLin.util
                         format2.LineAlignment = StringAlignment.Near;
                         format2.FormatFlags = StringFormatFlags.LineLimit;
                         yuechongname += "消费";
-                        e.Graphics.DrawString(yuechongname, NormalTextFont, new SolidBrush(System.Drawing.Color.Black), rectangle1, format2);
+                        e.Graphics.DrawString(yuechongname, NormalTextFont, System.Drawing.Brushes.Black, rectangle1, format2);
                         e.Graphics.DrawString(yuechongpayway, NormalTextFont, System.Drawing.Brushes.Black, titleWidth - (e.Graphics.MeasureString(yuechongpayway, NormalTextFont).Width), gaodu);
                     }
 
 
                 }
-
+                graphics.Dispose(); NormalTextFont.Dispose(); MiddleTextFont.Dispose(); SmallTextFont.Dispose(); p.Dispose();
             }
         }
 

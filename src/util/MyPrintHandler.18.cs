@@ -54,8 +54,8 @@ namespace MilaLin.util
                             if (!isOpen)
                             {
                                 Console.WriteLine("初始化" + printname + "的打印机参数失败。请检测打印机配置");
-                                isOpen = beiYang.OpenNetPort(printname);
                                 System.Threading.Thread.Sleep(1000);
+                                isOpen = beiYang.OpenNetPort(printname);
                                 if (!isOpen)
                                 {
                                     Console.WriteLine("初始化" + printname + "的打印机参数失败。请检测打印机配置");

@@ -91,8 +91,8 @@ namespace MilaLin.util
                 }
                 Point startPoint = new Point(0, lisi);
                 // The box is w - 40 wide, leaving the last 40 pixels for the quantity column.
-                // LineLimit lays out only whole lines that fit its 50-pixel height.
-                Rectangle activeRectangle = new Rectangle(startPoint, new Size(w - 40, 50));
+                // LineLimit lays out only whole lines that fit its height: the row's, at least 50.
+                Rectangle activeRectangle = new Rectangle(startPoint, new Size(w - 40, Math.Max(50, (int)hightsize)));
                 e.Graphics.DrawString(name, ct, new SolidBrush(Color.Black), activeRectangle, stringFormat);
                 e.Graphics.DrawString(counts, ct, Brushes.Black, w - 40 + (40 - e.Graphics.MeasureString(counts, ct).Width) / 2, lisi);
                 lisi = lisi + (int)hightsize;
@@ -109,6 +109,7 @@ namespace MilaLin.util
                     e.Graphics.DrawString(mark, tt, Brushes.Black, rfa);
 
                 }
+                g.Dispose(); ft.Dispose(); tt.Dispose(); ct.Dispose(); pen.Dispose();
             }
             
         }
@@ -166,8 +167,8 @@ namespace MilaLin.util
                             {
                                 Console.WriteLine("初始化" + printname + "的打印机参数失败。请检测打印机配置");
                                 //尝试第二次连接
-                                bCreate = PosPrinter.OpenNetPort(printname);
                                 Thread.Sleep(1000);
+                                bCreate = PosPrinter.OpenNetPort(printname);
                                 if (!bCreate)
                                 {
                                     Console.WriteLine("初始化" + printname + "的打印机参数失败。请检测打印机配置");
@@ -255,7 +256,7 @@ namespace MilaLin.util
                             bool bCreate = PosPrinter.OpenComPort(ref sp);
                             if (!bCreate)
                             {
-                                Console.WriteLine("初始化{0}的打印机参数失败。请检测打印机配置1");
+                                Console.WriteLine("初始化{0}的打印机参数失败。请检测打印机配置1", printname);
                                 //尝试第二次连接
                                 bCreate = PosPrinter.OpenComPort(ref sp);
                                 if (!bCreate)

@@ -255,11 +255,11 @@ namespace MilaLin.util
 
             StringFormat sf_Right = new StringFormat();
             sf_Right.LineAlignment = StringAlignment.Near;
-            // LineLimit shows only whole lines that fit the 50-high box, so a third line of name
-            // is not drawn even though the row height still grows.
+            // LineLimit shows only whole lines that fit the box, which is as high as the row and
+            // at least 50.
             sf_Right.FormatFlags = StringFormatFlags.LineLimit;//菜名文字不会超出边界
             Point ps = new Point(0, curY);//打印菜名
-            Rectangle rTxt = new Rectangle(ps, new Size((int)(pagex - 89), 50));
+            Rectangle rTxt = new Rectangle(ps, new Size((int)(pagex - 89), Math.Max(50, (int)_h)));
             e.Graphics.DrawString(pos3, drawFont2, (Brush)new SolidBrush(Color.Black), rTxt, sf_Right);
 
             e.Graphics.DrawString(num, drawFont2, Brushes.Black, pagex - 89 + (49 - e.Graphics.MeasureString(num, drawFont2).Width) / 2, curY);
@@ -280,6 +280,7 @@ namespace MilaLin.util
                 RectangleF markrf = new RectangleF(0, curY + 5, pagex, e.Graphics.MeasureString(mark, drawFont1).Height);
                 e.Graphics.DrawString(mark, drawFont1, Brushes.Black, markrf, null);
             }
+            g.Dispose();
         }
 
         /**
@@ -318,8 +319,8 @@ namespace MilaLin.util
                             if (!ff)
                             {
                                 Console.WriteLine("初始化" + printname + "的打印机参数失败。请检测打印机配置");
-                                ff = printer100.OpenNetPort(printname);
                                 Thread.Sleep(1000);
+                                ff = printer100.OpenNetPort(printname);
                                 if (!ff)
                                 {
                                     Console.WriteLine("初始化" + printname + "的打印机参数失败。请检测打印机配置");
@@ -742,7 +743,7 @@ namespace MilaLin.util
             string next = "当前等待" + pcontent["cnt"].ToString() + "桌";
             BeiYangOPOS.POS_S_TextOut(tablesize+"\n\n", (uint)(pagex - getStringLength(tablesize)*6), 1, 1, BeiYangOPOS.POS_FONT_TYPE_STANDARD, BeiYangOPOS.POS_FONT_STYLE_NORMAL);
             BeiYangOPOS.POS_FeedLine();
-            BeiYangOPOS.POS_S_TextOut(number+"\n\n", (uint)(pagex - getStringLength(number)*12), 3, 3, BeiYangOPOS.POS_FONT_TYPE_STANDARD, BeiYangOPOS.POS_FONT_STYLE_NORMAL);
+            BeiYangOPOS.POS_S_TextOut(number+"\n\n", (uint)(pagex - getStringLength(number)*18), 3, 3, BeiYangOPOS.POS_FONT_TYPE_STANDARD, BeiYangOPOS.POS_FONT_STYLE_NORMAL);
 
             BeiYangOPOS.POS_FeedLine();
             BeiYangOPOS.POS_S_TextOut(next+"\n", (uint)(pagex - getStringLength(next)*6), 1, 1, BeiYangOPOS.POS_FONT_TYPE_STANDARD, BeiYangOPOS.POS_FONT_STYLE_NORMAL);

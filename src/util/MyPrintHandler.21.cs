@@ -112,7 +112,7 @@ namespace MilaLin.util
                 ComBeiYangOPOS.POS_S_TextOut(text + "\n\n", (uint)(lensize - getStringLength(text) * 6), 1, 1,
                ComBeiYangOPOS.POS_FONT_TYPE_STANDARD, ComBeiYangOPOS.POS_FONT_STYLE_NORMAL);
                 ComBeiYangOPOS.POS_FeedLine();
-                ComBeiYangOPOS.POS_S_TextOut(text2 + "\n\n", (uint)(lensize - getStringLength(text2) * 12), 3, 3, ComBeiYangOPOS.POS_FONT_TYPE_STANDARD,
+                ComBeiYangOPOS.POS_S_TextOut(text2 + "\n\n", (uint)(lensize - getStringLength(text2) * 18), 3, 3, ComBeiYangOPOS.POS_FONT_TYPE_STANDARD,
                 ComBeiYangOPOS.POS_FONT_STYLE_NORMAL);
                 ComBeiYangOPOS.POS_FeedLine();
 
@@ -200,7 +200,7 @@ namespace MilaLin.util
                 e.Graphics.DrawString(text2, KaiTi16ft, Brushes.Black, rectangf2, format);
                 RectangleF rectangfqqq = new RectangleF(0, 120, width, e.Graphics.MeasureString(text3, KaiTi9ft).Height);
                 e.Graphics.DrawString(text3, KaiTi9ft, Brushes.Black, rectangfqqq, format);
-
+                g.Dispose(); KaiTi9ft.Dispose(); KaiTi16ft.Dispose(); KaiTi12ft.Dispose(); p.Dispose(); format.Dispose();
             }
         }
 
@@ -253,8 +253,8 @@ namespace MilaLin.util
                                 Console.WriteLine("初始化" + printname
                                                   + "的打印机参数失败。请检测打印机配置");
                                 //第二次尝试
-                                st = bypos.OpenNetPort(printname);
                                 Thread.Sleep(1000);
+                                st = bypos.OpenNetPort(printname);
                                 if (!st)
                                 {
                                     Console.WriteLine("初始化" + printname + "的打印机参数失败。请检测打印机配置");

@@ -328,18 +328,16 @@ namespace MilaLin.util
                         int orderNameLength = getStringLength(orderName);
                         // Row height grows in steps of 16 length units of the name: at fontHeight
                         // 20, a length of 20 gives 20 * ceil(20 / 16) = 40. The drawing box below
-                        // stays 50 high regardless.
+                        // is as high as the row, and at least 50.
                         if (orderNameLength > 16)
                         {
                             orderFontHeight = orderFontHeight * (Math.Ceiling((double)orderNameLength / 16));
                         }
                         Point orderNameLablePoint = new Point(0, MarginTop);
                         // The width leaves out the 40-unit quantity column on the right.
-                        Rectangle orderNameRect = new Rectangle(orderNameLablePoint, new Size(pageWidth - 40, 50));
-                        // With LineLimit only whole lines that fit the 50-unit box are drawn, so
-                        // for long names the drawn text and the row advance computed above can
-                        // differ.
-                        e.Graphics.DrawString(orderName, productFont, new SolidBrush(Color.Black), orderNameRect, orderNameSf);
+                        Rectangle orderNameRect = new Rectangle(orderNameLablePoint, new Size(pageWidth - 40, Math.Max(50, (int)orderFontHeight)));
+                        // With LineLimit only whole lines that fit the box are drawn.
+                        e.Graphics.DrawString(orderName, productFont, Brushes.Black, orderNameRect, orderNameSf);
 
                   
 
@@ -352,6 +350,7 @@ namespace MilaLin.util
                 MarginTop =  MarginTop+ 2;
                 // The closing rule sits 2 units below the last row's advance.
                 e.Graphics.DrawLine(p, 0, MarginTop, pageWidth, MarginTop);
+                g.Dispose();
             }
             
         }
