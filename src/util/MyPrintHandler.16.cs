@@ -24,9 +24,9 @@ namespace MilaLin.util
                 try
                 {
                     Console.WriteLine("档口小票的打印:" + printname);
-                    // IndexOf is case-sensitive and matches anywhere in the name. A name
-                    // containing "ip" takes the network branch even if it also holds "COM",
-                    // "USB\VID" or "LPT", so the order of the checks below decides the port type.
+                    // IndexOf is case-sensitive. A name starting with "ip" takes the network
+                    // branch even if it also holds "COM", "USB\VID" or "LPT", so the order of the
+                    // checks below decides the port type.
                     int ipos = printname.IndexOf("ip");
                     int comindex = printname.IndexOf("COM");
                     int usbindex = printname.IndexOf("USB\\VID");
@@ -39,12 +39,12 @@ namespace MilaLin.util
                         return;
                     }
 
-                    if (ipos >= 0)
+                    if (ipos == 0)
                     {
                         BeiYangOPOS pos = new BeiYangOPOS();
                         try
                         {
-                            // Everything after the first "ip" is used as the network address. The
+                            // Everything after the leading "ip" is used as the network address. The
                             // config was looked up with the full name, so every requeue below puts
                             // "ip" back to keep the queued name matching that config entry and
                             // this branch.
@@ -54,10 +54,9 @@ namespace MilaLin.util
                             if (!ret)
                             {
                                 Console.WriteLine("初始化" + printname + "的打印机参数失败。请检测打印机配置");
-                                // This is a single retry. The one-second pause comes after the
-                                // second attempt, not between the two.
-                                ret = pos.OpenNetPort(printname); //打开端口
+                                // This is a single retry, one second after the first attempt.
                                 System.Threading.Thread.Sleep(1000);
+                                ret = pos.OpenNetPort(printname); //打开端口
                                 if (!ret)
                                 {
                                     Console.WriteLine("初始化" + printname + "的打印机参数失败。请检测打印机配置");
@@ -93,7 +92,7 @@ namespace MilaLin.util
                             if ((pstatus & 0x80) == 0x80) { sb.AppendLine("缺纸！"); } // 缺纸
                             if (sb.Length > 0)
                             {
-                                Console.WriteLine("Error", $"{printname}的打印机处于非正常状态：{sb.ToString()}。请检测打印机配置。");
+                                Console.WriteLine("Error {0}", $"{printname}的打印机处于非正常状态：{sb.ToString()}。请检测打印机配置。");
                                 this.pcontent["ptype"] = "9";
 
                                 this.pcontent["printname"] = "ip" + printname;

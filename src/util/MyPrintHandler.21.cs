@@ -112,7 +112,7 @@ namespace MilaLin.util
                 ComBeiYangOPOS.POS_S_TextOut(text + "\n\n", (uint)(lensize - getStringLength(text) * 6), 1, 1,
                ComBeiYangOPOS.POS_FONT_TYPE_STANDARD, ComBeiYangOPOS.POS_FONT_STYLE_NORMAL);
                 ComBeiYangOPOS.POS_FeedLine();
-                ComBeiYangOPOS.POS_S_TextOut(text2 + "\n\n", (uint)(lensize - getStringLength(text2) * 12), 3, 3, ComBeiYangOPOS.POS_FONT_TYPE_STANDARD,
+                ComBeiYangOPOS.POS_S_TextOut(text2 + "\n\n", (uint)(lensize - getStringLength(text2) * 18), 3, 3, ComBeiYangOPOS.POS_FONT_TYPE_STANDARD,
                 ComBeiYangOPOS.POS_FONT_STYLE_NORMAL);
                 ComBeiYangOPOS.POS_FeedLine();
 
@@ -200,7 +200,7 @@ namespace MilaLin.util
                 e.Graphics.DrawString(text2, KaiTi16ft, Brushes.Black, rectangf2, format);
                 RectangleF rectangfqqq = new RectangleF(0, 120, width, e.Graphics.MeasureString(text3, KaiTi9ft).Height);
                 e.Graphics.DrawString(text3, KaiTi9ft, Brushes.Black, rectangfqqq, format);
-
+                g.Dispose(); KaiTi9ft.Dispose(); KaiTi16ft.Dispose(); KaiTi12ft.Dispose(); p.Dispose(); format.Dispose();
             }
         }
 
@@ -235,16 +235,15 @@ namespace MilaLin.util
                     {
                         return;
                     }
-                    if (inet >= 0)
+                    if (inet == 0)
                     {
                         //网口直接打
                         BeiYangOPOS bypos = new BeiYangOPOS();
 
                         try
                         {
-                            // Drops everything up to and including "ip", so "ipPRN1" becomes
-                            // "PRN1". Later steps prepend "ip" again so a requeued job still
-                            // routes to this branch.
+                            // Drops the leading "ip", so "ipPRN1" becomes "PRN1". Later steps
+                            // prepend "ip" again so a requeued job still routes to this branch.
                             printname = printname.Substring(inet + 2);
 
                             bool st = bypos.OpenNetPort(printname);
@@ -254,8 +253,8 @@ namespace MilaLin.util
                                 Console.WriteLine("初始化" + printname
                                                   + "的打印机参数失败。请检测打印机配置");
                                 //第二次尝试
-                                st = bypos.OpenNetPort(printname);
                                 Thread.Sleep(1000);
+                                st = bypos.OpenNetPort(printname);
                                 if (!st)
                                 {
                                     Console.WriteLine("初始化" + printname + "的打印机参数失败。请检测打印机配置");
@@ -314,7 +313,7 @@ namespace MilaLin.util
                             if (sb.Length > 0)
                             {
                                 string msg = printname + "的打印机处于非正常状态：" + sb.ToString() + "。请检测打印机配置。";
-                                Console.WriteLine("Error", msg);
+                                Console.WriteLine("Error {0}", msg);
 
 
                                 pcontent["ptype"] = "8";//表示是不能解决的错误
