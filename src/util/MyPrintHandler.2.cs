@@ -98,10 +98,9 @@ namespace MilaLin.util
                 {
                     int shopnamelen = getStringLength(shopname);
                     // Centres the shop name: x = ilen - getStringLength(shopname)*6 - 12*textlang.
-                    // With 80 mm paper and a length of 4 that is 286 - 24 - 24 = 238. The int part
-                    // is cast to uint before 12*textlang is subtracted, so the name must stay
-                    // short enough to keep the result non-negative.
-                    BeiYangOPOS.POS_S_TextOut(shopname, (uint)(ilen - (shopnamelen * 6)) - 12 * (uint)textlang, 1, 1, BeiYangOPOS.POS_FONT_TYPE_STANDARD, BeiYangOPOS.POS_FONT_STYLE_NORMAL);
+                    // With 80 mm paper and a length of 4 that is 286 - 24 - 24 = 238. A name too
+                    // long for that starts at 0.
+                    BeiYangOPOS.POS_S_TextOut(shopname, (uint)Math.Max(0, ilen - shopnamelen * 6 - 12 * (int)textlang), 1, 1, BeiYangOPOS.POS_FONT_TYPE_STANDARD, BeiYangOPOS.POS_FONT_STYLE_NORMAL);
                     BeiYangOPOS.POS_FeedLine();
 
 
@@ -307,7 +306,7 @@ namespace MilaLin.util
                                 continue;
                             }
                             int shopnamelen = getStringLength(shopname);
-                            BeiYangOPOS.POS_S_TextOut(shopname, (uint)(ilen - (shopnamelen * 6)) - 12 * (uint)textlang, 1, 1, BeiYangOPOS.POS_FONT_TYPE_STANDARD, BeiYangOPOS.POS_FONT_STYLE_NORMAL);
+                            BeiYangOPOS.POS_S_TextOut(shopname, (uint)Math.Max(0, ilen - shopnamelen * 6 - 12 * (int)textlang), 1, 1, BeiYangOPOS.POS_FONT_TYPE_STANDARD, BeiYangOPOS.POS_FONT_STYLE_NORMAL);
                             BeiYangOPOS.POS_FeedLine();
 
 

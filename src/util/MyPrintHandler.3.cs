@@ -101,7 +101,7 @@ namespace MilaLin.util
                     int shopnameLen=getStringLength(shopname);
                     // x = maxwei - len * 6 - 12 * fonttimes. For example, on 80 mm paper with a
                     // getStringLength result of 8, x = 286 - 48 - 24 = 214.
-                    PosPrintService.ComBeiYangOPOS.POS_S_TextOut(shopname, (uint)(maxwei - shopnameLen * 6) - 12 * fonttimes, 1, 1, PosPrintService.ComBeiYangOPOS.POS_FONT_TYPE_STANDARD, PosPrintService.ComBeiYangOPOS.POS_FONT_STYLE_NORMAL);
+                    PosPrintService.ComBeiYangOPOS.POS_S_TextOut(shopname, (uint)Math.Max(0, maxwei - shopnameLen * 6 - 12 * (int)fonttimes), 1, 1, PosPrintService.ComBeiYangOPOS.POS_FONT_TYPE_STANDARD, PosPrintService.ComBeiYangOPOS.POS_FONT_STYLE_NORMAL);
                     PosPrintService.ComBeiYangOPOS.POS_FeedLine();
 
                     string tableremark = ((object)main["tablename"]).ToString();
@@ -375,7 +375,7 @@ namespace MilaLin.util
                             // "(补)" check, order number and times, so every ticket can stand on
                             // its own.
                             int shopnameLen = getStringLength(shopname);
-                            PosPrintService.ComBeiYangOPOS.POS_S_TextOut(shopname, (uint)(maxwei - shopnameLen * 6) - 12 * fonttimes, 1, 1, PosPrintService.ComBeiYangOPOS.POS_FONT_TYPE_STANDARD, PosPrintService.ComBeiYangOPOS.POS_FONT_STYLE_NORMAL);
+                            PosPrintService.ComBeiYangOPOS.POS_S_TextOut(shopname, (uint)Math.Max(0, maxwei - shopnameLen * 6 - 12 * (int)fonttimes), 1, 1, PosPrintService.ComBeiYangOPOS.POS_FONT_TYPE_STANDARD, PosPrintService.ComBeiYangOPOS.POS_FONT_STYLE_NORMAL);
                             PosPrintService.ComBeiYangOPOS.POS_FeedLine();
 
                             string tableremark = ((object)main["tablename"]).ToString();
