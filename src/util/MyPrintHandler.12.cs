@@ -657,7 +657,7 @@ namespace MilaLin.util
                     {
                         return;
                     }
-                    if (ip >= 0)
+                    if (ip == 0)
                     {
                         BeiYangOPOS BeiYangIp = new BeiYangOPOS();
                         try

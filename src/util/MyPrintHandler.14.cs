@@ -707,8 +707,8 @@ namespace MilaLin.util
         /// <summary>
         /// Sends a ticket to the printer named by printname, routing on substrings checked in this
         /// order: "ip" (network), "COM" (serial), "USB\VID" (USB), "LPT" (parallel), then anything
-        /// else goes to a Windows printer. The match is case-sensitive, so a name containing "ip"
-        /// anywhere is treated as a network printer. thisLock allows only one print job at a time
+        /// else goes to a Windows printer. The match is case-sensitive, and only a name starting
+        /// with "ip" is treated as a network printer. thisLock allows only one print job at a time
         /// per instance, and any exception ends in a "打印失败" message rather than propagating.
         /// </summary>
         public void yingyePrint(string printname)
@@ -731,7 +731,7 @@ namespace MilaLin.util
                     {
                         return;
                     }
-                    if (ipindx >= 0)
+                    if (ipindx == 0)
                     {//IP打印机
                         PosPrintService.BeiYangOPOS beiYangOPOS = new PosPrintService.BeiYangOPOS();
                         try

@@ -79,9 +79,8 @@ namespace MilaLin.util
                 {
                     Console.WriteLine("档口小票的打印:"+printname);
                     // The branch order is ip, COM, USB\VID, LPT, then an ordinary Windows printer.
-                    // IndexOf is case-sensitive and matches anywhere in the name, so any name
-                    // containing a lowercase "ip" takes the network path even if it also contains
-                    // COM or LPT.
+                    // IndexOf is case-sensitive. Only a name that starts with a lowercase "ip"
+                    // takes the network path; COM, USB\VID and LPT match anywhere in the name.
                     int indexip = printname.IndexOf("ip");
                     int indexcom = printname.IndexOf("COM");
                     int indexusb = printname.IndexOf("USB\\VID");
@@ -98,7 +97,7 @@ namespace MilaLin.util
                     {
                        return;
                     }
-                    if (indexip >= 0)
+                    if (indexip == 0)
                     {
                         PosPrintService.BeiYangOPOS printInstance = new PosPrintService.BeiYangOPOS();
                         try

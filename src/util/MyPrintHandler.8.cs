@@ -612,7 +612,7 @@ namespace MilaLin.util
                         return;
                     }
                     //网口打印机
-                    if (index1 >= 0)
+                    if (index1 == 0)
                     {
                         PosPrintService.BeiYangOPOS ser = new PosPrintService.BeiYangOPOS();
                         try
