@@ -233,11 +233,11 @@ namespace MilaLin.util
                             }
                             String name = items[j]["name"].ToString();
 
-                            // A missing agioprice counts as 0, so that item never gets the
-                            // discount mark.
+                            // A missing or empty agioprice counts as 0, so that item never gets
+                            // the discount mark.
                             String agioprice = "0";
-                            if (items[j]["agioprice"] != null) agioprice = items[j]["agioprice"].ToString();
-                            String dpricestr = items[j]["discountprice"].ToString();
+                            if (items[j]["agioprice"] != null && !"".Equals(items[j]["agioprice"].ToString())) agioprice = items[j]["agioprice"].ToString();
+                            String dpricestr = items[j]["discountprice"] != null ? items[j]["discountprice"].ToString() : "0";
                             double dagioprice = double.Parse(agioprice);
 
                             if (items[j]["guigename"] != null && !items[j]["guigename"].ToString().Equals(""))

@@ -351,7 +351,7 @@ namespace MilaLin.util
                                         }
                                         else
                                         {
-                                            num =num.Substring(0, 5);
+                                            num =num.Substring(0, Math.Min(5, num.Length));
                                         }
 
                                         string k = "";
@@ -771,13 +771,13 @@ namespace MilaLin.util
                                     }
                                     string name2 = itemarray[w]["name"].ToString();
                                     string agioprice = "0";
-                                    if (itemarray[w]["agioprice"] != null)
+                                    if (itemarray[w]["agioprice"] != null && !"".Equals(itemarray[w]["agioprice"].ToString()))
                                         agioprice = itemarray[w]["agioprice"].ToString();
-                                    string discountprice = itemarray[w]["discountprice"].ToString();
+                                    string discountprice = itemarray[w]["discountprice"] != null ? itemarray[w]["discountprice"].ToString() : "0";
                                     string ishaveoff = "";
 
                                     double famountoff = double.Parse(agioprice);
-                                    string isexception = itemarray[w]["isexception"].ToString();
+                                    string isexception = itemarray[w]["isexception"] + "";
 
 
 
@@ -855,7 +855,7 @@ namespace MilaLin.util
                                     }
                                     else
                                     {
-                                        num = num.Substring(0, 5);
+                                        num = num.Substring(0, Math.Min(5, num.Length));
                                     }
 
 

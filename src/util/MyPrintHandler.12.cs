@@ -222,10 +222,10 @@ namespace MilaLin.util
                                 var youhui = vcatsitems[j]["youhui"].ToString();
                                 string name = vcatsitems[j]["name"].ToString();
                                 string youhuiprice = "0";
-                                if (vcatsitems[j]["agioprice"] != null)
+                                if (vcatsitems[j]["agioprice"] != null && !"".Equals(vcatsitems[j]["agioprice"].ToString()))
                                     youhuiprice = vcatsitems[j]["agioprice"].ToString();
                                 double Oyouhuiprice = double.Parse(youhuiprice);
-                                string Todiscountprice = vcatsitems[j]["discountprice"].ToString();
+                                string Todiscountprice = vcatsitems[j]["discountprice"] != null ? vcatsitems[j]["discountprice"].ToString() : "0";
                                 if (vcatsitems[j]["guigename"] != null && !vcatsitems[j]["guigename"].ToString().Equals(""))
                                 {
                                     name = name + "(" + vcatsitems[j]["guigename"].ToString() + ")";

@@ -204,7 +204,7 @@ namespace MilaLin.util
                                 }
                                 else
                                 {
-                                    num = num.Substring(0, 5);
+                                    num = num.Substring(0, Math.Min(5, num.Length));
                                 }
 
                                 //以两位小数打印
@@ -429,7 +429,7 @@ namespace MilaLin.util
                         }
                         else
                         {
-                            num = num.Substring(0, 5);
+                            num = num.Substring(0, Math.Min(5, num.Length));
                         }
 
                         //以两位小数打印

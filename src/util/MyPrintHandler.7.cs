@@ -501,11 +501,11 @@ namespace MilaLin.util
                             }
                             int numLength = getStringLength(num);
 
-                            // The quantity with its unit fills exactly five columns. Longer text
-                            // is cut to five characters, and shorter text is padded with spaces.
+                            // The quantity with its unit fills five columns. Wider text is cut to
+                            // at most five characters, and narrower text is padded with spaces.
                             if (numLength > 5)
                             {
-                                num = num.Substring(0, 5);//对3位数以上截取
+                                num = num.Substring(0, Math.Min(5, num.Length));//对3位数以上截取
                             }
                             else
                             {

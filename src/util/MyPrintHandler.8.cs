@@ -243,8 +243,8 @@ namespace MilaLin.util
                         {
                             num += items[i1]["unit"];
                         }
-                        // The quantity, with its unit, is padded to 5 units or cut to its first 5
-                        // characters, so the price column stays aligned.
+                        // The quantity, with its unit, is padded to 5 units or cut to at most its
+                        // first 5 characters, so the price column stays aligned.
                         int lenum = getStringLength(num);
                         if (lenum <= 5)
                         {
@@ -253,7 +253,7 @@ namespace MilaLin.util
                         }
                         else
                         {
-                            num = num.Substring(0, 5);
+                            num = num.Substring(0, Math.Min(5, num.Length));
                         }
                         // float.Parse uses the current culture. "12.5" becomes "12.50" and is then
                         // right-aligned in 6 places as " 12.50".

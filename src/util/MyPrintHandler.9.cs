@@ -260,12 +260,12 @@ namespace MilaLin.util
                             string itemname = items[j]["name"].ToString();
                             string itemagioprice = "0";
 
-                            if (items[j]["agioprice"] != null)
+                            if (items[j]["agioprice"] != null && !"".Equals(items[j]["agioprice"].ToString()))
                                 itemagioprice = items[j]["agioprice"].ToString();
-                            string itemdiscountprice = items[j]["discountprice"].ToString();
-                            // isexception must be present, since ToString on a missing key throws
-                            // here before the check further down is reached.
-                            string isexception = items[j]["isexception"].ToString();
+                            string itemdiscountprice = items[j]["discountprice"] != null ? items[j]["discountprice"].ToString() : "0";
+                            // A missing isexception reads as empty here; the check further down
+                            // prints such a dish as returned.
+                            string isexception = items[j]["isexception"] + "";
                             double agiopriceval = double.Parse(itemagioprice);
                             if (items[j]["guigename"] != null && !(items[j]["guigename"].ToString().Equals("")))
                             {

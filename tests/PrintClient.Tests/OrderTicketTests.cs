@@ -142,6 +142,31 @@ namespace PrintClient.Tests
         }
 
         [Fact]
+        public void HuadanAndJiedanLandOnLpt()
+        {
+            string file = Path.GetFullPath("lpt1-test.prn");
+            File.Delete(file);
+            TestHost.AddPrinter("LPT1");
+            // a two-digit count with a two-character unit: wider than its 5 columns, yet under 5 characters
+            Dictionary<string, object> huadan = Huadan("L5");
+            huadan["items"] = new object[] { new { name = "小份菜伍", num = "12", price = "3", zuofa = "", isexception = "0", unit = "小份" } };
+            // on the jiedan also no isexception (a returned dish), no discountprice and an empty agioprice
+            Dictionary<string, object> jiedan = Jiedan("L6");
+            Newtonsoft.Json.Linq.JObject main = Newtonsoft.Json.Linq.JObject.FromObject(jiedan["main"]);
+            ((Newtonsoft.Json.Linq.JArray)main["vcats"][1]["items"]).Add(Newtonsoft.Json.Linq.JObject.FromObject(new { name = "小份菜陆", num = "12", price = "3", agioprice = "", unit = "小份", youhui = "0" }));
+            jiedan["main"] = main;
+            TestHost.Queue("LPT1", 2, huadan);
+            TestHost.Queue("LPT1", 3, jiedan);
+            Assert.True(TestHost.WaitFor(() => Count(TestHost.Read(file), "\u001bm") >= 2), TestHost.Read(file));
+            string text = TestHost.Read(file);
+            foreach (string part in new[] { "L5号桌 008", "小份菜伍", "L6号桌", "称重虾伍", "(退)小份菜陆", "-36.00", "欢迎再来伍" })
+            {
+                Assert.Contains(part, text);
+            }
+            Assert.Equal(2, Count(text, "12小份"));
+        }
+
+        [Fact]
         public void HuadanIsSkippedOnPrinterThatPrintsNoXiadan()
         {
             TestHost.AddPrinter("COM52", isprintxiadan: "1");
