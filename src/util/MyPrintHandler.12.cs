@@ -668,8 +668,8 @@ namespace MilaLin.util
                             if (!b)
                             {
                                 Console.WriteLine("初始化" + printname + "的打印机参数失败。请检测打印机配置");
-                                b = BeiYangIp.OpenNetPort(printname);
                                 System.Threading.Thread.Sleep(1000);
+                                b = BeiYangIp.OpenNetPort(printname);
                                 if (!b)
                                 {
                                     Console.WriteLine("初始化" + printname + "的打印机参数失败。请检测打印机配置");
@@ -708,7 +708,7 @@ namespace MilaLin.util
 
                             if (errmes.Length > 0)
                             {
-                                Console.WriteLine("Error", String.Format(printname + "的打印机处于非正常状态：" + errmes.ToString() + "。请检测打印机配置。", printname, errmes.ToString()));
+                                Console.WriteLine("Error: {0}", String.Format(printname + "的打印机处于非正常状态：" + errmes.ToString() + "。请检测打印机配置。", printname, errmes.ToString()));
                                 pcontent["ptype"] = "4";
                                 pcontent["printname"] = "ip" + printname;
                                 pcontent["shopname"] = shopname;

@@ -743,10 +743,9 @@ namespace MilaLin.util
                             {
                                 Console.WriteLine("初始化" + printname + "的打印机参数失败。请检测打印机配置");
 
-                                // Opening is tried once more. The one-second wait comes after this
-                                // second attempt, not before it.
-                                bOk = beiYangOPOS.OpenNetPort(printname);
+                                // Opening is tried once more, after a one-second wait.
                                 Thread.Sleep(1000);
+                                bOk = beiYangOPOS.OpenNetPort(printname);
                                 if (!bOk)
                                 {
                                     Console.WriteLine("初始化" + printname + "的打印机参数失败。请检测打印机配置");
@@ -758,7 +757,7 @@ namespace MilaLin.util
                             byte status = 0;
                             // Status bits: 16 error, 2 offline, 4 cover open, 32 cutter fault, 64
                             // paper near end, 128 paper out. Any of them, including paper near
-                            // end, cancels the job. The message goes only to the console, and the
+                            // end, cancels the job. The message is shown on the form, and the
                             // port is still closed in finally.
                             int code = PosPrintService.BeiYangOPOS.POS_NETQueryStatus(printname, out status);
                             StringBuilder stringBuilder = new StringBuilder();
@@ -789,6 +788,7 @@ namespace MilaLin.util
                             if (stringBuilder.Length > 0)
                             {
                                 Console.WriteLine("Error: {0}", string.Format("{0}的打印机处于非正常状态：{1}。请检测打印机配置。", printname, stringBuilder.ToString()));
+                                form.showmsg(string.Format("{0}的打印机处于非正常状态：{1}。请检测打印机配置。", printname, stringBuilder.ToString()));
                                 return;
                             }
                             yingyePrintPage(printname, printer);

@@ -159,7 +159,7 @@ namespace MilaLin.util
                             }
                             if (pstatus.Length > 0)
                             {
-                                Console.WriteLine("Error", string.Format(printname + "的打印机处于非正常状态：" + pstatus.ToString() + "。请检测打印机配置。", printname, pstatus.ToString()));
+                                Console.WriteLine("Error: {0}", string.Format(printname + "的打印机处于非正常状态：" + pstatus.ToString() + "。请检测打印机配置。", printname, pstatus.ToString()));
                                 pcontent["ptype"] = "2";
                                 pcontent["printname"] = "ip" + printname;
                                 pcontent["shopname"] = shopname;

@@ -93,6 +93,24 @@ namespace PrintClient.Tests
         }
 
         [Fact]
+        public void YingyeReportOnANetworkPrinterNearPaperEndIsShown()
+        {
+            string file;
+            Process np = TestHost.NetPrinter("127.0.16.28", out file, "0x40");
+            try
+            {
+                TestHost.AddPrinter("ip127.0.16.28");
+                TestHost.Queue("ip127.0.16.28", 7, Yingye());
+                Assert.True(TestHost.WaitFor(() => TestHost.Messages().Any(m => m.Contains("127.0.16.28的打印机处于非正常状态") && m.Contains("纸将尽"))), string.Join("\n", TestHost.Messages()));
+                Assert.Equal("", TestHost.Read(file));
+            }
+            finally
+            {
+                np.Kill();
+            }
+        }
+
+        [Fact]
         public void CuiSlipOnUsb()
         {
             string file = Path.GetFullPath("usb-test.prn");
