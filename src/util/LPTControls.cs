@@ -30,7 +30,10 @@ namespace MilaLin.util
 
         public void Close()
         {
+            // Under Mono closing the stream leaves the handle it was given open.
+            var handle = stream.SafeFileHandle;
             stream.Close();
+            handle.Dispose();
         }
     }
 }

@@ -20,9 +20,11 @@ namespace MilaLin.util
             {
                 fs.Seek(0, SeekOrigin.End);
             }
-            // The caller owns the handle: this stream must not close it when it is finalized.
+            // The caller owns the handle and closes the file by disposing it (under Mono the
+            // stream's own handle does not own the file): this stream must not close it when it
+            // is finalized.
             GC.SuppressFinalize(fs);
-            return fs.SafeFileHandle;
+            return new SafeFileHandle(fs.SafeFileHandle.DangerousGetHandle(), true);
         }
     }
 }
