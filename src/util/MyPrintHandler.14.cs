@@ -264,8 +264,8 @@ namespace MilaLin.util
         }
 
         /// <summary>
-        /// Parallel-port version of the same ticket. Line breaks are written explicitly, and an
-        /// exception before Close leaves the port open.
+        /// Parallel-port version of the same ticket. Line breaks are written explicitly, and the
+        /// port is closed in finally, also when an exception ends the ticket.
         /// </summary>
         private void bookLptPrintPage(string printname, Dictionary<string, object> printer)
         {
@@ -273,7 +273,8 @@ namespace MilaLin.util
             {
                 LPTControls controls = new LPTControls();
                 controls.Open(printname);
-
+                try
+                {
                 Dictionary<string, object> settles = pcontent;
                 uint typeRead = 2;
                 int papersize = int.Parse(printer["psize"].ToString());
@@ -480,7 +481,11 @@ namespace MilaLin.util
 
                 controls.CutPaper();
                 Thread.Sleep(1000);
-                controls.Close();
+                }
+                finally
+                {
+                    controls.Close();
+                }
             }
         }
 

@@ -65,6 +65,29 @@ namespace PrintClient.Tests
         }
 
         [Fact]
+        public void TakeoutTicketThatFailsOnTheParallelPortLeavesItClosed()
+        {
+            string file = Path.GetFullPath("LPT16");
+            Dictionary<string, object> book = (Dictionary<string, object>)Book("丙");
+            book.Remove("jctime");
+            TestHost.AddPrinter("LPT16");
+            TestHost.Queue("LPT16", 4, book);
+            try
+            {
+                // it throws after the port was opened, and is requeued
+                Assert.True(TestHost.WaitFor(() => TestHost.Messages().Any(m => m.Contains("LPT16预定打印机异常"))));
+            }
+            finally
+            {
+                TestHost.RemovePrinter("LPT16");
+            }
+            System.Threading.Thread.Sleep(1000);
+            Process p = Process.Start(new ProcessStartInfo("find", "/proc/" + Process.GetCurrentProcess().Id + "/fd -lname " + file) { UseShellExecute = false, RedirectStandardOutput = true });
+            Assert.Equal("", p.StandardOutput.ReadToEnd());
+            p.WaitForExit();
+        }
+
+        [Fact]
         public void RefundSlipPrintsOnTheParallelPort()
         {
             string file = Path.GetFullPath("lpt1-test.prn");
