@@ -604,11 +604,11 @@ namespace MilaLin.util
                     kongge0 = "-----------";
                 }
 
-                // The port is opened only after the settings are read. Close is reached only when
-                // every write before it succeeds.
+                // The port is opened only after the settings are read, and closed in finally, also
+                // when a write or a parse before the cut throws.
                 LPTControls usbcontrols = new LPTControls();
                 usbcontrols.Open(printname);
-
+                try
                 {
 
 
@@ -1027,8 +1027,11 @@ namespace MilaLin.util
 
 
                     System.Threading.Thread.Sleep(1000);
-                    usbcontrols.Close();
                       
+                }
+                finally
+                {
+                    usbcontrols.Close();
                 }
             }
         }

@@ -594,7 +594,7 @@ namespace MilaLin.util
                 modo = modo + 16;
 
             if (bDWide)     //打印加宽
-                modo = modo + 48;
+                modo = modo + 32;
 
 
             if (modo > 0)   //按指定的模式打印
