@@ -45,6 +45,7 @@ namespace MilaLin.util
                     switch (size)
                     {
                         case 1:
+                            printFont.Dispose();
                             printFont = new Font(new FontFamily("宋体"), 9, FontStyle.Bold);
                             lineheigh = 15;
                             break;
@@ -52,6 +53,7 @@ namespace MilaLin.util
                             lineheigh = 20;
                             break;
                         case 3:
+                            printFont.Dispose();
                             printFont = new Font(new FontFamily("宋体"), 15, FontStyle.Bold);
                             lineheigh = 25;
                             break;
@@ -263,8 +265,9 @@ namespace MilaLin.util
                                     fontheight1 = fontheight1 * Math.Ceiling((strlen) / linelen);
                                 }
                                 Point ptDraw1 = new Point(0, topheigh);
-                                Rectangle rect = new Rectangle(ptDraw1, new Size(PrinterWidth - 89, 50));
-                                e.Graphics.DrawString(name, printFont, new SolidBrush(Color.Black), rect, vstringFormat);
+                                Rectangle rect = new Rectangle(ptDraw1, new Size(PrinterWidth - 89, Math.Max(50, (int)fontheight1)));
+                                e.Graphics.DrawString(name, printFont, Brushes.Black, rect, vstringFormat);
+                                vstringFormat.Dispose();
                                 e.Graphics.DrawString(num, printFont, Brushes.Black,
                                     PrinterWidth - 89 + (49 - e.Graphics.MeasureString(num, printFont).Width) / 2,
                                     topheigh);
@@ -406,6 +409,12 @@ namespace MilaLin.util
                                 e.Graphics.MeasureString(commit, InformationFont).Height);
                     e.Graphics.DrawString(commit, InformationFont, Brushes.Black, r2, null);
                 }
+                g.Dispose();
+                printFont.Dispose();
+                InformationFont.Dispose();
+                TitleFont.Dispose();
+                p.Dispose();
+                stringFormat.Dispose();
             }
         }
 

@@ -520,6 +520,7 @@ namespace MilaLin.util
                     {
                         if (fontsize == 3)
                         {
+                            textFont.Dispose();
                             textFont = new Font(new FontFamily("宋体"), 15, FontStyle.Bold);
                             lineHeight = 25;
                         }
@@ -529,6 +530,7 @@ namespace MilaLin.util
                         }
                         else if (fontsize == 1)
                         {
+                            textFont.Dispose();
                             textFont = new Font(new FontFamily("宋体"), 9, FontStyle.Bold);
                             lineHeight = 15;
                         }
@@ -636,8 +638,8 @@ namespace MilaLin.util
                         double lineheight = lineHeight;
                         // Row height assumes 7 characters per line. For example, a 15-character
                         // name gives ceil(15/7) = 3 lines, or 60 units at 20 per line. The name
-                        // rectangle is only 50 tall with LineLimit, so only whole lines that fit
-                        // in 50 are drawn, while m still advances by the estimate.
+                        // rectangle is that tall, and at least 50, so the lines that m advances
+                        // past are drawn.
                         if (productname.Length > 7)
                         {
                             //需要打印的行数
@@ -648,8 +650,9 @@ namespace MilaLin.util
                         sf.LineAlignment = StringAlignment.Near;
                         sf.FormatFlags = StringFormatFlags.LineLimit;
                         Point pnum = new Point(0, m);
-                        Rectangle rtname = new Rectangle(pnum, new Size(websize - 89, 50));
-                        e.Graphics.DrawString(productname, textFont, new SolidBrush(Color.Black), rtname, sf);
+                        Rectangle rtname = new Rectangle(pnum, new Size(websize - 89, Math.Max(50, (int)lineheight)));
+                        e.Graphics.DrawString(productname, textFont, Brushes.Black, rtname, sf);
+                        sf.Dispose();
 
                         e.Graphics.DrawString(num, textFont, Brushes.Black, websize - 89 + (49 - e.Graphics.MeasureString(num, textFont).Width) / 2, m);
                         // The price is drawn exactly as received, without two-decimal formatting.
@@ -706,6 +709,12 @@ namespace MilaLin.util
                     string smsg = settles["linkman"] + "  " + settles["sex"] + "\n" + settles["linktel"] + "\n\n";
                     e.Graphics.DrawString(smsg, orderfont, Brushes.Black, 0, m);
                 }
+                cg.Dispose();
+                textFont.Dispose();
+                font.Dispose();
+                orderfont.Dispose();
+                p1.Dispose();
+                stringFormat.Dispose();
             }
         }
 

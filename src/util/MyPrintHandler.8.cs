@@ -356,6 +356,7 @@ namespace MilaLin.util
                     {
                         if (fontsize == 3)
                         {
+                            myFont.Dispose();
                             myFont = new Font(new FontFamily("宋体"), 15, FontStyle.Bold);
                             hei = 25;
                         }
@@ -365,6 +366,7 @@ namespace MilaLin.util
                         }
                         else if (fontsize == 1)
                         {
+                            myFont.Dispose();
                             myFont = new Font(new FontFamily("宋体"), 9, FontStyle.Bold);
                             hei = 15;
                         }
@@ -518,10 +520,11 @@ namespace MilaLin.util
                         sf2.LineAlignment = StringAlignment.Near;
                         sf2.FormatFlags = StringFormatFlags.LineLimit;
                         Point pName = new Point(0, heightLine);
-                        // The name box is 50 pixels high, and LineLimit draws only lines that fit
-                        // completely. A longer wrapped name loses its lower lines.
-                        Rectangle name = new Rectangle(pName, new Size(pagew - 89, 50));
-                        e.Graphics.DrawString(itemname, myFont, new SolidBrush(Color.Black), name, sf2);
+                        // The name box is as high as the row, and at least 50 pixels; LineLimit
+                        // draws only lines that fit completely.
+                        Rectangle name = new Rectangle(pName, new Size(pagew - 89, Math.Max(50, (int)hen)));
+                        e.Graphics.DrawString(itemname, myFont, Brushes.Black, name, sf2);
+                        sf2.Dispose();
                         e.Graphics.DrawString(num, myFont, Brushes.Black, pagew-89+(49-e.Graphics.MeasureString(num, myFont).Width)/2f, heightLine);
                         // The price is drawn as stored, without the two-decimal formatting the LPT
                         // layout uses.
@@ -571,6 +574,12 @@ namespace MilaLin.util
                     RectangleF remm = new RectangleF(0, heightLine, pagew, e.Graphics.MeasureString(comm2, stringFont2).Height);
                     e.Graphics.DrawString(comm2, stringFont2, Brushes.Black, remm, null);
                 }
+                g.Dispose();
+                myFont.Dispose();
+                stringFont2.Dispose();
+                stringFont3.Dispose();
+                pen.Dispose();
+                sf1.Dispose();
             }
         }
         public void jiedanPrint(string printname)
