@@ -45,6 +45,7 @@ namespace MilaLin.util
                     switch (size)
                     {
                         case 1:
+                            printFont.Dispose();
                             printFont = new Font(new FontFamily("宋体"), 9, FontStyle.Bold);
                             lineheigh = 15;
                             break;
@@ -52,6 +53,7 @@ namespace MilaLin.util
                             lineheigh = 20;
                             break;
                         case 3:
+                            printFont.Dispose();
                             printFont = new Font(new FontFamily("宋体"), 15, FontStyle.Bold);
                             lineheigh = 25;
                             break;
@@ -222,10 +224,10 @@ namespace MilaLin.util
                                 var youhui = vcatsitems[j]["youhui"].ToString();
                                 string name = vcatsitems[j]["name"].ToString();
                                 string youhuiprice = "0";
-                                if (vcatsitems[j]["agioprice"] != null)
+                                if (vcatsitems[j]["agioprice"] != null && !"".Equals(vcatsitems[j]["agioprice"].ToString()))
                                     youhuiprice = vcatsitems[j]["agioprice"].ToString();
                                 double Oyouhuiprice = double.Parse(youhuiprice);
-                                string Todiscountprice = vcatsitems[j]["discountprice"].ToString();
+                                string Todiscountprice = vcatsitems[j]["discountprice"] != null ? vcatsitems[j]["discountprice"].ToString() : "0";
                                 if (vcatsitems[j]["guigename"] != null && !vcatsitems[j]["guigename"].ToString().Equals(""))
                                 {
                                     name = name + "(" + vcatsitems[j]["guigename"].ToString() + ")";
@@ -263,8 +265,9 @@ namespace MilaLin.util
                                     fontheight1 = fontheight1 * Math.Ceiling((strlen) / linelen);
                                 }
                                 Point ptDraw1 = new Point(0, topheigh);
-                                Rectangle rect = new Rectangle(ptDraw1, new Size(PrinterWidth - 89, 50));
-                                e.Graphics.DrawString(name, printFont, new SolidBrush(Color.Black), rect, vstringFormat);
+                                Rectangle rect = new Rectangle(ptDraw1, new Size(PrinterWidth - 89, Math.Max(50, (int)fontheight1)));
+                                e.Graphics.DrawString(name, printFont, Brushes.Black, rect, vstringFormat);
+                                vstringFormat.Dispose();
                                 e.Graphics.DrawString(num, printFont, Brushes.Black,
                                     PrinterWidth - 89 + (49 - e.Graphics.MeasureString(num, printFont).Width) / 2,
                                     topheigh);
@@ -406,6 +409,12 @@ namespace MilaLin.util
                                 e.Graphics.MeasureString(commit, InformationFont).Height);
                     e.Graphics.DrawString(commit, InformationFont, Brushes.Black, r2, null);
                 }
+                g.Dispose();
+                printFont.Dispose();
+                InformationFont.Dispose();
+                TitleFont.Dispose();
+                p.Dispose();
+                stringFormat.Dispose();
             }
         }
 
@@ -594,7 +603,7 @@ namespace MilaLin.util
                 modo = modo + 16;
 
             if (bDWide)     //打印加宽
-                modo = modo + 48;
+                modo = modo + 32;
 
 
             if (modo > 0)   //按指定的模式打印
@@ -657,7 +666,7 @@ namespace MilaLin.util
                     {
                         return;
                     }
-                    if (ip >= 0)
+                    if (ip == 0)
                     {
                         BeiYangOPOS BeiYangIp = new BeiYangOPOS();
                         try
@@ -668,8 +677,8 @@ namespace MilaLin.util
                             if (!b)
                             {
                                 Console.WriteLine("初始化" + printname + "的打印机参数失败。请检测打印机配置");
-                                b = BeiYangIp.OpenNetPort(printname);
                                 System.Threading.Thread.Sleep(1000);
+                                b = BeiYangIp.OpenNetPort(printname);
                                 if (!b)
                                 {
                                     Console.WriteLine("初始化" + printname + "的打印机参数失败。请检测打印机配置");
@@ -708,7 +717,7 @@ namespace MilaLin.util
 
                             if (errmes.Length > 0)
                             {
-                                Console.WriteLine("Error", String.Format(printname + "的打印机处于非正常状态：" + errmes.ToString() + "。请检测打印机配置。", printname, errmes.ToString()));
+                                Console.WriteLine("Error: {0}", String.Format(printname + "的打印机处于非正常状态：" + errmes.ToString() + "。请检测打印机配置。", printname, errmes.ToString()));
                                 pcontent["ptype"] = "4";
                                 pcontent["printname"] = "ip" + printname;
                                 pcontent["shopname"] = shopname;

@@ -204,7 +204,7 @@ namespace MilaLin.util
                                 }
                                 else
                                 {
-                                    num = num.Substring(0, 5);
+                                    num = num.Substring(0, Math.Min(5, num.Length));
                                 }
 
                                 //以两位小数打印
@@ -264,8 +264,8 @@ namespace MilaLin.util
         }
 
         /// <summary>
-        /// Parallel-port version of the same ticket. Line breaks are written explicitly, and an
-        /// exception before Close leaves the port open.
+        /// Parallel-port version of the same ticket. Line breaks are written explicitly, and the
+        /// port is closed in finally, also when an exception ends the ticket.
         /// </summary>
         private void bookLptPrintPage(string printname, Dictionary<string, object> printer)
         {
@@ -273,7 +273,8 @@ namespace MilaLin.util
             {
                 LPTControls controls = new LPTControls();
                 controls.Open(printname);
-
+                try
+                {
                 Dictionary<string, object> settles = pcontent;
                 uint typeRead = 2;
                 int papersize = int.Parse(printer["psize"].ToString());
@@ -429,7 +430,7 @@ namespace MilaLin.util
                         }
                         else
                         {
-                            num = num.Substring(0, 5);
+                            num = num.Substring(0, Math.Min(5, num.Length));
                         }
 
                         //以两位小数打印
@@ -480,7 +481,11 @@ namespace MilaLin.util
 
                 controls.CutPaper();
                 Thread.Sleep(1000);
-                controls.Close();
+                }
+                finally
+                {
+                    controls.Close();
+                }
             }
         }
 
@@ -515,6 +520,7 @@ namespace MilaLin.util
                     {
                         if (fontsize == 3)
                         {
+                            textFont.Dispose();
                             textFont = new Font(new FontFamily("宋体"), 15, FontStyle.Bold);
                             lineHeight = 25;
                         }
@@ -524,6 +530,7 @@ namespace MilaLin.util
                         }
                         else if (fontsize == 1)
                         {
+                            textFont.Dispose();
                             textFont = new Font(new FontFamily("宋体"), 9, FontStyle.Bold);
                             lineHeight = 15;
                         }
@@ -631,8 +638,8 @@ namespace MilaLin.util
                         double lineheight = lineHeight;
                         // Row height assumes 7 characters per line. For example, a 15-character
                         // name gives ceil(15/7) = 3 lines, or 60 units at 20 per line. The name
-                        // rectangle is only 50 tall with LineLimit, so only whole lines that fit
-                        // in 50 are drawn, while m still advances by the estimate.
+                        // rectangle is that tall, and at least 50, so the lines that m advances
+                        // past are drawn.
                         if (productname.Length > 7)
                         {
                             //需要打印的行数
@@ -643,8 +650,9 @@ namespace MilaLin.util
                         sf.LineAlignment = StringAlignment.Near;
                         sf.FormatFlags = StringFormatFlags.LineLimit;
                         Point pnum = new Point(0, m);
-                        Rectangle rtname = new Rectangle(pnum, new Size(websize - 89, 50));
-                        e.Graphics.DrawString(productname, textFont, new SolidBrush(Color.Black), rtname, sf);
+                        Rectangle rtname = new Rectangle(pnum, new Size(websize - 89, Math.Max(50, (int)lineheight)));
+                        e.Graphics.DrawString(productname, textFont, Brushes.Black, rtname, sf);
+                        sf.Dispose();
 
                         e.Graphics.DrawString(num, textFont, Brushes.Black, websize - 89 + (49 - e.Graphics.MeasureString(num, textFont).Width) / 2, m);
                         // The price is drawn exactly as received, without two-decimal formatting.
@@ -701,14 +709,20 @@ namespace MilaLin.util
                     string smsg = settles["linkman"] + "  " + settles["sex"] + "\n" + settles["linktel"] + "\n\n";
                     e.Graphics.DrawString(smsg, orderfont, Brushes.Black, 0, m);
                 }
+                cg.Dispose();
+                textFont.Dispose();
+                font.Dispose();
+                orderfont.Dispose();
+                p1.Dispose();
+                stringFormat.Dispose();
             }
         }
 
         /// <summary>
         /// Sends a ticket to the printer named by printname, routing on substrings checked in this
         /// order: "ip" (network), "COM" (serial), "USB\VID" (USB), "LPT" (parallel), then anything
-        /// else goes to a Windows printer. The match is case-sensitive, so a name containing "ip"
-        /// anywhere is treated as a network printer. thisLock allows only one print job at a time
+        /// else goes to a Windows printer. The match is case-sensitive, and only a name starting
+        /// with "ip" is treated as a network printer. thisLock allows only one print job at a time
         /// per instance, and any exception ends in a "打印失败" message rather than propagating.
         /// </summary>
         public void yingyePrint(string printname)
@@ -731,7 +745,7 @@ namespace MilaLin.util
                     {
                         return;
                     }
-                    if (ipindx >= 0)
+                    if (ipindx == 0)
                     {//IP打印机
                         PosPrintService.BeiYangOPOS beiYangOPOS = new PosPrintService.BeiYangOPOS();
                         try
@@ -743,10 +757,9 @@ namespace MilaLin.util
                             {
                                 Console.WriteLine("初始化" + printname + "的打印机参数失败。请检测打印机配置");
 
-                                // Opening is tried once more. The one-second wait comes after this
-                                // second attempt, not before it.
-                                bOk = beiYangOPOS.OpenNetPort(printname);
+                                // Opening is tried once more, after a one-second wait.
                                 Thread.Sleep(1000);
+                                bOk = beiYangOPOS.OpenNetPort(printname);
                                 if (!bOk)
                                 {
                                     Console.WriteLine("初始化" + printname + "的打印机参数失败。请检测打印机配置");
@@ -758,7 +771,7 @@ namespace MilaLin.util
                             byte status = 0;
                             // Status bits: 16 error, 2 offline, 4 cover open, 32 cutter fault, 64
                             // paper near end, 128 paper out. Any of them, including paper near
-                            // end, cancels the job. The message goes only to the console, and the
+                            // end, cancels the job. The message is shown on the form, and the
                             // port is still closed in finally.
                             int code = PosPrintService.BeiYangOPOS.POS_NETQueryStatus(printname, out status);
                             StringBuilder stringBuilder = new StringBuilder();
@@ -789,6 +802,7 @@ namespace MilaLin.util
                             if (stringBuilder.Length > 0)
                             {
                                 Console.WriteLine("Error: {0}", string.Format("{0}的打印机处于非正常状态：{1}。请检测打印机配置。", printname, stringBuilder.ToString()));
+                                form.showmsg(string.Format("{0}的打印机处于非正常状态：{1}。请检测打印机配置。", printname, stringBuilder.ToString()));
                                 return;
                             }
                             yingyePrintPage(printname, printer);
