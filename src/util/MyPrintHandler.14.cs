@@ -275,212 +275,212 @@ namespace MilaLin.util
                 controls.Open(printname);
                 try
                 {
-                Dictionary<string, object> settles = pcontent;
-                uint typeRead = 2;
-                int papersize = int.Parse(printer["psize"].ToString());
-                int htiao = papersize;
-                string xline = "------------------------------------------------";//48
-                string blank = "";
-                if (papersize == 58)
-                {
-                    typeRead = 1;
-                    htiao = 190;
-                    xline = "--------------------------------";//32
-                }
-                else if (papersize == 70)
-                {
-                    typeRead = 2;
-                    htiao = 250;
-                    xline = "-----------------------------------------";//41
-                }
-                else if (papersize == 76)
-                {
-                    typeRead = 2;
-                    htiao = 260;
-                    xline = "----------------------------------------";//40
-                }
-                else if (papersize == 80)
-                {
-                    // Only 80 mm paper gets 16 extra spaces between each label and its value,
-                    // which widens the rows to match the 48-character dash line.
-                    blank = "                ";
-                    typeRead = 2;
-                    htiao = 260;
-                }
-
-                //打印门店名称
-                controls.OnWriteData(shopname + "\n\n", false, false, false, 2);
-                string stype = settles["type"].ToString();
-                string stype1 = "";
-                string otype = settles["otype"].ToString();
-                string noticetype = settles["noticetype"].ToString();
-                if (otype != null && "meituan".Equals(otype))
-                {
-                    stype1 += "（美团）";
-                }
-                else if (otype != null && "eleme".Equals(otype))
-                {
-                    stype1 += "（饿了么）";
-                }
-                if (stype != null && "0".Equals(stype))
-                {
-                    stype1 = "预定订单" + stype1;
-                }
-                else
-                {
-                    stype1 = "外卖订单" + stype1;
-                }
-
-                if (noticetype != null && "14".Equals(noticetype))
-                {
-                    stype1 += "（退）";
-                }
-
-                //打印订单类型
-                controls.OnWriteData("      " + stype1 + "\n\n", true, true, false, 2);
-                string orderno = settles["orderno"].ToString();
-                if (orderno.Length > 14)
-                {
-                    controls.OnWriteData("订单编号       " + blank + settles["orderno"].ToString() + "\n", false, false, false, 1);
-                }
-                else
-                {
-                    controls.OnWriteData("订单编号          " + blank + settles["orderno"].ToString() + "\n", false, false, false, 1);
-                }
-
-                controls.OnWriteData("点餐时间     " + blank + settles["addtime"].ToString() + "\n", false, false, false, 1);
-                if (settles["jctime"].ToString().Length < 3)
-                    controls.OnWriteData("用餐时间                    " + blank + settles["jctime"].ToString() + "\n", false, false, false, 1);
-                else
-                    controls.OnWriteData("用餐时间                   " + blank + settles["jctime"].ToString() + "\n", false, false, false, 1);
-                controls.OnWriteData(xline + "\n", false, false, false, 1);
-                controls.OnWriteData("项目              " + blank + "数量      金额\n", false, false, false, 1);
-                controls.OnWriteData(xline + "\n", false, false, false, 1);
-
-                JArray json = (JArray)pcontent["items"];
-                //当商品列表不为空时
-                if (json.Count > 0)
-                {
-                    int fontsize = int.Parse(printer["fontsize"].ToString());
-                    //默认字符行数
-                    int defaultlen = 18;
-                    bool bold = false;//加粗
-                    bool isTwoTimes = false;//变大
-                    bool showFlag = false;//是否下划线
-                    if (fontsize != 0)
+                    Dictionary<string, object> settles = pcontent;
+                    uint typeRead = 2;
+                    int papersize = int.Parse(printer["psize"].ToString());
+                    int htiao = papersize;
+                    string xline = "------------------------------------------------";//48
+                    string blank = "";
+                    if (papersize == 58)
                     {
-                        if (fontsize == 3)
-                        {
-                            isTwoTimes = true;
-                            bold = true;
-                            defaultlen = 18;
-                        }
-                        else if (fontsize == 2)
-                        {
-                            isTwoTimes = true;
-                        }
-                        else if (fontsize == 1)
-                        {
-                        }
+                        typeRead = 1;
+                        htiao = 190;
+                        xline = "--------------------------------";//32
                     }
-                    for (int i = 0; i < json.Count; i++)
+                    else if (papersize == 70)
                     {
-                        string num = json[i]["num"].ToString();
-                        string ytprice = json[i]["price"].ToString();//原价格
-                        //判断菜品中是否手工录入重量
-                        //自助餐需要打印重量的重量
-                        if (json[i]["weight"] != null)
+                        typeRead = 2;
+                        htiao = 250;
+                        xline = "-----------------------------------------";//41
+                    }
+                    else if (papersize == 76)
+                    {
+                        typeRead = 2;
+                        htiao = 260;
+                        xline = "----------------------------------------";//40
+                    }
+                    else if (papersize == 80)
+                    {
+                        // Only 80 mm paper gets 16 extra spaces between each label and its value,
+                        // which widens the rows to match the 48-character dash line.
+                        blank = "                ";
+                        typeRead = 2;
+                        htiao = 260;
+                    }
+
+                    //打印门店名称
+                    controls.OnWriteData(shopname + "\n\n", false, false, false, 2);
+                    string stype = settles["type"].ToString();
+                    string stype1 = "";
+                    string otype = settles["otype"].ToString();
+                    string noticetype = settles["noticetype"].ToString();
+                    if (otype != null && "meituan".Equals(otype))
+                    {
+                        stype1 += "（美团）";
+                    }
+                    else if (otype != null && "eleme".Equals(otype))
+                    {
+                        stype1 += "（饿了么）";
+                    }
+                    if (stype != null && "0".Equals(stype))
+                    {
+                        stype1 = "预定订单" + stype1;
+                    }
+                    else
+                    {
+                        stype1 = "外卖订单" + stype1;
+                    }
+
+                    if (noticetype != null && "14".Equals(noticetype))
+                    {
+                        stype1 += "（退）";
+                    }
+
+                    //打印订单类型
+                    controls.OnWriteData("      " + stype1 + "\n\n", true, true, false, 2);
+                    string orderno = settles["orderno"].ToString();
+                    if (orderno.Length > 14)
+                    {
+                        controls.OnWriteData("订单编号       " + blank + settles["orderno"].ToString() + "\n", false, false, false, 1);
+                    }
+                    else
+                    {
+                        controls.OnWriteData("订单编号          " + blank + settles["orderno"].ToString() + "\n", false, false, false, 1);
+                    }
+
+                    controls.OnWriteData("点餐时间     " + blank + settles["addtime"].ToString() + "\n", false, false, false, 1);
+                    if (settles["jctime"].ToString().Length < 3)
+                        controls.OnWriteData("用餐时间                    " + blank + settles["jctime"].ToString() + "\n", false, false, false, 1);
+                    else
+                        controls.OnWriteData("用餐时间                   " + blank + settles["jctime"].ToString() + "\n", false, false, false, 1);
+                    controls.OnWriteData(xline + "\n", false, false, false, 1);
+                    controls.OnWriteData("项目              " + blank + "数量      金额\n", false, false, false, 1);
+                    controls.OnWriteData(xline + "\n", false, false, false, 1);
+
+                    JArray json = (JArray)pcontent["items"];
+                    //当商品列表不为空时
+                    if (json.Count > 0)
+                    {
+                        int fontsize = int.Parse(printer["fontsize"].ToString());
+                        //默认字符行数
+                        int defaultlen = 18;
+                        bool bold = false;//加粗
+                        bool isTwoTimes = false;//变大
+                        bool showFlag = false;//是否下划线
+                        if (fontsize != 0)
                         {
-                            string weight = json[i]["weight"].ToString();
-                            float fweight = float.Parse(weight);
-                            if (fweight > 0)
+                            if (fontsize == 3)
                             {
-                                num = fweight + "";
+                                isTwoTimes = true;
+                                bold = true;
+                                defaultlen = 18;
+                            }
+                            else if (fontsize == 2)
+                            {
+                                isTwoTimes = true;
+                            }
+                            else if (fontsize == 1)
+                            {
                             }
                         }
+                        for (int i = 0; i < json.Count; i++)
+                        {
+                            string num = json[i]["num"].ToString();
+                            string ytprice = json[i]["price"].ToString();//原价格
+                            //判断菜品中是否手工录入重量
+                            //自助餐需要打印重量的重量
+                            if (json[i]["weight"] != null)
+                            {
+                                string weight = json[i]["weight"].ToString();
+                                float fweight = float.Parse(weight);
+                                if (fweight > 0)
+                                {
+                                    num = fweight + "";
+                                }
+                            }
 
-                        string productname = json[i]["name"].ToString();
-                        string two = "";
-                        string two2 = "";
-                        //计算字符总数
-                        int snum = getStringLength(productname);
-                        if (snum > defaultlen)
-                        {
-                            int idx = defaultlen / 2;
-                            two2 = productname.Substring(idx, productname.Length - idx);
-                            productname = productname.Substring(0, idx);
-                        }
-                        //用空格补齐
-                        int num2 = defaultlen - getStringLength(productname);
-                        if (num2 > 0)
-                        {
-                            string strblank = string.Format("{0,-" + num2 + "}", "");
-                            productname += strblank;
-                        }
-                        if (json[i]["unit"] != null && !"".Equals(json[i]["unit"].ToString()))
-                        {
-                            num += json[i]["unit"];
-                        }
+                            string productname = json[i]["name"].ToString();
+                            string two = "";
+                            string two2 = "";
+                            //计算字符总数
+                            int snum = getStringLength(productname);
+                            if (snum > defaultlen)
+                            {
+                                int idx = defaultlen / 2;
+                                two2 = productname.Substring(idx, productname.Length - idx);
+                                productname = productname.Substring(0, idx);
+                            }
+                            //用空格补齐
+                            int num2 = defaultlen - getStringLength(productname);
+                            if (num2 > 0)
+                            {
+                                string strblank = string.Format("{0,-" + num2 + "}", "");
+                                productname += strblank;
+                            }
+                            if (json[i]["unit"] != null && !"".Equals(json[i]["unit"].ToString()))
+                            {
+                                num += json[i]["unit"];
+                            }
 
-                        int numlength = getStringLength(num);
-                        if (numlength <= 5)
-                        {
-                            string blest = string.Format("{0,-" + (5 - numlength) + "}", "");
-                            num = blest + num;
-                        }
-                        else
-                        {
-                            num = num.Substring(0, Math.Min(5, num.Length));
-                        }
+                            int numlength = getStringLength(num);
+                            if (numlength <= 5)
+                            {
+                                string blest = string.Format("{0,-" + (5 - numlength) + "}", "");
+                                num = blest + num;
+                            }
+                            else
+                            {
+                                num = num.Substring(0, Math.Min(5, num.Length));
+                            }
 
-                        //以两位小数打印
-                        string numtemp = float.Parse(ytprice).ToString("F2");
-                        numtemp = string.Format("{0,6}", numtemp);
-                        // The last item ends with a single newline so the dash line follows
-                        // directly. The other items are followed by a blank line.
-                        if (i == json.Count - 1)
-                        {//最后一行
-                            controls.OnWriteData(productname + num + "   " + numtemp + two2 + "\n", bold, isTwoTimes, showFlag, 1);
-                        }
-                        else
-                        {
-                            controls.OnWriteData(productname + num + "   " + numtemp + two2 + "\n\n", bold, isTwoTimes, showFlag, 1);
+                            //以两位小数打印
+                            string numtemp = float.Parse(ytprice).ToString("F2");
+                            numtemp = string.Format("{0,6}", numtemp);
+                            // The last item ends with a single newline so the dash line follows
+                            // directly. The other items are followed by a blank line.
+                            if (i == json.Count - 1)
+                            {//最后一行
+                                controls.OnWriteData(productname + num + "   " + numtemp + two2 + "\n", bold, isTwoTimes, showFlag, 1);
+                            }
+                            else
+                            {
+                                controls.OnWriteData(productname + num + "   " + numtemp + two2 + "\n\n", bold, isTwoTimes, showFlag, 1);
+                            }
                         }
                     }
-                }
 
-                controls.OnWriteData(xline + "\n", false, false, false, 1);
-                //总金额
-                string zamount = string.Format("{0,7}", settles["amount"].ToString() + "元");
-                controls.OnWriteData("总金额                  " + zamount + "\n", false, false, false, 1);
+                    controls.OnWriteData(xline + "\n", false, false, false, 1);
+                    //总金额
+                    string zamount = string.Format("{0,7}", settles["amount"].ToString() + "元");
+                    controls.OnWriteData("总金额                  " + zamount + "\n", false, false, false, 1);
 
-                controls.OnWriteData(xline + "\n", false, false, false, 1);
+                    controls.OnWriteData(xline + "\n", false, false, false, 1);
 
-                string comm = "备注:" + settles["comm"];
-                if (comm.Length > 3)
-                    controls.OnWriteData(comm + "\n\n", true, true, false, 1);
-                string stype2 = settles["type"].ToString();
-                if ("1".Equals(stype2))
-                {
-                    string address = settles["address"] + "\n";
-                    controls.OnWriteData(address, true, true, false, 1);
-                    string linkman = settles["linkman"] + "  " + settles["sex"] + "\n";
-                    controls.OnWriteData(linkman, true, true, false, 1);
-                    string linktel = settles["linktel"] + "\n\n";
-                    controls.OnWriteData(linktel, true, true, false, 1);
-                }
-                else
-                {
-                    string linkman = settles["linkman"] + "  " + settles["sex"];
-                    controls.OnWriteData(linkman, true, true, false, 1);
-                    string linktel = settles["linktel"] + "";
-                    controls.OnWriteData(linktel, true, true, false, 1);
-                    string usepeoples = "用餐人数:" + settles["usepeoples"] + "人";
-                    controls.OnWriteData(usepeoples, true, true, false, 1);
-                }
+                    string comm = "备注:" + settles["comm"];
+                    if (comm.Length > 3)
+                        controls.OnWriteData(comm + "\n\n", true, true, false, 1);
+                    string stype2 = settles["type"].ToString();
+                    if ("1".Equals(stype2))
+                    {
+                        string address = settles["address"] + "\n";
+                        controls.OnWriteData(address, true, true, false, 1);
+                        string linkman = settles["linkman"] + "  " + settles["sex"] + "\n";
+                        controls.OnWriteData(linkman, true, true, false, 1);
+                        string linktel = settles["linktel"] + "\n\n";
+                        controls.OnWriteData(linktel, true, true, false, 1);
+                    }
+                    else
+                    {
+                        string linkman = settles["linkman"] + "  " + settles["sex"];
+                        controls.OnWriteData(linkman, true, true, false, 1);
+                        string linktel = settles["linktel"] + "";
+                        controls.OnWriteData(linktel, true, true, false, 1);
+                        string usepeoples = "用餐人数:" + settles["usepeoples"] + "人";
+                        controls.OnWriteData(usepeoples, true, true, false, 1);
+                    }
 
-                controls.CutPaper();
-                Thread.Sleep(1000);
+                    controls.CutPaper();
+                    Thread.Sleep(1000);
                 }
                 finally
                 {
