@@ -16,4 +16,7 @@ pgrep -x cupsd >/dev/null || cupsd
 for i in $(seq 30); do lpstat -r >/dev/null 2>&1 && break; sleep 1; done
 lpstat -p PDF >/dev/null 2>&1 || lpadmin -p PDF -E -v cups-pdf:/ -P /usr/share/ppd/cups-pdf/CUPS-PDF_opt.ppd
 lpadmin -d PDF
+# a second cups-pdf queue whose name holds "ip" without starting with it, for the routing test;
+# Mono reads the list of printers once per process, so it is made before the tests start
+lpstat -p Receipt >/dev/null 2>&1 || lpadmin -p Receipt -E -v cups-pdf:/ -P /usr/share/ppd/cups-pdf/CUPS-PDF_opt.ppd
 dotnet build "$root/tests/PrintClient.Tests" -nologo -v q

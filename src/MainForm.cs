@@ -143,13 +143,11 @@ namespace Milalin
         /// </summary>
         private void testbtn_Click(object sender, EventArgs e)
         {
-            String printname = testname.Text.Trim();
-            new Thread(() =>
-            {
-                MyPrintHandler handler = new MyPrintHandler(new Dictionary<String, Object>(), this);
-                handler.shopname = Text;
-                handler.print(printname);
-            }) { IsBackground = true }.Start();
+            // 交给队列线程打印：SDK 一次只开一个端口，不能与队列里的任务同时打印
+            Pqitem item = new Pqitem();
+            item.priority = 0;
+            item.pcontent = new Dictionary<String, Object> { { "printname", testname.Text.Trim() }, { "shopname", Text } };
+            printqueue.Enqueue(item);
         }
     }
 }

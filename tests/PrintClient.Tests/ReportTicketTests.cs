@@ -162,21 +162,13 @@ namespace PrintClient.Tests
         [Fact]
         public void CuiSlipOnAWindowsPrinterWhoseNameHoldsIp()
         {
-            // "Receipt" holds "ip" but does not start with it: a Windows printer, not a network one
-            Process.Start("lpadmin", "-p ReceiptCui -E -v cups-pdf:/ -P /usr/share/ppd/cups-pdf/CUPS-PDF_opt.ppd").WaitForExit();
-            try
-            {
-                DateTime start = DateTime.Now.AddSeconds(-1);
-                TestHost.AddPrinter("ReceiptCui");
-                TestHost.Queue("ReceiptCui", 8, Cui("P24"));
-                Assert.True(TestHost.WaitFor(() => TestHost.PdfText(start).Contains("P24号桌"), 60), string.Join("\n", TestHost.Messages()));
-                AssertAll(TestHost.PdfText(start), "【催菜】", "水煮鱼七");
-            }
-            finally
-            {
-                TestHost.RemovePrinter("ReceiptCui");
-                Process.Start("lpadmin", "-x ReceiptCui").WaitForExit();
-            }
+            // "Receipt" (a cups-pdf queue made by scripts/setup.sh) holds "ip" but does not start
+            // with it: a Windows printer, not a network one
+            DateTime start = DateTime.Now.AddSeconds(-1);
+            TestHost.AddPrinter("Receipt");
+            TestHost.Queue("Receipt", 8, Cui("P24"));
+            Assert.True(TestHost.WaitFor(() => TestHost.PdfText(start).Contains("P24号桌"), 60), string.Join("\n", TestHost.Messages()));
+            AssertAll(TestHost.PdfText(start), "【催菜】", "水煮鱼七");
         }
 
         [Fact]
