@@ -36,11 +36,7 @@ namespace PrintClient.Tests
 
         private static int OpenDbFiles()
         {
-            string db = Milalin.dao.BaseDao.dbpath.Split('=', ';')[1];
-            System.Diagnostics.Process find = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("find", "/proc/" + System.Diagnostics.Process.GetCurrentProcess().Id + "/fd -lname " + db) { UseShellExecute = false, RedirectStandardOutput = true });
-            string links = find.StandardOutput.ReadToEnd();
-            find.WaitForExit();
-            return links.Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries).Length;
+            return TestHost.OpenHandles(Milalin.dao.BaseDao.dbpath.Split('=', ';')[1]);
         }
 
         [Fact]

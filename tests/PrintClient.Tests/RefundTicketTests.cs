@@ -82,9 +82,7 @@ namespace PrintClient.Tests
                 TestHost.RemovePrinter("LPT16");
             }
             System.Threading.Thread.Sleep(1000);
-            Process p = Process.Start(new ProcessStartInfo("find", "/proc/" + Process.GetCurrentProcess().Id + "/fd -lname " + file) { UseShellExecute = false, RedirectStandardOutput = true });
-            Assert.Equal("", p.StandardOutput.ReadToEnd());
-            p.WaitForExit();
+            Assert.Equal(0, TestHost.OpenHandles(file));
         }
 
         [Fact]

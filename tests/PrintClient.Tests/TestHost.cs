@@ -122,6 +122,17 @@ namespace PrintClient.Tests
         }
 
         /// <summary>
+        /// How many of this process's file descriptors are open on the given file.
+        /// </summary>
+        public static int OpenHandles(string path)
+        {
+            Process find = Process.Start(new ProcessStartInfo("find", "/proc/" + Process.GetCurrentProcess().Id + "/fd -lname " + path) { UseShellExecute = false, RedirectStandardOutput = true });
+            string links = find.StandardOutput.ReadToEnd();
+            find.WaitForExit();
+            return links.Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries).Length;
+        }
+
+        /// <summary>
         /// Text of a printer file (ESC/POS bytes), read as the given encoding.
         /// </summary>
         public static string Read(string path, string encoding = "utf-8")
