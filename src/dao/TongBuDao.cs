@@ -150,17 +150,17 @@ namespace MilaLin.dao
         public void updateTable(ArrayList sqllist)
         {
             // Only tables with state above 1 are sent. Their state goes in unquoted.
-            string sqltip = "select * from table_pos where state>1";
-            SQLiteDataReader readertip = SQLiteHelper.ExecuteReader(sqltip);
-            if (readertip.HasRows)
+            string sqltable = "select * from table_pos where state>1";
+            SQLiteDataReader readertable = SQLiteHelper.ExecuteReader(sqltable);
+            if (readertable.HasRows)
             {
-                while (readertip.Read())
+                while (readertable.Read())
                 {
-                    string sql = "update table_pos set state=" + readertip["state"] + ",opentime='" + esc(readertip["opentime"]) + "',peoples='" + esc(readertip["peoples"]) + "' where tableposkey='" + esc(readertip["tableposkey"]) + "'";
+                    string sql = "update table_pos set state=" + readertable["state"] + ",opentime='" + esc(readertable["opentime"]) + "',peoples='" + esc(readertable["peoples"]) + "' where tableposkey='" + esc(readertable["tableposkey"]) + "'";
                     sqllist.Add(sql);
                 }
             }
-            readertip.Close();
+            readertable.Close();
         }
 
         /// <summary>
