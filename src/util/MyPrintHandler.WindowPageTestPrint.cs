@@ -27,117 +27,103 @@ namespace MilaLin.util
 			if (this.pcontent != null)
 			{
 				Font fo = new Font(new FontFamily("宋体"), 12f, FontStyle.Bold);
-				double num = 20.0;
+				double rowHeight = 20.0;
 				string printerName = this.printDocument1.PrinterSettings.PrinterName;
 				PrintDao printDao = new PrintDao();
 				Dictionary<string, object> print = printDao.getPrint(printerName);
 				// With no settings row for this printer nothing is drawn, so the page stays blank.
-				bool flag = print == null || print.Count == 0;
-				if (flag)
+				if (print == null || print.Count == 0)
 				{
-					bool flag2 = true;
-					bool flag3 = flag2;
-					if (flag3)
-					{
-						return;
-					}
+					return;
 				}
 				else
 				{
-					bool flag4 = print != null;
-					if (flag4)
+					if (print != null)
 					{
 						// int.Parse throws when fontsize is missing or not a number. The values
 						// map as 3 to 15pt with 25px rows, 1 to 9pt with 15px rows, and 2, 0 or
 						// any other value to 12pt with 20px rows.
-						int num2 = int.Parse(print["fontsize"].ToString());
-						bool flag5 = num2 != 0;
-						if (flag5)
+						int fontsize = int.Parse(print["fontsize"].ToString());
+						if (fontsize != 0)
 						{
-							bool flag6 = num2 == 3;
-							if (flag6)
+							if (fontsize == 3)
 							{
 								fo = new Font(new FontFamily("宋体"), 15f, FontStyle.Bold);
-								num = 25.0;
+								rowHeight = 25.0;
 							}
 							else
 							{
-								bool flag7 = num2 == 2;
-								if (flag7)
+								if (fontsize == 2)
 								{
-									num = 20.0;
+									rowHeight = 20.0;
 								}
 								else
 								{
-									bool flag8 = num2 == 1;
-									if (flag8)
+									if (fontsize == 1)
 									{
 										fo = new Font(new FontFamily("宋体"), 9f, FontStyle.Bold);
-										num = 15.0;
+										rowHeight = 15.0;
 									}
 								}
 							}
 						}
 					}
 				}
-				JObject jObject = (JObject)this.pcontent["main"];
-				string text = "0";
-				bool flag9 = this.pcontent.Keys.Contains("isyicaiyidan");
-				if (flag9)
+				JObject main = (JObject)this.pcontent["main"];
+				string isyicaiyidan = "0";
+				if (this.pcontent.Keys.Contains("isyicaiyidan"))
 				{
-					text = (string)this.pcontent["isyicaiyidan"];
+					isyicaiyidan = (string)this.pcontent["isyicaiyidan"];
 				}
 				e.Graphics.Clear(System.Drawing.Color.White);
 				Graphics graphics = this.form.CreateGraphics();
 				Font font = new Font(new FontFamily("宋体"), 9f, FontStyle.Bold);
-				Font font2 = new Font(new FontFamily("宋体"), 16f, FontStyle.Bold);
+				Font largeFont = new Font(new FontFamily("宋体"), 16f, FontStyle.Bold);
 				int width = e.PageBounds.Width;
 				System.Drawing.Pen pen = new System.Drawing.Pen(System.Drawing.Color.Black);
 				pen.DashStyle = DashStyle.Dash;
 				System.Drawing.StringFormat stringFormat = new System.Drawing.StringFormat();
 				stringFormat.LineAlignment = StringAlignment.Center;
 				stringFormat.Alignment = StringAlignment.Center;
-				bool flag10 = text.Equals("0");
-				if (flag10)
+				if (isyicaiyidan.Equals("0"))
 				{
-					System.Drawing.RectangleF rectangleF = new System.Drawing.RectangleF(0f, 0f, (float)width, e.Graphics.MeasureString(this.shopname, font).Height);
-					e.Graphics.DrawString(this.shopname, font, System.Drawing.Brushes.Black, rectangleF, stringFormat);
-					string text2 = jObject["tablename"].ToString();
+					System.Drawing.RectangleF shopnameRect = new System.Drawing.RectangleF(0f, 0f, width, e.Graphics.MeasureString(this.shopname, font).Height);
+					e.Graphics.DrawString(this.shopname, font, System.Drawing.Brushes.Black, shopnameRect, stringFormat);
+					string tablename = main["tablename"].ToString();
 					// A table name that already contains Chinese text gets only the serial
 					// appended. Otherwise "号桌" is added, so "5" becomes "5号桌 005".
-					bool flag11 = this.HasChinese(text2);
-					string text3 = jObject["serialno"].ToString();
+					bool hasChinese = this.HasChinese(tablename);
+					string serialno = main["serialno"].ToString();
 					try
 					{
-						int num3 = Convert.ToInt32(text3);
+						int serial = Convert.ToInt32(serialno);
 						// This pads the serial to at least three digits and left-aligns it in four
 						// characters, so 7 becomes "007 " and 1234 stays "1234". A serial that is
 						// not an integer is logged and printed as it came.
-						text3 = $"{num3,-4:D3}";
+						serialno = $"{serial,-4:D3}";
 					}
 					catch (Exception ex)
 					{
 						Console.WriteLine("结款小票的打印:" + ex.Message);
 					}
-					bool flag12 = flag11;
-					if (flag12)
+					if (hasChinese)
 					{
-						text2 = text2 + " " + text3;
+						tablename = tablename + " " + serialno;
 					}
 					else
 					{
-						text2 = text2 + "号桌 " + text3;
+						tablename = tablename + "号桌 " + serialno;
 					}
-					System.Drawing.RectangleF rectangleF2 = new System.Drawing.RectangleF(0f, 35f, (float)width, e.Graphics.MeasureString(text2, font2).Height);
-					e.Graphics.DrawString(text2, font2, System.Drawing.Brushes.Black, rectangleF2, stringFormat);
+					System.Drawing.RectangleF tablenameRect = new System.Drawing.RectangleF(0f, 35f, width, e.Graphics.MeasureString(tablename, largeFont).Height);
+					e.Graphics.DrawString(tablename, largeFont, System.Drawing.Brushes.Black, tablenameRect, stringFormat);
 					// The header rows sit at fixed y positions 15 pixels apart. Each value is
 					// right-aligned by subtracting its measured width from the page width.
 					e.Graphics.DrawString("订单编号", font, System.Drawing.Brushes.Black, 0f, 70f);
-					e.Graphics.DrawString(jObject["orderno"].ToString(), font, System.Drawing.Brushes.Black, (float)width - e.Graphics.MeasureString(jObject["orderno"].ToString(), font).Width, 70f);
+					e.Graphics.DrawString(main["orderno"].ToString(), font, System.Drawing.Brushes.Black, width - e.Graphics.MeasureString(main["orderno"].ToString(), font).Width, 70f);
 					e.Graphics.DrawString("点餐时间", font, System.Drawing.Brushes.Black, 0f, 85f);
-					e.Graphics.DrawString(jObject["addtime"].ToString(), font, System.Drawing.Brushes.Black, (float)width - e.Graphics.MeasureString(jObject["addtime"].ToString(), font).Width, 85f);
+					e.Graphics.DrawString(main["addtime"].ToString(), font, System.Drawing.Brushes.Black, width - e.Graphics.MeasureString(main["addtime"].ToString(), font).Width, 85f);
 					e.Graphics.DrawString("用餐时间", font, System.Drawing.Brushes.Black, 0f, 100f);
-					e.Graphics.DrawString(jObject["sctime"].ToString(), font, System.Drawing.Brushes.Black, (float)width - e.Graphics.MeasureString(jObject["sctime"].ToString(), font).Width, 100f);
+					e.Graphics.DrawString(main["sctime"].ToString(), font, System.Drawing.Brushes.Black, width - e.Graphics.MeasureString(main["sctime"].ToString(), font).Width, 100f);
 					e.Graphics.DrawLine(pen, 0, 120, width, 120);
 					e.Graphics.DrawString("项目", font, System.Drawing.Brushes.Black, 0f, 125f);
 					// The quantity column is the rightmost 40 pixels, and text is centred in it: x
@@ -145,263 +131,236 @@ namespace MilaLin.util
 					e.Graphics.DrawString("数量", font, System.Drawing.Brushes.Black, (float)(width - 40) + ((float)40 - e.Graphics.MeasureString("数量", font).Width) / 2f, 125f);
 					e.Graphics.DrawLine(pen, 0, 145, width, 145);
 					// Items start 5 pixels below the rule at 145.
-					int num4 = 150;
-					JArray jArray = (JArray)this.pcontent["zitems"];
-					bool flag13 = jArray.Count > 0;
-					if (flag13)
+					int y = 150;
+					JArray zitems = (JArray)this.pcontent["zitems"];
+					if (zitems.Count > 0)
 					{
-						for (int i = 0; i < jArray.Count; i++)
+						for (int i = 0; i < zitems.Count; i++)
 						{
-							string text4 = jArray[i][(object)"num"].ToString();
-							string text5 = jArray[i][(object)"price"].ToString();
+							string number = zitems[i]["num"].ToString();
+							string price = zitems[i]["price"].ToString();
 							// A positive weight replaces num as the printed quantity, for example
 							// 1.5. float.Parse throws on a non-numeric weight, which aborts the
 							// whole page.
-							bool flag14 = jArray[i][(object)"weight"] != null;
-							if (flag14)
+							if (zitems[i]["weight"] != null)
 							{
-								string s = jArray[i][(object)"weight"].ToString();
-								float num5 = float.Parse(s);
-								bool flag15 = num5 > 0f;
-								if (flag15)
+								string s = zitems[i]["weight"].ToString();
+								float weight = float.Parse(s);
+								if (weight > 0f)
 								{
-									text4 = string.Concat(num5);
+									number = string.Concat(weight);
 								}
 							}
-							string text6 = jArray[i][(object)"name"].ToString();
-							string text7 = jArray[i][(object)"zuofa"].ToString();
-							object isprint = jArray[i][(object)"isprint"];
+							string name = zitems[i]["name"].ToString();
+							string zuofa = zitems[i]["zuofa"].ToString();
+							object isprint = zitems[i]["isprint"];
 							// Only items whose isprint is missing or "0" are drawn. Any other
 							// value skips the item entirely, and so does isset "1" below.
-							bool flag16 = isprint != null && !"0".Equals(isprint.ToString());
-							if (!flag16)
+							if (!(isprint != null && !"0".Equals(isprint.ToString())))
 							{
-								bool flag17 = jArray[i][(object)"isset"] != null;
-								if (flag17)
+								if (zitems[i]["isset"] != null)
 								{
-									string text8 = jArray[i][(object)"isset"].ToString();
-									bool flag18 = text8.Equals("1");
-									if (flag18)
+									string isset = zitems[i]["isset"].ToString();
+									if (isset.Equals("1"))
 									{
 										continue;
 									}
 								}
-								bool flag19 = jArray[i][(object)"guigename"] != null && !jArray[i][(object)"guigename"].ToString().Equals("");
-								if (flag19)
+								if (zitems[i]["guigename"] != null && !zitems[i]["guigename"].ToString().Equals(""))
 								{
-									text6 = text6 + "(" + jArray[i][(object)"guigename"].ToString() + ")";
+									name = name + "(" + zitems[i]["guigename"].ToString() + ")";
 								}
 								// Only istaocan "0" adds the "(套)" marker; a missing value or any
 								// other value leaves the name unchanged.
-								bool flag20 = jArray[i][(object)"istaocan"] != null;
-								if (flag20)
+								if (zitems[i]["istaocan"] != null)
 								{
-									string text9 = jArray[i][(object)"istaocan"].ToString();
-									bool flag21 = text9.Equals("0");
-									if (flag21)
+									string istaocan = zitems[i]["istaocan"].ToString();
+									if (istaocan.Equals("0"))
 									{
-										text6 += "(套)";
+										name += "(套)";
 									}
 								}
-								bool flag22 = jArray[i][(object)"unit"] != null && !"".Equals(jArray[i][(object)"unit"].ToString());
-								if (flag22)
+								if (zitems[i]["unit"] != null && !"".Equals(zitems[i]["unit"].ToString()))
 								{
-									text4 = string.Concat(text4, jArray[i][(object)"unit"]);
+									number = string.Concat(number, zitems[i]["unit"]);
 								}
-								System.Drawing.StringFormat stringFormat2 = new System.Drawing.StringFormat();
-								stringFormat2.LineAlignment = StringAlignment.Near;
-								stringFormat2.FormatFlags = StringFormatFlags.LineLimit;
+								System.Drawing.StringFormat itemFormat = new System.Drawing.StringFormat();
+								itemFormat.LineAlignment = StringAlignment.Near;
+								itemFormat.FormatFlags = StringFormatFlags.LineLimit;
 								// Row height scales with name length: the base row height is
 								// multiplied by ceil(length / 12) once getStringLength passes 12.
 								// For example, a length of 30 with fontsize 2 gives 20 × ceil(2.5)
 								// = 60 pixels, and a length of 12 or less keeps one row.
-								double val = num;
-								int stringLength = this.getStringLength(text6);
-								bool flag23 = stringLength > 12;
-								if (flag23)
+								double val = rowHeight;
+								int stringLength = this.getStringLength(name);
+								if (stringLength > 12)
 								{
 									val *= Math.Ceiling((double)stringLength / 12.0);
 								}
-								System.Drawing.Point point = new System.Drawing.Point(0, num4);
+								System.Drawing.Point point = new System.Drawing.Point(0, y);
 								// The name box is 40 pixels narrower than the page so it never
 								// runs into the quantity column. It is 50 pixels high or the row
 								// advance computed above if that is larger, so with LineLimit a
 								// long name keeps the lines that the row reserves for it.
 								System.Drawing.Rectangle layoutRectangle = new System.Drawing.Rectangle(point, new Size(width - 40, Math.Max(50, (int)val)));
-								e.Graphics.DrawString(text6, fo, System.Drawing.Brushes.Black, layoutRectangle, stringFormat2);
-								e.Graphics.DrawString(text4, fo, System.Drawing.Brushes.Black, (float)(width - 40) + ((float)40 - e.Graphics.MeasureString(text4, fo).Width) / 2f, (float)num4);
-								num4 += (int)val;
+								e.Graphics.DrawString(name, fo, System.Drawing.Brushes.Black, layoutRectangle, itemFormat);
+								e.Graphics.DrawString(number, fo, System.Drawing.Brushes.Black, width - 40 + (40 - e.Graphics.MeasureString(number, fo).Width) / 2f, y);
+								y += (int)val;
 								// Notes are indented under the dish in the small font and always
 								// advance the row by a fixed 20 pixels.
-								bool flag24 = text7 != null && !"".Equals(text7);
-								if (flag24)
+								if (zuofa != null && !"".Equals(zuofa))
 								{
-									System.Drawing.Point point2 = new System.Drawing.Point(0, num4);
-									System.Drawing.Rectangle layoutRectangle2 = new System.Drawing.Rectangle(point2, new Size(width, 50));
-									e.Graphics.DrawString("    <" + text7 + ">", font, System.Drawing.Brushes.Black, layoutRectangle2, stringFormat2);
-									num4 += 20;
+									System.Drawing.Point notePoint = new System.Drawing.Point(0, y);
+									System.Drawing.Rectangle noteRectangle = new System.Drawing.Rectangle(notePoint, new Size(width, 50));
+									e.Graphics.DrawString("    <" + zuofa + ">", font, System.Drawing.Brushes.Black, noteRectangle, itemFormat);
+									y += 20;
 								}
 							}
 						}
 					}
-					num4 += 2;
-					e.Graphics.DrawLine(pen, 0, num4, width, num4);
+					y += 2;
+					e.Graphics.DrawLine(pen, 0, y, width, y);
 					// The prefix "备注:" is 3 characters, so length > 3 means remark or customremark
 					// added text. A missing key returns null, which concatenates as an empty
 					// string.
-					string text10 = "备注:" + jObject["remark"] + jObject["customremark"];
-					bool flag25 = text10.Length > 3;
-					if (flag25)
+					string remark = "备注:" + main["remark"] + main["customremark"];
+					if (remark.Length > 3)
 					{
-						text10 = this.AutomaticLine(text10, 8, width);
-						System.Drawing.RectangleF rectangleF3 = new System.Drawing.RectangleF(0f, (float)(num4 + 5), (float)width, e.Graphics.MeasureString(text10, font2).Height);
-						e.Graphics.DrawString(text10, font2, System.Drawing.Brushes.Black, rectangleF3, null);
+						remark = this.AutomaticLine(remark, 8, width);
+						System.Drawing.RectangleF remarkRect = new System.Drawing.RectangleF(0f, y + 5, width, e.Graphics.MeasureString(remark, largeFont).Height);
+						e.Graphics.DrawString(remark, largeFont, System.Drawing.Brushes.Black, remarkRect, null);
 					}
 				}
 				else
 				{
-					// In this layout num6 carries the running y position. Each dish repeats the
+					// In this layout y carries the running vertical position. Each dish repeats the
 					// shop name, table, order number and both times with fixed steps of 25, 35,
 					// 15, 15, 20, 5, 20 and 5 pixels before the dish itself.
-					int num6 = 0;
-					JArray jArray2 = (JArray)this.pcontent["zitems"];
-					bool flag26 = jArray2.Count > 0;
-					if (flag26)
+					int y = 0;
+					JArray zitems = (JArray)this.pcontent["zitems"];
+					if (zitems.Count > 0)
 					{
-						for (int j = 0; j < jArray2.Count; j++)
+						for (int j = 0; j < zitems.Count; j++)
 						{
-							if ((jArray2[j][(object)"isprint"] != null && !"0".Equals(jArray2[j][(object)"isprint"].ToString())) || (jArray2[j][(object)"isset"] != null && jArray2[j][(object)"isset"].ToString().Equals("1")))
+							if ((zitems[j]["isprint"] != null && !"0".Equals(zitems[j]["isprint"].ToString())) || (zitems[j]["isset"] != null && zitems[j]["isset"].ToString().Equals("1")))
 							{
 								continue;
 							}
-							System.Drawing.RectangleF rectangleF4 = new System.Drawing.RectangleF(0f, (float)num6, (float)width, e.Graphics.MeasureString(this.shopname, font).Height);
-							e.Graphics.DrawString(this.shopname, font, System.Drawing.Brushes.Black, rectangleF4, stringFormat);
-							num6 += 25;
-							string text11 = jObject["tablename"].ToString();
-							bool flag27 = this.HasChinese(text11);
-							string text12 = jObject["serialno"].ToString();
+							System.Drawing.RectangleF shopnameRect = new System.Drawing.RectangleF(0f, y, width, e.Graphics.MeasureString(this.shopname, font).Height);
+							e.Graphics.DrawString(this.shopname, font, System.Drawing.Brushes.Black, shopnameRect, stringFormat);
+							y += 25;
+							string tablename = main["tablename"].ToString();
+							bool hasChinese = this.HasChinese(tablename);
+							string serialno = main["serialno"].ToString();
 							try
 							{
-								int num7 = Convert.ToInt32(text12);
-								text12 = $"{num7,-4:D3}";
+								int serial = Convert.ToInt32(serialno);
+								serialno = $"{serial,-4:D3}";
 							}
-							catch (Exception ex2)
+							catch (Exception ex)
 							{
-								Console.WriteLine("结款小票的打印:" + ex2.Message);
+								Console.WriteLine("结款小票的打印:" + ex.Message);
 							}
-							bool flag28 = flag27;
-							if (flag28)
+							if (hasChinese)
 							{
-								text11 = text11 + " " + text12;
+								tablename = tablename + " " + serialno;
 							}
 							else
 							{
-								text11 = text11 + "号桌 " + text12;
+								tablename = tablename + "号桌 " + serialno;
 							}
-							System.Drawing.RectangleF rectangleF5 = new System.Drawing.RectangleF(0f, (float)num6, (float)width, e.Graphics.MeasureString(text11, font2).Height);
-							e.Graphics.DrawString(text11, font2, System.Drawing.Brushes.Black, rectangleF5, stringFormat);
-							num6 += 35;
-							e.Graphics.DrawString("订单编号", font, System.Drawing.Brushes.Black, 0f, (float)num6);
-							e.Graphics.DrawString(jObject["orderno"].ToString(), font, System.Drawing.Brushes.Black, (float)width - e.Graphics.MeasureString(jObject["orderno"].ToString(), font).Width, (float)num6);
-							num6 += 15;
-							e.Graphics.DrawString("点餐时间", font, System.Drawing.Brushes.Black, 0f, (float)num6);
-							e.Graphics.DrawString(jObject["addtime"].ToString(), font, System.Drawing.Brushes.Black, (float)width - e.Graphics.MeasureString(jObject["addtime"].ToString(), font).Width, (float)num6);
-							num6 += 15;
-							e.Graphics.DrawString("用餐时间", font, System.Drawing.Brushes.Black, 0f, (float)num6);
-							e.Graphics.DrawString(jObject["sctime"].ToString(), font, System.Drawing.Brushes.Black, (float)width - e.Graphics.MeasureString(jObject["sctime"].ToString(), font).Width, (float)num6);
-							num6 += 20;
-							e.Graphics.DrawLine(pen, 0, num6, width, num6);
-							num6 += 5;
-							e.Graphics.DrawString("项目", font, System.Drawing.Brushes.Black, 0f, (float)num6);
-							e.Graphics.DrawString("数量", font, System.Drawing.Brushes.Black, (float)(width - 40) + ((float)40 - e.Graphics.MeasureString("数量", font).Width) / 2f, (float)num6);
-							num6 += 20;
-							e.Graphics.DrawLine(pen, 0, num6, width, num6);
-							num6 += 5;
-							string text13 = jArray2[j][(object)"num"].ToString();
-							string text14 = jArray2[j][(object)"price"].ToString();
-							bool flag29 = jArray2[j][(object)"weight"] != null;
-							if (flag29)
+							System.Drawing.RectangleF tablenameRect = new System.Drawing.RectangleF(0f, y, width, e.Graphics.MeasureString(tablename, largeFont).Height);
+							e.Graphics.DrawString(tablename, largeFont, System.Drawing.Brushes.Black, tablenameRect, stringFormat);
+							y += 35;
+							e.Graphics.DrawString("订单编号", font, System.Drawing.Brushes.Black, 0f, y);
+							e.Graphics.DrawString(main["orderno"].ToString(), font, System.Drawing.Brushes.Black, width - e.Graphics.MeasureString(main["orderno"].ToString(), font).Width, y);
+							y += 15;
+							e.Graphics.DrawString("点餐时间", font, System.Drawing.Brushes.Black, 0f, y);
+							e.Graphics.DrawString(main["addtime"].ToString(), font, System.Drawing.Brushes.Black, width - e.Graphics.MeasureString(main["addtime"].ToString(), font).Width, y);
+							y += 15;
+							e.Graphics.DrawString("用餐时间", font, System.Drawing.Brushes.Black, 0f, y);
+							e.Graphics.DrawString(main["sctime"].ToString(), font, System.Drawing.Brushes.Black, width - e.Graphics.MeasureString(main["sctime"].ToString(), font).Width, y);
+							y += 20;
+							e.Graphics.DrawLine(pen, 0, y, width, y);
+							y += 5;
+							e.Graphics.DrawString("项目", font, System.Drawing.Brushes.Black, 0f, y);
+							e.Graphics.DrawString("数量", font, System.Drawing.Brushes.Black, width - 40 + (40 - e.Graphics.MeasureString("数量", font).Width) / 2f, y);
+							y += 20;
+							e.Graphics.DrawLine(pen, 0, y, width, y);
+							y += 5;
+							string number = zitems[j]["num"].ToString();
+							string price = zitems[j]["price"].ToString();
+							if (zitems[j]["weight"] != null)
 							{
-								string s2 = jArray2[j][(object)"weight"].ToString();
-								float num8 = float.Parse(s2);
-								bool flag30 = num8 > 0f;
-								if (flag30)
+								string s = zitems[j]["weight"].ToString();
+								float weight = float.Parse(s);
+								if (weight > 0f)
 								{
-									text13 = string.Concat(num8);
+									number = string.Concat(weight);
 								}
 							}
-							string text15 = jArray2[j][(object)"zuofa"].ToString();
-							string text16 = jArray2[j][(object)"name"].ToString();
-							object isprint2 = jArray2[j][(object)"isprint"];
-							bool flag31 = isprint2 != null && !"0".Equals(isprint2.ToString());
-							if (!flag31)
+							string zuofa = zitems[j]["zuofa"].ToString();
+							string name = zitems[j]["name"].ToString();
+							object isprint = zitems[j]["isprint"];
+							if (!(isprint != null && !"0".Equals(isprint.ToString())))
 							{
-								bool flag32 = jArray2[j][(object)"isset"] != null;
-								if (flag32)
+								if (zitems[j]["isset"] != null)
 								{
-									string text17 = jArray2[j][(object)"isset"].ToString();
-									bool flag33 = text17.Equals("1");
-									if (flag33)
+									string isset = zitems[j]["isset"].ToString();
+									if (isset.Equals("1"))
 									{
 										continue;
 									}
 								}
-								bool flag34 = jArray2[j][(object)"guigename"] != null && !jArray2[j][(object)"guigename"].ToString().Equals("");
-								if (flag34)
+								if (zitems[j]["guigename"] != null && !zitems[j]["guigename"].ToString().Equals(""))
 								{
-									text16 = text16 + "(" + jArray2[j][(object)"guigename"].ToString() + ")";
+									name = name + "(" + zitems[j]["guigename"].ToString() + ")";
 								}
-								System.Drawing.StringFormat stringFormat3 = new System.Drawing.StringFormat();
-								stringFormat3.LineAlignment = StringAlignment.Near;
-								stringFormat3.FormatFlags = StringFormatFlags.LineLimit;
-								bool flag35 = jArray2[j][(object)"istaocan"] != null;
-								if (flag35)
+								System.Drawing.StringFormat itemFormat = new System.Drawing.StringFormat();
+								itemFormat.LineAlignment = StringAlignment.Near;
+								itemFormat.FormatFlags = StringFormatFlags.LineLimit;
+								if (zitems[j]["istaocan"] != null)
 								{
-									string text18 = jArray2[j][(object)"istaocan"].ToString();
-									bool flag36 = text18.Equals("0");
-									if (flag36)
+									string istaocan = zitems[j]["istaocan"].ToString();
+									if (istaocan.Equals("0"))
 									{
-										text16 += "(套)";
+										name += "(套)";
 									}
 								}
-								bool flag37 = jArray2[j][(object)"unit"] != null && !"".Equals(jArray2[j][(object)"unit"].ToString());
-								if (flag37)
+								if (zitems[j]["unit"] != null && !"".Equals(zitems[j]["unit"].ToString()))
 								{
-									text13 = string.Concat(text13, jArray2[j][(object)"unit"]);
+									number = string.Concat(number, zitems[j]["unit"]);
 								}
-								double val2 = num;
-								int stringLength2 = this.getStringLength(text16);
-								bool flag38 = stringLength2 > 12;
-								if (flag38)
+								double val = rowHeight;
+								int stringLength = this.getStringLength(name);
+								if (stringLength > 12)
 								{
-									val2 *= Math.Ceiling((double)stringLength2 / 12.0);
+									val *= Math.Ceiling((double)stringLength / 12.0);
 								}
-								System.Drawing.Point point3 = new System.Drawing.Point(0, num6);
-								System.Drawing.Rectangle layoutRectangle3 = new System.Drawing.Rectangle(point3, new Size(width - 40, Math.Max(50, (int)val2)));
-								e.Graphics.DrawString(text16, fo, System.Drawing.Brushes.Black, layoutRectangle3, stringFormat3);
-								e.Graphics.DrawString(text13, fo, System.Drawing.Brushes.Black, (float)(width - 40) + ((float)40 - e.Graphics.MeasureString(text13, fo).Width) / 2f, (float)num6);
-								num6 += (int)val2;
-								bool flag39 = text15 != null && !"".Equals(text15);
-								if (flag39)
+								System.Drawing.Point point = new System.Drawing.Point(0, y);
+								System.Drawing.Rectangle layoutRectangle = new System.Drawing.Rectangle(point, new Size(width - 40, Math.Max(50, (int)val)));
+								e.Graphics.DrawString(name, fo, System.Drawing.Brushes.Black, layoutRectangle, itemFormat);
+								e.Graphics.DrawString(number, fo, System.Drawing.Brushes.Black, width - 40 + (40 - e.Graphics.MeasureString(number, fo).Width) / 2f, y);
+								y += (int)val;
+								if (zuofa != null && !"".Equals(zuofa))
 								{
-									System.Drawing.Point point4 = new System.Drawing.Point(0, num6);
-									System.Drawing.Rectangle layoutRectangle4 = new System.Drawing.Rectangle(point4, new Size(width, 50));
-									e.Graphics.DrawString("    <" + text15 + ">", font, System.Drawing.Brushes.Black, layoutRectangle4, stringFormat3);
-									num6 += 20;
+									System.Drawing.Point notePoint = new System.Drawing.Point(0, y);
+									System.Drawing.Rectangle noteRectangle = new System.Drawing.Rectangle(notePoint, new Size(width, 50));
+									e.Graphics.DrawString("    <" + zuofa + ">", font, System.Drawing.Brushes.Black, noteRectangle, itemFormat);
+									y += 20;
 								}
-								num6 += 2;
-								e.Graphics.DrawLine(pen, 0, num6, width, num6);
+								y += 2;
+								e.Graphics.DrawLine(pen, 0, y, width, y);
 								// The order remark is repeated under every dish. A fixed 60 pixels
 								// is added after it whatever its drawn height.
-								string text19 = "备注:" + jObject["remark"] + jObject["customremark"];
-								bool flag40 = text19.Length > 3;
-								if (flag40)
+								string remark = "备注:" + main["remark"] + main["customremark"];
+								if (remark.Length > 3)
 								{
-									text19 = this.AutomaticLine(text19, 8, width);
-									num6 += 5;
-									System.Drawing.RectangleF rectangleF6 = new System.Drawing.RectangleF(0f, (float)num6, (float)width, e.Graphics.MeasureString(text19, font2).Height);
-									e.Graphics.DrawString(text19, font2, System.Drawing.Brushes.Black, rectangleF6, null);
-									num6 += 60;
+									remark = this.AutomaticLine(remark, 8, width);
+									y += 5;
+									System.Drawing.RectangleF remarkRect = new System.Drawing.RectangleF(0f, y, width, e.Graphics.MeasureString(remark, largeFont).Height);
+									e.Graphics.DrawString(remark, largeFont, System.Drawing.Brushes.Black, remarkRect, null);
+									y += 60;
 								}
 							}
 						}
@@ -409,7 +368,7 @@ namespace MilaLin.util
 				}
 				graphics.Dispose();
 				font.Dispose();
-				font2.Dispose();
+				largeFont.Dispose();
 				pen.Dispose();
 				stringFormat.Dispose();
 				fo.Dispose();
