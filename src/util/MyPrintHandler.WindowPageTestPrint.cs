@@ -427,30 +427,27 @@ namespace MilaLin.util
 				// Routing is decided by the first match in this order: "ip", "COM", "USB\VID",
 				// "LPT", and otherwise a Windows printer. The checks are case-sensitive; "ip" must
 				// start the name, the others match anywhere in it.
-				int num = printname.IndexOf("ip");
-				int num2 = printname.IndexOf("COM");
-				int num3 = printname.IndexOf("USB\\VID");
-				int num4 = printname.IndexOf("LPT");
-				bool flag = num == 0;
-				if (flag)
+				int ipIndex = printname.IndexOf("ip");
+				int comIndex = printname.IndexOf("COM");
+				int usbIndex = printname.IndexOf("USB\\VID");
+				int lptIndex = printname.IndexOf("LPT");
+				if (ipIndex == 0)
 				{
 					BeiYangOPOS beiYangOPOS = new BeiYangOPOS();
 					// Everything up to and including "ip" is dropped, so "ipHOST" becomes "HOST"
 					// for the network calls.
-					printname = printname.Substring(num + 2);
+					printname = printname.Substring(ipIndex + 2);
 					// Opening the port is tried twice. After the second failure the user is told,
 					// and the job is queued again with priority 1. The "ip" prefix is put back so
 					// the queued job takes the network branch again.
-					bool flag2 = !beiYangOPOS.OpenNetPort(printname);
-					if (flag2)
+					if (!beiYangOPOS.OpenNetPort(printname))
 					{
 						Console.WriteLine($"初始化{printname}的打印机参数失败。请检测打印机配置");
-						bool flag3 = !beiYangOPOS.OpenNetPort(printname);
-						if (flag3)
+						if (!beiYangOPOS.OpenNetPort(printname))
 						{
-							string text = $"初始化{printname}的打印机参数失败。请检测打印机配置";
-							Console.WriteLine(text);
-							this.form.showmsg(text);
+							string msg = $"初始化{printname}的打印机参数失败。请检测打印机配置";
+							Console.WriteLine(msg);
+							this.form.showmsg(msg);
 							this.pcontent["printname"] = "ip" + printname;
 							this.pcontent["shopname"] = this.shopname;
 							Pqitem item = default(Pqitem);
@@ -460,43 +457,36 @@ namespace MilaLin.util
 							return;
 						}
 					}
-					byte single;
-					int num5 = BeiYangOPOS.POS_NETQueryStatus(printname, out single);
+					byte status;
+					BeiYangOPOS.POS_NETQueryStatus(printname, out status);
 					System.Text.StringBuilder stringBuilder = new System.Text.StringBuilder();
 					// Every set bit is collected here, and any of them, including 64 (paper near
 					// end), sends the job back to the queue instead of printing.
-					bool flag4 = (single & 16) == 16;
-					if (flag4)
+					if ((status & 16) == 16)
 					{
 						stringBuilder.AppendLine("打印机出错！");
 					}
-					bool flag5 = (single & 2) == 2;
-					if (flag5)
+					if ((status & 2) == 2)
 					{
 						stringBuilder.AppendLine("打印机脱机！");
 					}
-					bool flag6 = (single & 4) == 4;
-					if (flag6)
+					if ((status & 4) == 4)
 					{
 						stringBuilder.AppendLine("上盖打开！");
 					}
-					bool flag7 = (single & 32) == 32;
-					if (flag7)
+					if ((status & 32) == 32)
 					{
 						stringBuilder.AppendLine("切刀出错！");
 					}
-					bool flag8 = (single & 64) == 64;
-					if (flag8)
+					if ((status & 64) == 64)
 					{
 						stringBuilder.AppendLine("纸将尽！");
 					}
-					bool flag9 = (single & 128) == 128;
-					if (flag9)
+					if ((status & 128) == 128)
 					{
 						stringBuilder.AppendLine("缺纸！");
 					}
-					bool flag10 = stringBuilder.Length > 0;
-					if (flag10)
+					if (stringBuilder.Length > 0)
 					{
 						Console.WriteLine("Error: {0}", $"{printname}的打印机处于非正常状态：{stringBuilder.ToString()}。请检测打印机配置。");
 						this.pcontent["printname"] = "ip" + printname;
@@ -519,30 +509,27 @@ namespace MilaLin.util
 				}
 				else
 				{
-					bool flag11 = num2 >= 0;
-					if (flag11)
+					if (comIndex >= 0)
 					{
 						ComBeiYangOPOS comBeiYangOPOS = new ComBeiYangOPOS();
 						SerialPort serialPort = new SerialPort();
 						// A serial target is written as "COM3#9600": the port comes before '#' and
 						// the baud rate after it. Without '#' the baud rate is 19200. A
 						// non-numeric rate throws and ends in the catch below.
-						string[] array = printname.Split('#');
-						int num6 = 19200;
-						bool flag12 = array.Count<string>() > 1;
-						if (flag12)
+						string[] parts = printname.Split('#');
+						int baudRate = 19200;
+						if (parts.Count<string>() > 1)
 						{
-							num6 = int.Parse(array[1]);
+							baudRate = int.Parse(parts[1]);
 						}
-						serialPort.BaudRate = num6;
-						serialPort.PortName = array[0];
+						serialPort.BaudRate = baudRate;
+						serialPort.PortName = parts[0];
 						serialPort.DataBits = 8;
-						bool flag13 = !comBeiYangOPOS.OpenComPort(ref serialPort);
-						if (flag13)
+						if (!comBeiYangOPOS.OpenComPort(ref serialPort))
 						{
-							string text2 = $"初始化{printname}的打印机参数失败。请检测打印机配置";
-							Console.WriteLine(text2);
-							this.form.showmsg(text2);
+							string msg = $"初始化{printname}的打印机参数失败。请检测打印机配置";
+							Console.WriteLine(msg);
+							this.form.showmsg(msg);
 							// Unlike the network branch, the full name including the baud suffix
 							// is stored, so the queued job reopens the same port at the same rate.
 							this.pcontent["printname"] = printname;
@@ -560,15 +547,13 @@ namespace MilaLin.util
 					}
 					else
 					{
-						bool flag14 = num3 >= 0;
-						if (flag14)
+						if (usbIndex >= 0)
 						{
 							this.testUsbPrint(printname);
 						}
 						else
 						{
-							bool flag15 = num4 >= 0;
-							if (flag15)
+							if (lptIndex >= 0)
 							{
 								this.testlpt(printname);
 							}
@@ -581,8 +566,7 @@ namespace MilaLin.util
 								this.printDocument1.PrintController = standardPrintController;
 								// A null or empty name, or "default", keeps the system default
 								// printer.
-								bool flag16 = printname != null && !"".Equals(printname) && !"default".Equals(printname);
-								if (flag16)
+								if (printname != null && !"".Equals(printname) && !"default".Equals(printname))
 								{
 									this.printDocument1.PrinterSettings.PrinterName = printname;
 								}
@@ -615,8 +599,7 @@ namespace MilaLin.util
 			BeiYangOPOS.POS_StartDoc();
 			BeiYangOPOS.POS_SetRightSpacing(0);
 			BeiYangOPOS.POS_SetLineSpacing(30u);
-			IntPtr intPtr = IntPtr.Zero;
-			intPtr = BeiYangOPOS.POS_S_TextOut("菜单 【455】", 0u, num, 4u, BeiYangOPOS.POS_FONT_TYPE_STANDARD, BeiYangOPOS.POS_FONT_STYLE_NORMAL);
+			BeiYangOPOS.POS_S_TextOut("菜单 【455】", 0u, num, 4u, BeiYangOPOS.POS_FONT_TYPE_STANDARD, BeiYangOPOS.POS_FONT_STYLE_NORMAL);
 			BeiYangOPOS.POS_FeedLine();
 			BeiYangOPOS.POS_S_TextOut("-----------------------------------------", 0u, num, 2u, BeiYangOPOS.POS_FONT_TYPE_STANDARD, BeiYangOPOS.POS_FONT_STYLE_NORMAL);
 			BeiYangOPOS.POS_FeedLine();
@@ -632,9 +615,7 @@ namespace MilaLin.util
 			BeiYangOPOS.POS_FeedLine();
 			Console.WriteLine(DateTime.Now.ToString() + "：printend1");
 			Thread.Sleep(2000);
-			bool netStatus = this.getNetStatus(printname);
-			bool flag = !netStatus;
-			if (flag)
+			if (!this.getNetStatus(printname))
 			{
 				throw new Exception("打印机状态错误");
 			}
@@ -659,50 +640,43 @@ namespace MilaLin.util
 			// set bit in the order 16, 2, 4, 32, 64, 128 is reported. The result is true only when
 			// none of those applies, so a byte with only bit 1 or 8 set passes. For example, 18
 			// has bit 16 set and returns false.
-			bool flag = b == 0 || num == 1002;
-			if (flag)
+			if (b == 0 || num == 1002)
 			{
 				stringBuilder.AppendLine("打印机脱机！");
 			}
 			else
 			{
-				bool flag2 = (b & 16) == 16;
-				if (flag2)
+				if ((b & 16) == 16)
 				{
 					stringBuilder.AppendLine("打印机出错！");
 				}
 				else
 				{
-					bool flag3 = (b & 2) == 2;
-					if (flag3)
+					if ((b & 2) == 2)
 					{
 						stringBuilder.AppendLine("打印机脱机！");
 					}
 					else
 					{
-						bool flag4 = (b & 4) == 4;
-						if (flag4)
+						if ((b & 4) == 4)
 						{
 							stringBuilder.AppendLine("上盖打开！");
 						}
 						else
 						{
-							bool flag5 = (b & 32) == 32;
-							if (flag5)
+							if ((b & 32) == 32)
 							{
 								stringBuilder.AppendLine("切刀出错！");
 							}
 							else
 							{
-								bool flag6 = (b & 64) == 64;
-								if (flag6)
+								if ((b & 64) == 64)
 								{
 									stringBuilder.AppendLine("纸将尽！");
 								}
 								else
 								{
-									bool flag7 = (b & 128) == 128;
-									if (flag7)
+									if ((b & 128) == 128)
 									{
 										stringBuilder.AppendLine("缺纸！");
 									}
@@ -712,9 +686,8 @@ namespace MilaLin.util
 					}
 				}
 			}
-			bool flag8 = stringBuilder.Length > 0;
 			bool result;
-			if (flag8)
+			if (stringBuilder.Length > 0)
 			{
 				Console.WriteLine("sb.Length" + stringBuilder);
 				result = false;
@@ -735,7 +708,7 @@ namespace MilaLin.util
 			uint num = 1u;
 			ComBeiYangOPOS.POS_SetRightSpacing(0);
 			ComBeiYangOPOS.POS_SetLineSpacing(30u);
-			IntPtr intPtr = ComBeiYangOPOS.POS_S_TextOut("菜单 【455】", 0u, num, 4u, ComBeiYangOPOS.POS_FONT_TYPE_STANDARD, ComBeiYangOPOS.POS_FONT_STYLE_NORMAL);
+			ComBeiYangOPOS.POS_S_TextOut("菜单 【455】", 0u, num, 4u, ComBeiYangOPOS.POS_FONT_TYPE_STANDARD, ComBeiYangOPOS.POS_FONT_STYLE_NORMAL);
 			ComBeiYangOPOS.POS_FeedLine();
 			ComBeiYangOPOS.POS_S_TextOut("-----------------------------------------", 0u, num, 2u, ComBeiYangOPOS.POS_FONT_TYPE_STANDARD, ComBeiYangOPOS.POS_FONT_STYLE_NORMAL);
 			ComBeiYangOPOS.POS_FeedLine();
