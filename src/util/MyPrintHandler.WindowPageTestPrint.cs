@@ -394,16 +394,16 @@ namespace MilaLin.util
 			e.Graphics.Clear(System.Drawing.Color.White);
 			Graphics graphics = this.form.CreateGraphics();
 			Font font = new Font(new FontFamily("宋体"), 9f, FontStyle.Bold);
-			Font font2 = new Font(new FontFamily("宋体"), 16f, FontStyle.Bold);
+			Font largeFont = new Font(new FontFamily("宋体"), 16f, FontStyle.Bold);
 			System.Drawing.Pen pen = new System.Drawing.Pen(System.Drawing.Color.Black);
 			pen.DashStyle = DashStyle.Dash;
 			System.Drawing.StringFormat stringFormat = new System.Drawing.StringFormat();
 			stringFormat.LineAlignment = StringAlignment.Center;
 			stringFormat.Alignment = StringAlignment.Center;
-			System.Drawing.RectangleF rectangleF = new System.Drawing.RectangleF(0f, 0f, (float)width, e.Graphics.MeasureString(this.shopname, font).Height);
-			e.Graphics.DrawString(this.shopname, font, System.Drawing.Brushes.Black, rectangleF, stringFormat);
-			System.Drawing.RectangleF rectangleF2 = new System.Drawing.RectangleF(0f, 35f, (float)width, e.Graphics.MeasureString("桌号：1号桌", font2).Height);
-			e.Graphics.DrawString("桌号：1号桌", font2, System.Drawing.Brushes.Black, rectangleF2, stringFormat);
+			System.Drawing.RectangleF shopnameRect = new System.Drawing.RectangleF(0f, 0f, width, e.Graphics.MeasureString(this.shopname, font).Height);
+			e.Graphics.DrawString(this.shopname, font, System.Drawing.Brushes.Black, shopnameRect, stringFormat);
+			System.Drawing.RectangleF tablenameRect = new System.Drawing.RectangleF(0f, 35f, width, e.Graphics.MeasureString("桌号：1号桌", largeFont).Height);
+			e.Graphics.DrawString("桌号：1号桌", largeFont, System.Drawing.Brushes.Black, tablenameRect, stringFormat);
 			e.Graphics.DrawString("订单编号", font, System.Drawing.Brushes.Black, 0f, 70f);
 			e.Graphics.DrawString("201603221452", font, System.Drawing.Brushes.Black, (float)width - e.Graphics.MeasureString("201603221452", font).Width, 70f);
 			e.Graphics.DrawString("点餐时间", font, System.Drawing.Brushes.Black, 0f, 85f);
@@ -413,10 +413,10 @@ namespace MilaLin.util
 			e.Graphics.DrawString("数量", font, System.Drawing.Brushes.Black, (float)(width - 89) + ((float)49 - e.Graphics.MeasureString("数量", font).Width) / 2f, 110f);
 			e.Graphics.DrawString("金额", font, System.Drawing.Brushes.Black, (float)(width - 40) + ((float)40 - e.Graphics.MeasureString("金额", font).Width) / 2f, 110f);
 			e.Graphics.DrawLine(pen, 0, 130, width, 130);
-			int num = 135;
-			e.Graphics.DrawLine(pen, 0, num, width, num);
-			e.Graphics.DrawString("总金额", font, System.Drawing.Brushes.Black, 0f, (float)(num + 5));
-			e.Graphics.DrawString("25.5", font, System.Drawing.Brushes.Black, (float)width - e.Graphics.MeasureString("25.5", font).Width, (float)(num + 5));
+			int y = 135;
+			e.Graphics.DrawLine(pen, 0, y, width, y);
+			e.Graphics.DrawString("总金额", font, System.Drawing.Brushes.Black, 0f, y + 5);
+			e.Graphics.DrawString("25.5", font, System.Drawing.Brushes.Black, width - e.Graphics.MeasureString("25.5", font).Width, y + 5);
 		}
 
 		public void print(string printname)
