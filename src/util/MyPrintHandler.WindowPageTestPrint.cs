@@ -491,10 +491,10 @@ namespace MilaLin.util
 						Console.WriteLine("Error: {0}", $"{printname}的打印机处于非正常状态：{stringBuilder.ToString()}。请检测打印机配置。");
 						this.pcontent["printname"] = "ip" + printname;
 						this.pcontent["shopname"] = this.shopname;
-						Pqitem item2 = default(Pqitem);
-						item2.priority = 1;
-						item2.pcontent = this.pcontent;
-						MainForm.printqueue.Enqueue(item2);
+						Pqitem item = default(Pqitem);
+						item.priority = 1;
+						item.pcontent = this.pcontent;
+						MainForm.printqueue.Enqueue(item);
 						beiYangOPOS.ClosePrinterPort();
 						return;
 					}
@@ -534,10 +534,10 @@ namespace MilaLin.util
 							// is stored, so the queued job reopens the same port at the same rate.
 							this.pcontent["printname"] = printname;
 							this.pcontent["shopname"] = this.shopname;
-							Pqitem item3 = default(Pqitem);
-							item3.priority = 1;
-							item3.pcontent = this.pcontent;
-							MainForm.printqueue.Enqueue(item3);
+							Pqitem item = default(Pqitem);
+							item.priority = 1;
+							item.pcontent = this.pcontent;
+							MainForm.printqueue.Enqueue(item);
 						}
 						else
 						{
@@ -594,24 +594,24 @@ namespace MilaLin.util
 		/// </summary>
 		public void testPrint(string printname)
 		{
-			uint num = 1u;
+			uint widthTimes = 1u;
 			Console.WriteLine(DateTime.Now.ToString() + "：printstart");
 			BeiYangOPOS.POS_StartDoc();
 			BeiYangOPOS.POS_SetRightSpacing(0);
 			BeiYangOPOS.POS_SetLineSpacing(30u);
-			BeiYangOPOS.POS_S_TextOut("菜单 【455】", 0u, num, 4u, BeiYangOPOS.POS_FONT_TYPE_STANDARD, BeiYangOPOS.POS_FONT_STYLE_NORMAL);
+			BeiYangOPOS.POS_S_TextOut("菜单 【455】", 0u, widthTimes, 4u, BeiYangOPOS.POS_FONT_TYPE_STANDARD, BeiYangOPOS.POS_FONT_STYLE_NORMAL);
 			BeiYangOPOS.POS_FeedLine();
-			BeiYangOPOS.POS_S_TextOut("-----------------------------------------", 0u, num, 2u, BeiYangOPOS.POS_FONT_TYPE_STANDARD, BeiYangOPOS.POS_FONT_STYLE_NORMAL);
+			BeiYangOPOS.POS_S_TextOut("-----------------------------------------", 0u, widthTimes, 2u, BeiYangOPOS.POS_FONT_TYPE_STANDARD, BeiYangOPOS.POS_FONT_STYLE_NORMAL);
 			BeiYangOPOS.POS_FeedLine();
-			BeiYangOPOS.POS_S_TextOut("厨房:123 送单人:44", 0u, num, 2u, BeiYangOPOS.POS_FONT_TYPE_STANDARD, BeiYangOPOS.POS_FONT_STYLE_NORMAL);
+			BeiYangOPOS.POS_S_TextOut("厨房:123 送单人:44", 0u, widthTimes, 2u, BeiYangOPOS.POS_FONT_TYPE_STANDARD, BeiYangOPOS.POS_FONT_STYLE_NORMAL);
 			BeiYangOPOS.POS_FeedLine();
-			BeiYangOPOS.POS_S_TextOut("桌台:1 @ 菜类：5454", 0u, num, 2u, BeiYangOPOS.POS_FONT_TYPE_STANDARD, BeiYangOPOS.POS_FONT_STYLE_NORMAL);
+			BeiYangOPOS.POS_S_TextOut("桌台:1 @ 菜类：5454", 0u, widthTimes, 2u, BeiYangOPOS.POS_FONT_TYPE_STANDARD, BeiYangOPOS.POS_FONT_STYLE_NORMAL);
 			BeiYangOPOS.POS_FeedLine();
 			BeiYangOPOS.POS_S_TextOut("桌台:1 @ 菜类：5454", 0u, 2u, 2u, BeiYangOPOS.POS_FONT_TYPE_STANDARD, BeiYangOPOS.POS_FONT_STYLE_NORMAL);
 			BeiYangOPOS.POS_FeedLine();
 			BeiYangOPOS.POS_S_TextOut("桌台:1 @ 菜类：5454", 0u, 1u, 1u, BeiYangOPOS.POS_FONT_TYPE_STANDARD, BeiYangOPOS.POS_FONT_STYLE_NORMAL);
 			BeiYangOPOS.POS_FeedLine();
-			BeiYangOPOS.POS_S_TextOut("-----------------------", 0u, num, 2u, BeiYangOPOS.POS_FONT_TYPE_STANDARD, BeiYangOPOS.POS_FONT_STYLE_NORMAL);
+			BeiYangOPOS.POS_S_TextOut("-----------------------", 0u, widthTimes, 2u, BeiYangOPOS.POS_FONT_TYPE_STANDARD, BeiYangOPOS.POS_FONT_STYLE_NORMAL);
 			BeiYangOPOS.POS_FeedLine();
 			Console.WriteLine(DateTime.Now.ToString() + "：printend1");
 			Thread.Sleep(2000);
@@ -619,28 +619,28 @@ namespace MilaLin.util
 			{
 				throw new Exception("打印机状态错误");
 			}
-			IntPtr intPtr2 = BeiYangOPOS.POS_CutPaper(1u, 20u);
+			IntPtr cutResult = BeiYangOPOS.POS_CutPaper(1u, 20u);
 			BeiYangOPOS.POS_EndDoc();
-			Console.WriteLine(DateTime.Now.ToString() + "：printend" + intPtr2.ToString());
+			Console.WriteLine(DateTime.Now.ToString() + "：printend" + cutResult.ToString());
 		}
 
 		public bool getNetStatus(string printname)
 		{
 			byte b = 0;
-			int num = BeiYangOPOS.POS_NETQueryStatus(printname, out b);
+			int ret = BeiYangOPOS.POS_NETQueryStatus(printname, out b);
 			System.Text.StringBuilder stringBuilder = new System.Text.StringBuilder();
 			Console.WriteLine(string.Concat(new object[]
 			{
 				"进入打印  ",
 				b,
 				":",
-				num
+				ret
 			}));
 			// A zero status byte or return code 1002 counts as offline. Otherwise only the first
 			// set bit in the order 16, 2, 4, 32, 64, 128 is reported. The result is true only when
 			// none of those applies, so a byte with only bit 1 or 8 set passes. For example, 18
 			// has bit 16 set and returns false.
-			if (b == 0 || num == 1002)
+			if (b == 0 || ret == 1002)
 			{
 				stringBuilder.AppendLine("打印机脱机！");
 			}
@@ -705,22 +705,22 @@ namespace MilaLin.util
 		/// </summary>
 		public void testComPrint(string printname)
 		{
-			uint num = 1u;
+			uint widthTimes = 1u;
 			ComBeiYangOPOS.POS_SetRightSpacing(0);
 			ComBeiYangOPOS.POS_SetLineSpacing(30u);
-			ComBeiYangOPOS.POS_S_TextOut("菜单 【455】", 0u, num, 4u, ComBeiYangOPOS.POS_FONT_TYPE_STANDARD, ComBeiYangOPOS.POS_FONT_STYLE_NORMAL);
+			ComBeiYangOPOS.POS_S_TextOut("菜单 【455】", 0u, widthTimes, 4u, ComBeiYangOPOS.POS_FONT_TYPE_STANDARD, ComBeiYangOPOS.POS_FONT_STYLE_NORMAL);
 			ComBeiYangOPOS.POS_FeedLine();
-			ComBeiYangOPOS.POS_S_TextOut("-----------------------------------------", 0u, num, 2u, ComBeiYangOPOS.POS_FONT_TYPE_STANDARD, ComBeiYangOPOS.POS_FONT_STYLE_NORMAL);
+			ComBeiYangOPOS.POS_S_TextOut("-----------------------------------------", 0u, widthTimes, 2u, ComBeiYangOPOS.POS_FONT_TYPE_STANDARD, ComBeiYangOPOS.POS_FONT_STYLE_NORMAL);
 			ComBeiYangOPOS.POS_FeedLine();
-			ComBeiYangOPOS.POS_S_TextOut("厨房:123 送单人:44", 0u, num, 2u, ComBeiYangOPOS.POS_FONT_TYPE_STANDARD, ComBeiYangOPOS.POS_FONT_STYLE_NORMAL);
+			ComBeiYangOPOS.POS_S_TextOut("厨房:123 送单人:44", 0u, widthTimes, 2u, ComBeiYangOPOS.POS_FONT_TYPE_STANDARD, ComBeiYangOPOS.POS_FONT_STYLE_NORMAL);
 			ComBeiYangOPOS.POS_FeedLine();
-			ComBeiYangOPOS.POS_S_TextOut("桌台:1 @ 菜类：5454", 0u, num, 2u, ComBeiYangOPOS.POS_FONT_TYPE_STANDARD, ComBeiYangOPOS.POS_FONT_STYLE_NORMAL);
+			ComBeiYangOPOS.POS_S_TextOut("桌台:1 @ 菜类：5454", 0u, widthTimes, 2u, ComBeiYangOPOS.POS_FONT_TYPE_STANDARD, ComBeiYangOPOS.POS_FONT_STYLE_NORMAL);
 			ComBeiYangOPOS.POS_FeedLine();
 			ComBeiYangOPOS.POS_S_TextOut("桌台:1 @ 菜类：5454", 0u, 2u, 2u, ComBeiYangOPOS.POS_FONT_TYPE_STANDARD, ComBeiYangOPOS.POS_FONT_STYLE_NORMAL);
 			ComBeiYangOPOS.POS_FeedLine();
 			ComBeiYangOPOS.POS_S_TextOut("桌台:1 @ 菜类：5454", 0u, 1u, 1u, ComBeiYangOPOS.POS_FONT_TYPE_STANDARD, ComBeiYangOPOS.POS_FONT_STYLE_NORMAL);
 			ComBeiYangOPOS.POS_FeedLine();
-			ComBeiYangOPOS.POS_S_TextOut("-----------------------", 0u, num, 2u, ComBeiYangOPOS.POS_FONT_TYPE_STANDARD, ComBeiYangOPOS.POS_FONT_STYLE_NORMAL);
+			ComBeiYangOPOS.POS_S_TextOut("-----------------------", 0u, widthTimes, 2u, ComBeiYangOPOS.POS_FONT_TYPE_STANDARD, ComBeiYangOPOS.POS_FONT_STYLE_NORMAL);
 			ComBeiYangOPOS.POS_FeedLine();
 			Thread.Sleep(1000);
 			ComBeiYangOPOS.POS_CutPaper(1u, 20u);
