@@ -103,18 +103,16 @@ namespace PosPrintService
 
 		private void OpenBYCashBox()
 		{
-			bool flag = false;
 			BeiYangOPOS beiYangOPOS = new BeiYangOPOS();
 			try
 			{
 				// The drawer is kicked only if the port opened. The finally block still calls
 				// close when the open failed.
-				flag = beiYangOPOS.OpenUSBPort("BYUSB-0");
-				if (flag)
+				if (beiYangOPOS.OpenUSBPort("BYUSB-0"))
 				{
 					// The arguments go to nID, nOnTimes and nOffTimes, which are drawer 0, 100 and
 					// 80 in the library's units.
-					IntPtr intPtr = BeiYangOPOS.POS_KickOutDrawer(0u, 100u, 80u);
+					BeiYangOPOS.POS_KickOutDrawer(0u, 100u, 80u);
 				}
 			}
 			finally
@@ -127,14 +125,14 @@ namespace PosPrintService
 		{
 			// Both Parse calls throw on bad input before any socket exists, so there is nothing to
 			// close then.
-			IPAddress iPAddress = IPAddress.Parse(a_strNetIP);
-			IPEndPoint iPEndPoint = new IPEndPoint(iPAddress, int.Parse(a_strPort));
+			IPAddress address = IPAddress.Parse(a_strNetIP);
+			IPEndPoint endPoint = new IPEndPoint(address, int.Parse(a_strPort));
 			// The socket is InterNetwork only, so an IPv6 address parsed above fails at Connect.
 			Socket socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
 			try
 			{
-				socket.Connect(iPEndPoint);
-				byte[] array = new byte[]
+				socket.Connect(endPoint);
+				byte[] kickCommand = new byte[]
 				{
 					27,
 					112,
@@ -142,7 +140,7 @@ namespace PosPrintService
 					128,
 					byte.MaxValue
 				};
-				socket.Send(array);
+				socket.Send(kickCommand);
 			}
 			finally
 			{
@@ -152,11 +150,11 @@ namespace PosPrintService
 			}
 		}
 
-		private void OpenEPSONCashBox(int a_strPortName, int a_intBaudRate, int a_intDataBits)
+		private void OpenEPSONCashBox(int a_intPortNumber, int a_intBaudRate, int a_intDataBits)
 		{
 			SerialPort serialPort = new SerialPort();
 			// The port number becomes the port name; for example, 3 gives "COM3".
-			serialPort.PortName = "COM" + a_strPortName.ToString();
+			serialPort.PortName = "COM" + a_intPortNumber.ToString();
 			serialPort.BaudRate = a_intBaudRate;
 			serialPort.DataBits = a_intDataBits;
 			serialPort.ReadTimeout = 2000;
@@ -165,7 +163,7 @@ namespace PosPrintService
 			try
 			{
 				serialPort.Open();
-				byte[] array = new byte[]
+				byte[] kickCommand = new byte[]
 				{
 					27,
 					112,
@@ -173,7 +171,7 @@ namespace PosPrintService
 					69,
 					69
 				};
-				serialPort.Write(array, 0, array.Length);
+				serialPort.Write(kickCommand, 0, kickCommand.Length);
 				// Waits 100 ms before the finally block closes the port, so the written bytes have
 				// time to go out.
 				Thread.Sleep(100);
@@ -312,62 +310,62 @@ namespace PosPrintService
 		/// </summary>
 		public bool OpenComPort(ref SerialPort PrintSerialPort)
 		{
-			uint num = 0u;
+			uint stopBitsCode = 0u;
 			// StopBits.None matches no branch and keeps 0, which is the same value as
 			// POS_COM_ONESTOPBIT.
 			if (PrintSerialPort.StopBits == StopBits.One)
 			{
-				num = POS_COM_ONESTOPBIT;
+				stopBitsCode = POS_COM_ONESTOPBIT;
 			}
 			if (PrintSerialPort.StopBits == StopBits.OnePointFive)
 			{
-				num = POS_COM_ONE5STOPBITS;
+				stopBitsCode = POS_COM_ONE5STOPBITS;
 			}
 			if (PrintSerialPort.StopBits == StopBits.Two)
 			{
-				num = POS_COM_TWOSTOPBITS;
+				stopBitsCode = POS_COM_TWOSTOPBITS;
 			}
-			uint num2 = 0u;
+			uint parityCode = 0u;
 			if (PrintSerialPort.Parity == System.IO.Ports.Parity.None)
 			{
-				num2 = POS_COM_NOPARITY;
+				parityCode = POS_COM_NOPARITY;
 			}
 			if (PrintSerialPort.Parity == System.IO.Ports.Parity.Even)
 			{
-				num2 = POS_COM_EVENPARITY;
+				parityCode = POS_COM_EVENPARITY;
 			}
 			if (PrintSerialPort.Parity == System.IO.Ports.Parity.Odd)
 			{
-				num2 = POS_COM_ODDPARITY;
+				parityCode = POS_COM_ODDPARITY;
 			}
 			if (PrintSerialPort.Parity == System.IO.Ports.Parity.Space)
 			{
-				num2 = POS_COM_SPACEPARITY;
+				parityCode = POS_COM_SPACEPARITY;
 			}
 			if (PrintSerialPort.Parity == System.IO.Ports.Parity.Mark)
 			{
-				num2 = POS_COM_MARKPARITY;
+				parityCode = POS_COM_MARKPARITY;
 			}
-			uint num3 = 0u;
+			uint handshakeCode = 0u;
 			if (PrintSerialPort.Handshake == Handshake.None)
 			{
-				num3 = POS_COM_NO_HANDSHAKE;
+				handshakeCode = POS_COM_NO_HANDSHAKE;
 			}
 			if (PrintSerialPort.Handshake == Handshake.RequestToSend)
 			{
-				num3 = POS_COM_RTS_CTS;
+				handshakeCode = POS_COM_RTS_CTS;
 			}
 			if (PrintSerialPort.Handshake == Handshake.RequestToSendXOnXOff)
 			{
-				num3 = POS_COM_RTS_CTS;
+				handshakeCode = POS_COM_RTS_CTS;
 			}
 			if (PrintSerialPort.Handshake == Handshake.XOnXOff)
 			{
-				num3 = POS_COM_XON_XOFF;
+				handshakeCode = POS_COM_XON_XOFF;
 			}
 			// BaudRate and DataBits are cast to uint, and the last argument carries the handshake
 			// code.
-			POS_IntPtr = POS_Open(PrintSerialPort.PortName, (uint)PrintSerialPort.BaudRate, (uint)PrintSerialPort.DataBits, num, num2, num3);
+			POS_IntPtr = POS_Open(PrintSerialPort.PortName, (uint)PrintSerialPort.BaudRate, (uint)PrintSerialPort.DataBits, stopBitsCode, parityCode, handshakeCode);
 			// A handle of -1 means the open failed. Any other value is treated as an open port.
 			if (POS_IntPtr != new IntPtr(-1))
 			{
@@ -422,10 +420,9 @@ namespace PosPrintService
 		{
 			try
 			{
-				IntPtr intPtr = POS_Close();
 				// Only a return equal to POS_SUCCESS (1001) counts as closed. Any other code, or
 				// an exception, gives false.
-				return intPtr == (IntPtr)POS_SUCCESS;
+				return POS_Close() == (IntPtr)POS_SUCCESS;
 			}
 			catch (Exception ex)
 			{
