@@ -29,9 +29,9 @@ namespace MilaLin.util
 				Font printFont = new Font(new FontFamily("宋体"), 9, FontStyle.Bold);
 				
 				//第一行主标题的字体
-				Font printFont1 = new Font(new FontFamily("宋体"), 16, FontStyle.Bold);
+				Font titleFont = new Font(new FontFamily("宋体"), 16, FontStyle.Bold);
 				//第二行头标题的字体
-				Font printFont2 = new Font(new FontFamily("宋体"), 13, FontStyle.Bold);
+				Font headerFont = new Font(new FontFamily("宋体"), 13, FontStyle.Bold);
 				
 				//打印宽度
 				int printWidth = e.PageBounds.Width;
@@ -43,15 +43,15 @@ namespace MilaLin.util
 				StringFormat drawFormat = new StringFormat();
 				drawFormat.LineAlignment = StringAlignment.Center;
 				drawFormat.Alignment = StringAlignment.Center;
-				RectangleF drawRecF = new RectangleF(0, 0, printWidth, e.Graphics.MeasureString(this.shopname, printFont).Height);
-				e.Graphics.DrawString(this.shopname, printFont, Brushes.Black, drawRecF, drawFormat);
+				RectangleF shopRecF = new RectangleF(0, 0, printWidth, e.Graphics.MeasureString(this.shopname, printFont).Height);
+				e.Graphics.DrawString(this.shopname, printFont, Brushes.Black, shopRecF, drawFormat);
 
 				//等级标题
 				string tt = "营业明细";
 				// Vertical positions are fixed: title at 32, header at 70, the first total at 90,
 				// then 20 per row.
-				RectangleF drawRecF1 = new RectangleF(0, 32, printWidth, e.Graphics.MeasureString(tt, printFont1).Height);
-				e.Graphics.DrawString(tt, printFont1, Brushes.Black, drawRecF1, drawFormat);
+				RectangleF titleRecF = new RectangleF(0, 32, printWidth, e.Graphics.MeasureString(tt, titleFont).Height);
+				e.Graphics.DrawString(tt, titleFont, Brushes.Black, titleRecF, drawFormat);
 
 				e.Graphics.DrawString("项目 ", printFont, Brushes.Black, 0f, 70);
 				// The header is centred in its own bands: 80 wide from printWidth - 130 for the
@@ -85,25 +85,25 @@ namespace MilaLin.util
 					for (int i = 0; i < lines.Count; i++)
 					{
 						JToken line = lines[i];
-						string type = "—" + line["name"].ToString();
+						string name = "—" + line["name"].ToString();
 						string val = line["svalue"].ToString();
 						string vals = float.Parse(val).ToString("F2");
 
                         StringFormat strFmt = new StringFormat();
 						strFmt.LineAlignment = StringAlignment.Near;
 						strFmt.FormatFlags = StringFormatFlags.LineLimit;
-						float ftWidth = (float)20;
-						Point ll = new Point(0, con_y);
+						float rowHeight = 20;
+						Point namePos = new Point(0, con_y);
 						// The name box stops 89 short of the right edge so it cannot reach the
 						// count column. Rows still step only 20, so a name that wraps runs into
 						// the next row.
-						Rectangle recF = new Rectangle(ll, new Size(printWidth - 89, 50));
-						e.Graphics.DrawString(type, printFont, Brushes.Black, recF, strFmt);
+						Rectangle nameRect = new Rectangle(namePos, new Size(printWidth - 89, 50));
+						e.Graphics.DrawString(name, printFont, Brushes.Black, nameRect, strFmt);
 						
 						string nums = line["nums"].ToString();
 						e.Graphics.DrawString(nums, printFont, Brushes.Black, printWidth - 89 + (49 - e.Graphics.MeasureString(nums, printFont).Width) / 2, con_y);
 						e.Graphics.DrawString(vals, printFont, Brushes.Black, printWidth - e.Graphics.MeasureString(vals, printFont).Width, con_y);
-						con_y += (Int32) ftWidth;
+						con_y += (Int32) rowHeight;
 						
 						//退款信息
 						string tns = line["tnums"].ToString();
@@ -154,38 +154,38 @@ namespace MilaLin.util
 			if (pcontent != null)
 			{
 
-				uint pszie = 2;
+				uint titleWidthTimes = 2;
 				// int.Parse throws if psize is not an integer. A width other than 58, 70, 76 or 80
-				// keeps wz1 equal to psize, pszie 2 and the 48-dash separator.
-				int wz = int.Parse(printer["psize"].ToString());
-				int wz1 = wz;
+				// keeps wz1 equal to psize, titleWidthTimes 2 and the 48-dash separator.
+				int psize = int.Parse(printer["psize"].ToString());
+				int wz1 = psize;
 
 				string fgf = "------------------------------------------------";
 				// Each width pairs a base column wz1 with a separator length: 58 gives 190 and 32
 				// dashes, 70 gives 250 and 41, 76 gives 270 and 45, and 80 gives 286 and 48.
 				// Change a width's values together.
-				if (wz == 58)
+				if (psize == 58)
 				{
-					pszie = 1;
+					titleWidthTimes = 1;
 					PosPrintService.BeiYangOPOS.POS_SetLineSpacing(30);
 					wz1 = 190;
 					fgf = "--------------------------------";
 				}
-				else if (wz == 70)
+				else if (psize == 70)
 				{
-					pszie = 2;
+					titleWidthTimes = 2;
 					wz1 = 250;
 					fgf = "-----------------------------------------";
 				}
-				else if (wz == 76)
+				else if (psize == 76)
 				{
-					pszie = 2;
+					titleWidthTimes = 2;
 					wz1 = 270;
 					fgf = "---------------------------------------------";
 				}
-				else if (wz == 80)
+				else if (psize == 80)
 				{
-					pszie = 2;
+					titleWidthTimes = 2;
 					wz1 = 286;
 				}
 				PosPrintService.BeiYangOPOS.POS_SetRightSpacing(0);
@@ -203,8 +203,8 @@ namespace MilaLin.util
 				int lent = this.getStringLength(tt);
 				PosPrintService.BeiYangOPOS.POS_FeedLine(); // 换行
 				// The title uses twelve units per character, and its length includes the trailing
-				// "\n". pszie is 1 on 58 mm paper and 2 elsewhere.
-				PosPrintService.BeiYangOPOS.POS_S_TextOut(tt, (uint)(wz1 - lent * 12), pszie, 2U, PosPrintService.BeiYangOPOS.POS_FONT_TYPE_CHINESE, PosPrintService.BeiYangOPOS.POS_FONT_STYLE_NORMAL);
+				// "\n". titleWidthTimes is 1 on 58 mm paper and 2 elsewhere.
+				PosPrintService.BeiYangOPOS.POS_S_TextOut(tt, (uint)(wz1 - lent * 12), titleWidthTimes, 2U, PosPrintService.BeiYangOPOS.POS_FONT_TYPE_CHINESE, PosPrintService.BeiYangOPOS.POS_FONT_STYLE_NORMAL);
 				PosPrintService.BeiYangOPOS.POS_FeedLine(); // 换行
 
 				
@@ -289,8 +289,7 @@ namespace MilaLin.util
 				// Waits two seconds before querying status. A false status throws before the cut,
 				// leaving the paper uncut and passing the exception to the caller.
 				System.Threading.Thread.Sleep(2000);
-				bool printSta = getNetStatus(printname);
-				if (!printSta)
+				if (!getNetStatus(printname))
 				{
 					throw new System.Exception("打印机状态错误");
 				}
@@ -306,34 +305,34 @@ namespace MilaLin.util
 		{
 			if (pcontent != null)
 			{
-				uint pszie = 2;
+				uint titleWidthTimes = 2;
 				// The same psize rules apply: an integer is required, and unlisted widths use
 				// psize itself as wz1.
-				int wz = int.Parse(printer["psize"].ToString());
-				int wz1 = wz;
+				int psize = int.Parse(printer["psize"].ToString());
+				int wz1 = psize;
 				string fgf = "------------------------------------------------";
-				if (wz == 58)
+				if (psize == 58)
 				{
-					pszie = 1;
+					titleWidthTimes = 1;
 					PosPrintService.ComBeiYangOPOS.POS_SetLineSpacing(30);
 					wz1 = 190;
 					fgf = "--------------------------------";
 				}
-				else if (wz == 70)
+				else if (psize == 70)
 				{
-					pszie = 2;
+					titleWidthTimes = 2;
 					wz1 = 250;
 					fgf = "-----------------------------------------";
 				}
-				else if (wz == 76)
+				else if (psize == 76)
 				{
-					pszie = 2;
+					titleWidthTimes = 2;
 					wz1 = 270;
 					fgf = "---------------------------------------------";
 				}
-				else if (wz == 80)
+				else if (psize == 80)
 				{
-					pszie = 2;
+					titleWidthTimes = 2;
 					wz1 = 286;
 				}
 				
@@ -349,7 +348,7 @@ namespace MilaLin.util
 				string tt = "营业明细\n";
 				int lent = this.getStringLength(tt);
 				PosPrintService.ComBeiYangOPOS.POS_FeedLine(); // 换行
-				PosPrintService.ComBeiYangOPOS.POS_S_TextOut(tt, (uint)(wz1 - lent * 12), pszie, 2U, PosPrintService.ComBeiYangOPOS.POS_FONT_TYPE_CHINESE, PosPrintService.ComBeiYangOPOS.POS_FONT_STYLE_NORMAL);
+				PosPrintService.ComBeiYangOPOS.POS_S_TextOut(tt, (uint)(wz1 - lent * 12), titleWidthTimes, 2U, PosPrintService.ComBeiYangOPOS.POS_FONT_TYPE_CHINESE, PosPrintService.ComBeiYangOPOS.POS_FONT_STYLE_NORMAL);
 				PosPrintService.ComBeiYangOPOS.POS_FeedLine(); // 换行
 				
 				//日期
