@@ -182,10 +182,10 @@ namespace MilaLin.util
                 {
                     // Dispatch is case-sensitive, checked in this order: a name starting with "ip"
                     // is a network printer, the others go by substring.
-                    int pos = printname.IndexOf("ip");
-                    int pos2 = printname.IndexOf("COM");
-                    int pos3 = printname.IndexOf(@"USB\VID");
-                    int pos4 = printname.IndexOf("LPT");
+                    int ipPos = printname.IndexOf("ip");
+                    int comPos = printname.IndexOf("COM");
+                    int usbPos = printname.IndexOf(@"USB\VID");
+                    int lptPos = printname.IndexOf("LPT");
 
                     PrintDao printDao = new PrintDao();
                     Dictionary<String, Object> stallPrint = printDao.getPrint(printname);
@@ -200,17 +200,15 @@ namespace MilaLin.util
 
                     Console.WriteLine(DateTime.Now.ToString() + "：档口小票的打印:" + printname);
 
-                    if (pos == 0)
+                    if (ipPos == 0)
                     {
                         //网口的
                         PosPrintService.BeiYangOPOS posPrint = new PosPrintService.BeiYangOPOS();
                         try
                         {
-                            printname = printname.Substring(pos + 2);
+                            printname = printname.Substring(ipPos + 2);
 
-                            Boolean flag = posPrint.OpenNetPort(printname);
-
-                            if (!flag)
+                            if (!posPrint.OpenNetPort(printname))
                             {
                                 Console.WriteLine("初始化" + printname + "的打印机参数失败。请检测打印机配置");
 
@@ -239,7 +237,7 @@ namespace MilaLin.util
 
                             byte bys = 0;
 
-                            int ret = PosPrintService.BeiYangOPOS.POS_NETQueryStatus(printname, out bys);
+                            PosPrintService.BeiYangOPOS.POS_NETQueryStatus(printname, out bys);
 
                             StringBuilder sb = new StringBuilder();
                             if ((bys & 0x10) == 0x10)
@@ -324,7 +322,7 @@ namespace MilaLin.util
                             posPrint.ClosePrinterPort();
                         }
                     }
-                    else if (pos2 >= 0)
+                    else if (comPos >= 0)
                     {
                         PosPrintService.ComBeiYangOPOS posPrint = new PosPrintService.ComBeiYangOPOS();
                         //小票打印机的串口打印方式
@@ -338,14 +336,12 @@ namespace MilaLin.util
                             serialPort.PortName = printname;
                             serialPort.DataBits = 8;
 
-                            Boolean flag = posPrint.OpenComPort(ref serialPort);
-
-                            if (!flag)
+                            if (!posPrint.OpenComPort(ref serialPort))
                             {
-                                String msg1 = String.Format("初始化{0}的打印机参数失败。请检测打印机配置2", printname);
-                                Console.WriteLine(msg1);
+                                String msg = String.Format("初始化{0}的打印机参数失败。请检测打印机配置2", printname);
+                                Console.WriteLine(msg);
 
-                                form.showmsg(msg1);
+                                form.showmsg(msg);
 
                                 if (pcontent != null)
                                 {
@@ -391,12 +387,12 @@ namespace MilaLin.util
                             posPrint.ClosePrinterPort();
                         }
                     }
-                    else if (pos3 >= 0)
+                    else if (usbPos >= 0)
                     {
                         //USB口的
                         windowUsbPrintPage(printname, stallPrint);
                     }
-                    else if (pos4 >= 0)
+                    else if (lptPos >= 0)
                     {
 
                         windowLptPrintPage(printname, stallPrint);
