@@ -105,7 +105,7 @@ namespace MilaLin.util
 
 
                     string tablename = main["tablename"].ToString();
-                    bool hasch= HasChinese(tablename);
+                    bool hasChinese = HasChinese(tablename);
                     string serialno = main["serialno"].ToString();
                     try
                     {
@@ -120,7 +120,7 @@ namespace MilaLin.util
                     }
                     // A table name for which HasChinese is true gets only the serial appended. Any
                     // other name gets "号桌" before the serial.
-                    if (hasch)
+                    if (hasChinese)
                     {
                         tablename = tablename + " " + serialno;
                     }
@@ -138,7 +138,7 @@ namespace MilaLin.util
                     BeiYangOPOS.POS_FeedLine();
                     // The table name uses the Chinese font at height 2, and each length unit is
                     // counted as 12 dots when centring.
-                    BeiYangOPOS.POS_S_TextOut(tablename, (uint)Math.Max(0, ilen - tablenamelen * 12 - 12 * (int)textlang), (uint)textlang, 2, BeiYangOPOS.POS_FONT_TYPE_CHINESE, BeiYangOPOS.POS_FONT_STYLE_NORMAL);
+                    BeiYangOPOS.POS_S_TextOut(tablename, (uint)Math.Max(0, ilen - tablenamelen * 12 - 12 * (int)textlang), textlang, 2, BeiYangOPOS.POS_FONT_TYPE_CHINESE, BeiYangOPOS.POS_FONT_STYLE_NORMAL);
                     BeiYangOPOS.POS_FeedLine();
                     BeiYangOPOS.POS_S_TextOut("订单编号", 0, 1, 1, BeiYangOPOS.POS_FONT_TYPE_STANDARD, BeiYangOPOS.POS_FONT_STYLE_NORMAL);
                     int orderlen = getStringLength(main["orderno"].ToString());
@@ -233,8 +233,8 @@ namespace MilaLin.util
                             // characters. That cut counts characters, not getStringLength units.
                             if (numberlen < 6)
                             {
-                                String nmbc = String.Format("{0,-" + (6 - numberlen) + "}", "");
-                                number = (nmbc + number);
+                                String padding = String.Format("{0,-" + (6 - numberlen) + "}", "");
+                                number = (padding + number);
                             }
                             else
                             {
@@ -268,12 +268,12 @@ namespace MilaLin.util
                     // "备注:" is three characters long, so Length > 3 means remark or customremark
                     // added text. Missing keys come back from JObject as null and add nothing to
                     // the string.
-                    string remaik = "备注:" + main["remark"] + main["customremark"];
-                    if (remaik.Length > 3)
+                    string remark = "备注:" + main["remark"] + main["customremark"];
+                    if (remark.Length > 3)
                     {
                         // The trailing newlines feed the remark clear of the cutter. Order mode
                         // feeds six, per-dish mode four.
-                        BeiYangOPOS.POS_S_TextOut(remaik + "\n\n\n\n\n\n", 0, textlang, 2, BeiYangOPOS.POS_FONT_TYPE_STANDARD, BeiYangOPOS.POS_FONT_STYLE_NORMAL);
+                        BeiYangOPOS.POS_S_TextOut(remark + "\n\n\n\n\n\n", 0, textlang, 2, BeiYangOPOS.POS_FONT_TYPE_STANDARD, BeiYangOPOS.POS_FONT_STYLE_NORMAL);
                         BeiYangOPOS.POS_FeedLine();
                     }
 
@@ -282,8 +282,7 @@ namespace MilaLin.util
                     // per-dish mode, slips already cut stay printed and the remaining dishes are
                     // not printed.
                     Thread.Sleep(2000);
-                    bool netstatus = getNetStatus(printname);
-                    if (!netstatus)
+                    if (!getNetStatus(printname))
                     {
                         throw new Exception("打印机状态错误");
                     }
@@ -311,7 +310,7 @@ namespace MilaLin.util
 
 
                             string tablename = main["tablename"].ToString();
-                            bool hasch = HasChinese(tablename);
+                            bool hasChinese = HasChinese(tablename);
                             string serialno = main["serialno"].ToString();
                             try
                             {
@@ -322,7 +321,7 @@ namespace MilaLin.util
                             {
                                 Console.WriteLine("结款小票的打印:"+er.Message);
                             }
-                            if (hasch)
+                            if (hasChinese)
                             {
                                 tablename = tablename + " " + serialno;
                             }
@@ -335,7 +334,7 @@ namespace MilaLin.util
                             }
                             int tablenamelen = getStringLength(tablename);
                             BeiYangOPOS.POS_FeedLine();
-                            BeiYangOPOS.POS_S_TextOut(tablename, (uint)Math.Max(0, ilen - tablenamelen * 12 - 12 * (int)textlang), (uint)textlang, 2, BeiYangOPOS.POS_FONT_TYPE_CHINESE, BeiYangOPOS.POS_FONT_STYLE_NORMAL);
+                            BeiYangOPOS.POS_S_TextOut(tablename, (uint)Math.Max(0, ilen - tablenamelen * 12 - 12 * (int)textlang), textlang, 2, BeiYangOPOS.POS_FONT_TYPE_CHINESE, BeiYangOPOS.POS_FONT_STYLE_NORMAL);
                             BeiYangOPOS.POS_FeedLine();
                             BeiYangOPOS.POS_S_TextOut("订单编号", 0, 1, 1, BeiYangOPOS.POS_FONT_TYPE_STANDARD, BeiYangOPOS.POS_FONT_STYLE_NORMAL);
                             int orderlen = getStringLength(main["orderno"].ToString());
@@ -407,8 +406,8 @@ namespace MilaLin.util
                                     int numberlen = getStringLength(number);
                                     if (numberlen < 6)
                                     {
-                                        String nmbc = String.Format("{0,-" + (6 - numberlen) + "}", "");
-                                        number = (nmbc + number);
+                                        String padding = String.Format("{0,-" + (6 - numberlen) + "}", "");
+                                        number = (padding + number);
                                     }
                                     else
                                     {
@@ -433,15 +432,14 @@ namespace MilaLin.util
                                 }
                                 BeiYangOPOS.POS_S_TextOut(line, 0, 1, 1, BeiYangOPOS.POS_FONT_TYPE_STANDARD, BeiYangOPOS.POS_FONT_STYLE_NORMAL);
                                 BeiYangOPOS.POS_FeedLine();
-                                string remaik = "备注:" + main["remark"] + main["customremark"];
-                                if (remaik.Length > 3)
+                                string remark = "备注:" + main["remark"] + main["customremark"];
+                                if (remark.Length > 3)
                                 {
-                                    BeiYangOPOS.POS_S_TextOut(remaik + "\n\n\n\n", 0, textlang, 2, BeiYangOPOS.POS_FONT_TYPE_STANDARD, BeiYangOPOS.POS_FONT_STYLE_NORMAL);
+                                    BeiYangOPOS.POS_S_TextOut(remark + "\n\n\n\n", 0, textlang, 2, BeiYangOPOS.POS_FONT_TYPE_STANDARD, BeiYangOPOS.POS_FONT_STYLE_NORMAL);
                                     BeiYangOPOS.POS_FeedLine();
                                 }
                                 Thread.Sleep(2000);
-                                bool netstatus = getNetStatus(printname);
-                                if (!netstatus)
+                                if (!getNetStatus(printname))
                                 {
                                     throw new Exception("打印机状态错误");
                                 }
