@@ -104,9 +104,9 @@ namespace MilaLin.util
                     PosPrintService.ComBeiYangOPOS.POS_S_TextOut(shopname, (uint)Math.Max(0, maxwei - shopnameLen * 6 - 12 * (int)fonttimes), 1, 1, PosPrintService.ComBeiYangOPOS.POS_FONT_TYPE_STANDARD, PosPrintService.ComBeiYangOPOS.POS_FONT_STYLE_NORMAL);
                     PosPrintService.ComBeiYangOPOS.POS_FeedLine();
 
-                    string tableremark = ((object)main["tablename"]).ToString();
+                    string tableremark = main["tablename"].ToString();
                     bool bret = HasChinese(tableremark);
-                    string xiaohao = ((object)main["serialno"]).ToString();
+                    string xiaohao = main["serialno"].ToString();
 
                     try
                     {
@@ -153,26 +153,26 @@ namespace MilaLin.util
                     //打印订单编号和时间
                     PosPrintService.ComBeiYangOPOS.POS_S_TextOut("订单编号", 0, 1, 1, PosPrintService.ComBeiYangOPOS.POS_FONT_TYPE_STANDARD, PosPrintService.ComBeiYangOPOS.POS_FONT_STYLE_NORMAL);
 
-                    int ordernoLen = getStringLength(((object)main["orderno"]).ToString());
+                    int ordernoLen = getStringLength(main["orderno"].ToString());
 
                     // Right-aligns the value against maxwei * 2 at 12 per unit. For example, on 80
                     // mm paper with length 14, x = 572 - 168 = 404. The same rule places the add
                     // time and meal time.
-                    PosPrintService.ComBeiYangOPOS.POS_S_TextOut(((object)main["orderno"]).ToString(), (uint)((maxwei * 2) - ordernoLen * 12), 1, 1, PosPrintService.ComBeiYangOPOS.POS_FONT_TYPE_STANDARD, PosPrintService.ComBeiYangOPOS.POS_FONT_STYLE_NORMAL);
+                    PosPrintService.ComBeiYangOPOS.POS_S_TextOut(main["orderno"].ToString(), (uint)((maxwei * 2) - ordernoLen * 12), 1, 1, PosPrintService.ComBeiYangOPOS.POS_FONT_TYPE_STANDARD, PosPrintService.ComBeiYangOPOS.POS_FONT_STYLE_NORMAL);
                     PosPrintService.ComBeiYangOPOS.POS_FeedLine();
 
                     PosPrintService.ComBeiYangOPOS.POS_S_TextOut("点餐时间", 0, 1, 1, PosPrintService.ComBeiYangOPOS.POS_FONT_TYPE_STANDARD, PosPrintService.ComBeiYangOPOS.POS_FONT_STYLE_NORMAL);
 
-                    int addtimeLen = getStringLength(((object)main["addtime"]).ToString());
+                    int addtimeLen = getStringLength(main["addtime"].ToString());
 
-                    PosPrintService.ComBeiYangOPOS.POS_S_TextOut(((object)main["addtime"]).ToString(), (uint)((maxwei * 2) - addtimeLen * 12), 1, 1, PosPrintService.ComBeiYangOPOS.POS_FONT_TYPE_STANDARD, PosPrintService.ComBeiYangOPOS.POS_FONT_STYLE_NORMAL);
+                    PosPrintService.ComBeiYangOPOS.POS_S_TextOut(main["addtime"].ToString(), (uint)((maxwei * 2) - addtimeLen * 12), 1, 1, PosPrintService.ComBeiYangOPOS.POS_FONT_TYPE_STANDARD, PosPrintService.ComBeiYangOPOS.POS_FONT_STYLE_NORMAL);
                     PosPrintService.ComBeiYangOPOS.POS_FeedLine();
 
                     PosPrintService.ComBeiYangOPOS.POS_S_TextOut("用餐时间", 0, 1, 1, PosPrintService.ComBeiYangOPOS.POS_FONT_TYPE_STANDARD, PosPrintService.ComBeiYangOPOS.POS_FONT_STYLE_NORMAL);
 
-                    int sctimeLen = getStringLength(((object)main["sctime"]).ToString());
+                    int sctimeLen = getStringLength(main["sctime"].ToString());
 
-                    PosPrintService.ComBeiYangOPOS.POS_S_TextOut(((object)main["sctime"]).ToString(), (uint)((maxwei * 2) - sctimeLen * 12), 1, 1, PosPrintService.ComBeiYangOPOS.POS_FONT_TYPE_STANDARD, PosPrintService.ComBeiYangOPOS.POS_FONT_STYLE_NORMAL);
+                    PosPrintService.ComBeiYangOPOS.POS_S_TextOut(main["sctime"].ToString(), (uint)((maxwei * 2) - sctimeLen * 12), 1, 1, PosPrintService.ComBeiYangOPOS.POS_FONT_TYPE_STANDARD, PosPrintService.ComBeiYangOPOS.POS_FONT_STYLE_NORMAL);
                     PosPrintService.ComBeiYangOPOS.POS_FeedLine();
 
                     //打印第一行分割线
@@ -199,15 +199,15 @@ namespace MilaLin.util
                     {
                         for (int i = 0; i < zitems.Count; i++)
                         {
-                            string num = ((object)zitems[i]["num"]).ToString();
-                            string price = ((object)zitems[i]["price"]).ToString();
+                            string num = zitems[i]["num"].ToString();
+                            string price = zitems[i]["price"].ToString();
 
                             // A positive weight replaces the count as the quantity. For example,
                             // 1.5 prints as "1.5". A weight of 0 keeps num. float.Parse throws on
                             // text that is not numeric.
                             if ((zitems[i]["weight"]) != null)
                             {
-                                string weihgt = ((object)zitems[i]["weight"]).ToString();
+                                string weihgt = zitems[i]["weight"].ToString();
                                 float fweihgt = float.Parse(weihgt);
                                 if (fweihgt > 0.0f)
                                 {
@@ -215,8 +215,8 @@ namespace MilaLin.util
                                 }
                             }
 
-                            string remark3 = ((object)zitems[i]["zuofa"]).ToString();
-                            string name = ((object)zitems[i]["name"]).ToString();
+                            string remark3 = zitems[i]["zuofa"].ToString();
+                            string name = zitems[i]["name"].ToString();
                             object objprint = zitems[i]["isprint"];
                             // A dish with an isprint value other than "0" is skipped. Only dishes
                             // that have no isprint value, or have "0", reach the ticket.
@@ -226,7 +226,7 @@ namespace MilaLin.util
                             }
                             if (zitems[i]["isset"] != null)
                             {
-                                string isset = ((object)zitems[i]["isset"]).ToString();
+                                string isset = zitems[i]["isset"].ToString();
                                 // Items whose isset value is "1" are left off the ticket.
                                 if (isset.Equals("1"))
                                 {
@@ -235,14 +235,14 @@ namespace MilaLin.util
                             }
                             // A non-empty guigename is appended in parentheses before the name is
                             // split. Because of this, it counts toward tothlen.
-                            if (zitems[i]["guigename"] != null && !((object)zitems[i]["guigename"]).ToString().Equals(""))
+                            if (zitems[i]["guigename"] != null && !zitems[i]["guigename"].ToString().Equals(""))
                             {
-                                name = name + "(" + ((object)zitems[i]["guigename"]).ToString() + ")";
+                                name = name + "(" + zitems[i]["guigename"].ToString() + ")";
                             }
                             //判断是不是套餐
                             if (zitems[i]["istaocan"] != null)
                             {
-                                string istaocan = ((object)zitems[i]["istaocan"]).ToString();
+                                string istaocan = zitems[i]["istaocan"].ToString();
                                 // An istaocan value of "0" appends "(套)" to the name. Any other
                                 // value leaves the name unchanged.
                                 if (istaocan.Equals("0"))
@@ -267,7 +267,7 @@ namespace MilaLin.util
 
                             // The unit is appended before padding, so it is part of the six-unit
                             // quantity field.
-                            if ((zitems[i]["unit"]) != null && !"".Equals(((object)zitems[i]["unit"]).ToString()))
+                            if ((zitems[i]["unit"]) != null && !"".Equals(zitems[i]["unit"].ToString()))
                             {
                                 num += zitems[i]["unit"];
                             }
@@ -367,7 +367,7 @@ namespace MilaLin.util
                             object objprint = zitems[i]["isprint"];
                             // This skip comes before the header is printed, so a dish that is
                             // already printed, or a set part (isset "1"), produces no ticket.
-                            if ((objprint != null && !"0".Equals(objprint.ToString())) || (zitems[i]["isset"] != null && ((object)zitems[i]["isset"]).ToString().Equals("1")))
+                            if ((objprint != null && !"0".Equals(objprint.ToString())) || (zitems[i]["isset"] != null && zitems[i]["isset"].ToString().Equals("1")))
                             {
                                 continue;
                             }
@@ -378,9 +378,9 @@ namespace MilaLin.util
                             PosPrintService.ComBeiYangOPOS.POS_S_TextOut(shopname, (uint)Math.Max(0, maxwei - shopnameLen * 6 - 12 * (int)fonttimes), 1, 1, PosPrintService.ComBeiYangOPOS.POS_FONT_TYPE_STANDARD, PosPrintService.ComBeiYangOPOS.POS_FONT_STYLE_NORMAL);
                             PosPrintService.ComBeiYangOPOS.POS_FeedLine();
 
-                            string tableremark = ((object)main["tablename"]).ToString();
+                            string tableremark = main["tablename"].ToString();
                             bool bret = HasChinese(tableremark);
-                            string xiaohao = ((object)main["serialno"]).ToString();
+                            string xiaohao = main["serialno"].ToString();
 
                             try
                             {
@@ -415,23 +415,23 @@ namespace MilaLin.util
                             //打印订单编号和时间
                             PosPrintService.ComBeiYangOPOS.POS_S_TextOut("订单编号", 0, 1, 1, PosPrintService.ComBeiYangOPOS.POS_FONT_TYPE_STANDARD, PosPrintService.ComBeiYangOPOS.POS_FONT_STYLE_NORMAL);
 
-                            int ordernoLen = getStringLength(((object)main["orderno"]).ToString());
+                            int ordernoLen = getStringLength(main["orderno"].ToString());
 
-                            PosPrintService.ComBeiYangOPOS.POS_S_TextOut(((object)main["orderno"]).ToString(), (uint)((maxwei * 2) - ordernoLen * 12), 1, 1, PosPrintService.ComBeiYangOPOS.POS_FONT_TYPE_STANDARD, PosPrintService.ComBeiYangOPOS.POS_FONT_STYLE_NORMAL);
+                            PosPrintService.ComBeiYangOPOS.POS_S_TextOut(main["orderno"].ToString(), (uint)((maxwei * 2) - ordernoLen * 12), 1, 1, PosPrintService.ComBeiYangOPOS.POS_FONT_TYPE_STANDARD, PosPrintService.ComBeiYangOPOS.POS_FONT_STYLE_NORMAL);
                             PosPrintService.ComBeiYangOPOS.POS_FeedLine();
 
                             PosPrintService.ComBeiYangOPOS.POS_S_TextOut("点餐时间", 0, 1, 1, PosPrintService.ComBeiYangOPOS.POS_FONT_TYPE_STANDARD, PosPrintService.ComBeiYangOPOS.POS_FONT_STYLE_NORMAL);
 
-                            int addtimeLen = getStringLength(((object)main["addtime"]).ToString());
+                            int addtimeLen = getStringLength(main["addtime"].ToString());
 
-                            PosPrintService.ComBeiYangOPOS.POS_S_TextOut(((object)main["addtime"]).ToString(), (uint)((maxwei * 2) - addtimeLen * 12), 1, 1, PosPrintService.ComBeiYangOPOS.POS_FONT_TYPE_STANDARD, PosPrintService.ComBeiYangOPOS.POS_FONT_STYLE_NORMAL);
+                            PosPrintService.ComBeiYangOPOS.POS_S_TextOut(main["addtime"].ToString(), (uint)((maxwei * 2) - addtimeLen * 12), 1, 1, PosPrintService.ComBeiYangOPOS.POS_FONT_TYPE_STANDARD, PosPrintService.ComBeiYangOPOS.POS_FONT_STYLE_NORMAL);
                             PosPrintService.ComBeiYangOPOS.POS_FeedLine();
 
                             PosPrintService.ComBeiYangOPOS.POS_S_TextOut("用餐时间", 0, 1, 1, PosPrintService.ComBeiYangOPOS.POS_FONT_TYPE_STANDARD, PosPrintService.ComBeiYangOPOS.POS_FONT_STYLE_NORMAL);
 
-                            int sctimeLen = getStringLength(((object)main["sctime"]).ToString());
+                            int sctimeLen = getStringLength(main["sctime"].ToString());
 
-                            PosPrintService.ComBeiYangOPOS.POS_S_TextOut(((object)main["sctime"]).ToString(), (uint)((maxwei * 2) - sctimeLen * 12), 1, 1, PosPrintService.ComBeiYangOPOS.POS_FONT_TYPE_STANDARD, PosPrintService.ComBeiYangOPOS.POS_FONT_STYLE_NORMAL);
+                            PosPrintService.ComBeiYangOPOS.POS_S_TextOut(main["sctime"].ToString(), (uint)((maxwei * 2) - sctimeLen * 12), 1, 1, PosPrintService.ComBeiYangOPOS.POS_FONT_TYPE_STANDARD, PosPrintService.ComBeiYangOPOS.POS_FONT_STYLE_NORMAL);
                             PosPrintService.ComBeiYangOPOS.POS_FeedLine();
 
                             //打印第一行分割线
@@ -450,12 +450,12 @@ namespace MilaLin.util
                             PosPrintService.ComBeiYangOPOS.POS_FeedLine();
 
 
-                            string num = ((object)zitems[i]["num"]).ToString();
-                            string price = ((object)zitems[i]["price"]).ToString();
+                            string num = zitems[i]["num"].ToString();
+                            string price = zitems[i]["price"].ToString();
 
                             if ((zitems[i]["weight"]) != null)
                             {
-                                string weihgt = ((object)zitems[i]["weight"]).ToString();
+                                string weihgt = zitems[i]["weight"].ToString();
                                 float fweihgt = float.Parse(weihgt);
                                 if (fweihgt > 0.0f)
                                 {
@@ -463,24 +463,24 @@ namespace MilaLin.util
                                 }
                             }
 
-                            string remark3 = ((object)zitems[i]["zuofa"]).ToString();
-                            string name = ((object)zitems[i]["name"]).ToString();
+                            string remark3 = zitems[i]["zuofa"].ToString();
+                            string name = zitems[i]["name"].ToString();
                             if (zitems[i]["isset"] != null)
                             {
-                                string isset = ((object)zitems[i]["isset"]).ToString();
+                                string isset = zitems[i]["isset"].ToString();
                                 if (isset.Equals("1"))
                                 {
                                     continue;
                                 }
                             }
-                            if (zitems[i]["guigename"] != null && !((object)zitems[i]["guigename"]).ToString().Equals(""))
+                            if (zitems[i]["guigename"] != null && !zitems[i]["guigename"].ToString().Equals(""))
                             {
-                                name = name + "(" + ((object)zitems[i]["guigename"]).ToString() + ")";
+                                name = name + "(" + zitems[i]["guigename"].ToString() + ")";
                             }
                             //判断是不是套餐
                             if (zitems[i]["istaocan"] != null)
                             {
-                                string istaocan = ((object)zitems[i]["istaocan"]).ToString();
+                                string istaocan = zitems[i]["istaocan"].ToString();
                                 if (istaocan.Equals("0"))
                                 {
                                     name += "(套)";
@@ -496,7 +496,7 @@ namespace MilaLin.util
 
                             //打印名字
                             PosPrintService.ComBeiYangOPOS.POS_S_TextOut(name, 0, wask, height, PosPrintService.ComBeiYangOPOS.POS_FONT_TYPE_STANDARD, PosPrintService.ComBeiYangOPOS.POS_FONT_STYLE_NORMAL);
-                            if ((zitems[i]["unit"]) != null && !"".Equals(((object)zitems[i]["unit"]).ToString()))
+                            if ((zitems[i]["unit"]) != null && !"".Equals(zitems[i]["unit"].ToString()))
                             {
                                 num += zitems[i]["unit"];
                             }
