@@ -105,7 +105,7 @@ namespace MilaLin.util
                     PosPrintService.ComBeiYangOPOS.POS_FeedLine();
 
                     string tableremark = main["tablename"].ToString();
-                    bool bret = HasChinese(tableremark);
+                    bool hasChinese = HasChinese(tableremark);
                     string xiaohao = main["serialno"].ToString();
 
                     try
@@ -124,7 +124,7 @@ namespace MilaLin.util
 
                     // When HasChinese is true, the table name is used as given. Otherwise "号桌" is
                     // appended before the serial number.
-                    if (bret)
+                    if (hasChinese)
                     {
                         tableremark = tableremark + " " + xiaohao;
                     }
@@ -207,20 +207,20 @@ namespace MilaLin.util
                             // text that is not numeric.
                             if ((zitems[i]["weight"]) != null)
                             {
-                                string weihgt = zitems[i]["weight"].ToString();
-                                float fweihgt = float.Parse(weihgt);
-                                if (fweihgt > 0.0f)
+                                string strweight = zitems[i]["weight"].ToString();
+                                float weight = float.Parse(strweight);
+                                if (weight > 0.0f)
                                 {
-                                    num = fweihgt + "";
+                                    num = weight + "";
                                 }
                             }
 
-                            string remark3 = zitems[i]["zuofa"].ToString();
+                            string zuofa = zitems[i]["zuofa"].ToString();
                             string name = zitems[i]["name"].ToString();
-                            object objprint = zitems[i]["isprint"];
+                            object isprint = zitems[i]["isprint"];
                             // A dish with an isprint value other than "0" is skipped. Only dishes
                             // that have no isprint value, or have "0", reach the ticket.
-                            if (objprint != null && !"0".Equals(objprint.ToString()))
+                            if (isprint != null && !"0".Equals(isprint.ToString()))
                             {
                                 continue;
                             }
@@ -251,13 +251,13 @@ namespace MilaLin.util
                                 }
                             }
 
-                            string name1 = "";
+                            string nameremain = "";
                             // The split counts characters, not printed width. With tothlen 10, a
                             // 14-character name prints 10 characters beside the quantity, and the
                             // remaining 4 go on their own line after it.
                             if (name.Length > tothlen)
                             {
-                                name1 = name.Substring(tothlen, name.Length - tothlen);
+                                nameremain = name.Substring(tothlen, name.Length - tothlen);
                                 name = name.Substring(0, tothlen);
                             }
 
@@ -281,12 +281,12 @@ namespace MilaLin.util
                             // not by getStringLength.
                             if (numlen < 6)
                             {
-                                string patten = "{0,-" + (6 - numlen) + "}";
+                                string pattern = "{0,-" + (6 - numlen) + "}";
 
-                                string santy = String.Format(patten, "");
+                                string padding = String.Format(pattern, "");
 
 
-                                num = santy + num;
+                                num = padding + num;
                             }
                             else
                             {
@@ -310,19 +310,19 @@ namespace MilaLin.util
 
 
                             //打印剩余菜
-                            if (!name1.Equals(""))
+                            if (!nameremain.Equals(""))
                             {
-                                PosPrintService.ComBeiYangOPOS.POS_S_TextOut(name1, 0, wask, height, PosPrintService.ComBeiYangOPOS.POS_FONT_TYPE_STANDARD, PosPrintService.ComBeiYangOPOS.POS_FONT_STYLE_NORMAL);
+                                PosPrintService.ComBeiYangOPOS.POS_S_TextOut(nameremain, 0, wask, height, PosPrintService.ComBeiYangOPOS.POS_FONT_TYPE_STANDARD, PosPrintService.ComBeiYangOPOS.POS_FONT_STYLE_NORMAL);
                                 PosPrintService.ComBeiYangOPOS.POS_FeedLine();
 
                             }
 
                             //打印做法
-                            if (!(remark3 == null || "".Equals(remark3)))
+                            if (!(zuofa == null || "".Equals(zuofa)))
                             {
                                 // The preparation note is indented four spaces and printed at
                                 // normal size, whatever the dish font size is.
-                                PosPrintService.ComBeiYangOPOS.POS_S_TextOut("    <" + remark3 + ">", 0, 1, 1, PosPrintService.ComBeiYangOPOS.POS_FONT_TYPE_STANDARD, PosPrintService.ComBeiYangOPOS.POS_FONT_STYLE_NORMAL);
+                                PosPrintService.ComBeiYangOPOS.POS_S_TextOut("    <" + zuofa + ">", 0, 1, 1, PosPrintService.ComBeiYangOPOS.POS_FONT_TYPE_STANDARD, PosPrintService.ComBeiYangOPOS.POS_FONT_STYLE_NORMAL);
                                 PosPrintService.ComBeiYangOPOS.POS_FeedLine();
                             }
 
@@ -338,12 +338,12 @@ namespace MilaLin.util
 
                     // "备注:" is 3 characters, so Length > 3 holds only when remark or customremark
                     // adds text. A missing key adds nothing to the concatenation.
-                    string remark1 = "备注:" + main["remark"] + main["customremark"];
-                    if (remark1.Length > 3)
+                    string remark = "备注:" + main["remark"] + main["customremark"];
+                    if (remark.Length > 3)
                     {
                         // The trailing newlines add blank lines ahead of the cut. The combined
                         // ticket uses six and each per-dish ticket uses four.
-                        PosPrintService.ComBeiYangOPOS.POS_S_TextOut(remark1 + "\n\n\n\n\n\n", 0, fonttimes, 2, PosPrintService.ComBeiYangOPOS.POS_FONT_TYPE_STANDARD, PosPrintService.ComBeiYangOPOS.POS_FONT_STYLE_NORMAL);
+                        PosPrintService.ComBeiYangOPOS.POS_S_TextOut(remark + "\n\n\n\n\n\n", 0, fonttimes, 2, PosPrintService.ComBeiYangOPOS.POS_FONT_TYPE_STANDARD, PosPrintService.ComBeiYangOPOS.POS_FONT_STYLE_NORMAL);
                         PosPrintService.ComBeiYangOPOS.POS_FeedLine();
 
                     }
@@ -364,10 +364,10 @@ namespace MilaLin.util
                         for (int i = 0; i < zitems.Count; i++)
                         {
                             Console.Write("：打印：" + i);
-                            object objprint = zitems[i]["isprint"];
+                            object isprint = zitems[i]["isprint"];
                             // This skip comes before the header is printed, so a dish that is
                             // already printed, or a set part (isset "1"), produces no ticket.
-                            if ((objprint != null && !"0".Equals(objprint.ToString())) || (zitems[i]["isset"] != null && zitems[i]["isset"].ToString().Equals("1")))
+                            if ((isprint != null && !"0".Equals(isprint.ToString())) || (zitems[i]["isset"] != null && zitems[i]["isset"].ToString().Equals("1")))
                             {
                                 continue;
                             }
@@ -379,7 +379,7 @@ namespace MilaLin.util
                             PosPrintService.ComBeiYangOPOS.POS_FeedLine();
 
                             string tableremark = main["tablename"].ToString();
-                            bool bret = HasChinese(tableremark);
+                            bool hasChinese = HasChinese(tableremark);
                             string xiaohao = main["serialno"].ToString();
 
                             try
@@ -392,7 +392,7 @@ namespace MilaLin.util
                                 Console.WriteLine("结款小票的打印:" + ex.Message);
                             }
 
-                            if (bret)
+                            if (hasChinese)
                             {
                                 tableremark = tableremark + " " + xiaohao;
                             }
@@ -455,15 +455,15 @@ namespace MilaLin.util
 
                             if ((zitems[i]["weight"]) != null)
                             {
-                                string weihgt = zitems[i]["weight"].ToString();
-                                float fweihgt = float.Parse(weihgt);
-                                if (fweihgt > 0.0f)
+                                string strweight = zitems[i]["weight"].ToString();
+                                float weight = float.Parse(strweight);
+                                if (weight > 0.0f)
                                 {
-                                    num = fweihgt + "";
+                                    num = weight + "";
                                 }
                             }
 
-                            string remark3 = zitems[i]["zuofa"].ToString();
+                            string zuofa = zitems[i]["zuofa"].ToString();
                             string name = zitems[i]["name"].ToString();
                             if (zitems[i]["isset"] != null)
                             {
@@ -487,10 +487,10 @@ namespace MilaLin.util
                                 }
                             }
 
-                            string name1 = "";
+                            string nameremain = "";
                             if (name.Length > tothlen)
                             {
-                                name1 = name.Substring(tothlen, name.Length - tothlen);
+                                nameremain = name.Substring(tothlen, name.Length - tothlen);
                                 name = name.Substring(0, tothlen);
                             }
 
@@ -505,12 +505,12 @@ namespace MilaLin.util
                             int numlen = getStringLength(num);
                             if (numlen < 6)
                             {
-                                string patten = "{0,-" + (6 - numlen) + "}";
+                                string pattern = "{0,-" + (6 - numlen) + "}";
 
-                                string santy = String.Format(patten, "");
+                                string padding = String.Format(pattern, "");
 
 
-                                num = santy + num;
+                                num = padding + num;
                             }
                             else
                             {
@@ -531,17 +531,17 @@ namespace MilaLin.util
 
 
                             //打印剩余菜
-                            if (!name1.Equals(""))
+                            if (!nameremain.Equals(""))
                             {
-                                PosPrintService.ComBeiYangOPOS.POS_S_TextOut(name1, 0, wask, height, PosPrintService.ComBeiYangOPOS.POS_FONT_TYPE_STANDARD, PosPrintService.ComBeiYangOPOS.POS_FONT_STYLE_NORMAL);
+                                PosPrintService.ComBeiYangOPOS.POS_S_TextOut(nameremain, 0, wask, height, PosPrintService.ComBeiYangOPOS.POS_FONT_TYPE_STANDARD, PosPrintService.ComBeiYangOPOS.POS_FONT_STYLE_NORMAL);
                                 PosPrintService.ComBeiYangOPOS.POS_FeedLine();
 
                             }
 
                             //打印做法
-                            if (!(remark3 == null || "".Equals(remark3)))
+                            if (!(zuofa == null || "".Equals(zuofa)))
                             {
-                                PosPrintService.ComBeiYangOPOS.POS_S_TextOut("    <" + remark3 + ">", 0, 1, 1, PosPrintService.ComBeiYangOPOS.POS_FONT_TYPE_STANDARD, PosPrintService.ComBeiYangOPOS.POS_FONT_STYLE_NORMAL);
+                                PosPrintService.ComBeiYangOPOS.POS_S_TextOut("    <" + zuofa + ">", 0, 1, 1, PosPrintService.ComBeiYangOPOS.POS_FONT_TYPE_STANDARD, PosPrintService.ComBeiYangOPOS.POS_FONT_STYLE_NORMAL);
                                 PosPrintService.ComBeiYangOPOS.POS_FeedLine();
                             }
 
@@ -552,10 +552,10 @@ namespace MilaLin.util
 
 
 
-                            string remark1 = "备注:" + main["remark"] + main["customremark"];
-                            if (remark1.Length > 3)
+                            string remark = "备注:" + main["remark"] + main["customremark"];
+                            if (remark.Length > 3)
                             {
-                                PosPrintService.ComBeiYangOPOS.POS_S_TextOut(remark1 + "\n\n\n\n", 0, fonttimes, 2, PosPrintService.ComBeiYangOPOS.POS_FONT_TYPE_STANDARD, PosPrintService.ComBeiYangOPOS.POS_FONT_STYLE_NORMAL);
+                                PosPrintService.ComBeiYangOPOS.POS_S_TextOut(remark + "\n\n\n\n", 0, fonttimes, 2, PosPrintService.ComBeiYangOPOS.POS_FONT_TYPE_STANDARD, PosPrintService.ComBeiYangOPOS.POS_FONT_STYLE_NORMAL);
                                 PosPrintService.ComBeiYangOPOS.POS_FeedLine();
 
                             }
