@@ -104,9 +104,9 @@ namespace MilaLin.util
                     PosPrintService.ComBeiYangOPOS.POS_S_TextOut(shopname, (uint)Math.Max(0, maxwei - shopnameLen * 6 - 12 * (int)fonttimes), 1, 1, PosPrintService.ComBeiYangOPOS.POS_FONT_TYPE_STANDARD, PosPrintService.ComBeiYangOPOS.POS_FONT_STYLE_NORMAL);
                     PosPrintService.ComBeiYangOPOS.POS_FeedLine();
 
-                    string tableremark = ((object)main["tablename"]).ToString();
-                    bool bret = HasChinese(tableremark);
-                    string xiaohao = ((object)main["serialno"]).ToString();
+                    string tableremark = main["tablename"].ToString();
+                    bool hasChinese = HasChinese(tableremark);
+                    string xiaohao = main["serialno"].ToString();
 
                     try
                     {
@@ -124,7 +124,7 @@ namespace MilaLin.util
 
                     // When HasChinese is true, the table name is used as given. Otherwise "号桌" is
                     // appended before the serial number.
-                    if (bret)
+                    if (hasChinese)
                     {
                         tableremark = tableremark + " " + xiaohao;
                     }
@@ -153,26 +153,26 @@ namespace MilaLin.util
                     //打印订单编号和时间
                     PosPrintService.ComBeiYangOPOS.POS_S_TextOut("订单编号", 0, 1, 1, PosPrintService.ComBeiYangOPOS.POS_FONT_TYPE_STANDARD, PosPrintService.ComBeiYangOPOS.POS_FONT_STYLE_NORMAL);
 
-                    int ordernoLen = getStringLength(((object)main["orderno"]).ToString());
+                    int ordernoLen = getStringLength(main["orderno"].ToString());
 
                     // Right-aligns the value against maxwei * 2 at 12 per unit. For example, on 80
                     // mm paper with length 14, x = 572 - 168 = 404. The same rule places the add
                     // time and meal time.
-                    PosPrintService.ComBeiYangOPOS.POS_S_TextOut(((object)main["orderno"]).ToString(), (uint)((maxwei * 2) - ordernoLen * 12), 1, 1, PosPrintService.ComBeiYangOPOS.POS_FONT_TYPE_STANDARD, PosPrintService.ComBeiYangOPOS.POS_FONT_STYLE_NORMAL);
+                    PosPrintService.ComBeiYangOPOS.POS_S_TextOut(main["orderno"].ToString(), (uint)((maxwei * 2) - ordernoLen * 12), 1, 1, PosPrintService.ComBeiYangOPOS.POS_FONT_TYPE_STANDARD, PosPrintService.ComBeiYangOPOS.POS_FONT_STYLE_NORMAL);
                     PosPrintService.ComBeiYangOPOS.POS_FeedLine();
 
                     PosPrintService.ComBeiYangOPOS.POS_S_TextOut("点餐时间", 0, 1, 1, PosPrintService.ComBeiYangOPOS.POS_FONT_TYPE_STANDARD, PosPrintService.ComBeiYangOPOS.POS_FONT_STYLE_NORMAL);
 
-                    int addtimeLen = getStringLength(((object)main["addtime"]).ToString());
+                    int addtimeLen = getStringLength(main["addtime"].ToString());
 
-                    PosPrintService.ComBeiYangOPOS.POS_S_TextOut(((object)main["addtime"]).ToString(), (uint)((maxwei * 2) - addtimeLen * 12), 1, 1, PosPrintService.ComBeiYangOPOS.POS_FONT_TYPE_STANDARD, PosPrintService.ComBeiYangOPOS.POS_FONT_STYLE_NORMAL);
+                    PosPrintService.ComBeiYangOPOS.POS_S_TextOut(main["addtime"].ToString(), (uint)((maxwei * 2) - addtimeLen * 12), 1, 1, PosPrintService.ComBeiYangOPOS.POS_FONT_TYPE_STANDARD, PosPrintService.ComBeiYangOPOS.POS_FONT_STYLE_NORMAL);
                     PosPrintService.ComBeiYangOPOS.POS_FeedLine();
 
                     PosPrintService.ComBeiYangOPOS.POS_S_TextOut("用餐时间", 0, 1, 1, PosPrintService.ComBeiYangOPOS.POS_FONT_TYPE_STANDARD, PosPrintService.ComBeiYangOPOS.POS_FONT_STYLE_NORMAL);
 
-                    int sctimeLen = getStringLength(((object)main["sctime"]).ToString());
+                    int sctimeLen = getStringLength(main["sctime"].ToString());
 
-                    PosPrintService.ComBeiYangOPOS.POS_S_TextOut(((object)main["sctime"]).ToString(), (uint)((maxwei * 2) - sctimeLen * 12), 1, 1, PosPrintService.ComBeiYangOPOS.POS_FONT_TYPE_STANDARD, PosPrintService.ComBeiYangOPOS.POS_FONT_STYLE_NORMAL);
+                    PosPrintService.ComBeiYangOPOS.POS_S_TextOut(main["sctime"].ToString(), (uint)((maxwei * 2) - sctimeLen * 12), 1, 1, PosPrintService.ComBeiYangOPOS.POS_FONT_TYPE_STANDARD, PosPrintService.ComBeiYangOPOS.POS_FONT_STYLE_NORMAL);
                     PosPrintService.ComBeiYangOPOS.POS_FeedLine();
 
                     //打印第一行分割线
@@ -199,34 +199,34 @@ namespace MilaLin.util
                     {
                         for (int i = 0; i < zitems.Count; i++)
                         {
-                            string num = ((object)zitems[i]["num"]).ToString();
-                            string price = ((object)zitems[i]["price"]).ToString();
+                            string num = zitems[i]["num"].ToString();
+                            string price = zitems[i]["price"].ToString();
 
                             // A positive weight replaces the count as the quantity. For example,
                             // 1.5 prints as "1.5". A weight of 0 keeps num. float.Parse throws on
                             // text that is not numeric.
                             if ((zitems[i]["weight"]) != null)
                             {
-                                string weihgt = ((object)zitems[i]["weight"]).ToString();
-                                float fweihgt = float.Parse(weihgt);
-                                if (fweihgt > 0.0f)
+                                string strweight = zitems[i]["weight"].ToString();
+                                float weight = float.Parse(strweight);
+                                if (weight > 0.0f)
                                 {
-                                    num = fweihgt + "";
+                                    num = weight + "";
                                 }
                             }
 
-                            string remark3 = ((object)zitems[i]["zuofa"]).ToString();
-                            string name = ((object)zitems[i]["name"]).ToString();
-                            object objprint = zitems[i]["isprint"];
+                            string zuofa = zitems[i]["zuofa"].ToString();
+                            string name = zitems[i]["name"].ToString();
+                            object isprint = zitems[i]["isprint"];
                             // A dish with an isprint value other than "0" is skipped. Only dishes
                             // that have no isprint value, or have "0", reach the ticket.
-                            if (objprint != null && !"0".Equals(objprint.ToString()))
+                            if (isprint != null && !"0".Equals(isprint.ToString()))
                             {
                                 continue;
                             }
                             if (zitems[i]["isset"] != null)
                             {
-                                string isset = ((object)zitems[i]["isset"]).ToString();
+                                string isset = zitems[i]["isset"].ToString();
                                 // Items whose isset value is "1" are left off the ticket.
                                 if (isset.Equals("1"))
                                 {
@@ -235,14 +235,14 @@ namespace MilaLin.util
                             }
                             // A non-empty guigename is appended in parentheses before the name is
                             // split. Because of this, it counts toward tothlen.
-                            if (zitems[i]["guigename"] != null && !((object)zitems[i]["guigename"]).ToString().Equals(""))
+                            if (zitems[i]["guigename"] != null && !zitems[i]["guigename"].ToString().Equals(""))
                             {
-                                name = name + "(" + ((object)zitems[i]["guigename"]).ToString() + ")";
+                                name = name + "(" + zitems[i]["guigename"].ToString() + ")";
                             }
                             //判断是不是套餐
                             if (zitems[i]["istaocan"] != null)
                             {
-                                string istaocan = ((object)zitems[i]["istaocan"]).ToString();
+                                string istaocan = zitems[i]["istaocan"].ToString();
                                 // An istaocan value of "0" appends "(套)" to the name. Any other
                                 // value leaves the name unchanged.
                                 if (istaocan.Equals("0"))
@@ -251,13 +251,13 @@ namespace MilaLin.util
                                 }
                             }
 
-                            string name1 = "";
+                            string nameremain = "";
                             // The split counts characters, not printed width. With tothlen 10, a
                             // 14-character name prints 10 characters beside the quantity, and the
                             // remaining 4 go on their own line after it.
                             if (name.Length > tothlen)
                             {
-                                name1 = name.Substring(tothlen, name.Length - tothlen);
+                                nameremain = name.Substring(tothlen, name.Length - tothlen);
                                 name = name.Substring(0, tothlen);
                             }
 
@@ -267,7 +267,7 @@ namespace MilaLin.util
 
                             // The unit is appended before padding, so it is part of the six-unit
                             // quantity field.
-                            if ((zitems[i]["unit"]) != null && !"".Equals(((object)zitems[i]["unit"]).ToString()))
+                            if ((zitems[i]["unit"]) != null && !"".Equals(zitems[i]["unit"].ToString()))
                             {
                                 num += zitems[i]["unit"];
                             }
@@ -281,12 +281,12 @@ namespace MilaLin.util
                             // not by getStringLength.
                             if (numlen < 6)
                             {
-                                string patten = "{0,-" + (6 - numlen) + "}";
+                                string pattern = "{0,-" + (6 - numlen) + "}";
 
-                                string santy = String.Format(patten, "");
+                                string padding = String.Format(pattern, "");
 
 
-                                num = santy + num;
+                                num = padding + num;
                             }
                             else
                             {
@@ -310,19 +310,19 @@ namespace MilaLin.util
 
 
                             //打印剩余菜
-                            if (!name1.Equals(""))
+                            if (!nameremain.Equals(""))
                             {
-                                PosPrintService.ComBeiYangOPOS.POS_S_TextOut(name1, 0, wask, height, PosPrintService.ComBeiYangOPOS.POS_FONT_TYPE_STANDARD, PosPrintService.ComBeiYangOPOS.POS_FONT_STYLE_NORMAL);
+                                PosPrintService.ComBeiYangOPOS.POS_S_TextOut(nameremain, 0, wask, height, PosPrintService.ComBeiYangOPOS.POS_FONT_TYPE_STANDARD, PosPrintService.ComBeiYangOPOS.POS_FONT_STYLE_NORMAL);
                                 PosPrintService.ComBeiYangOPOS.POS_FeedLine();
 
                             }
 
                             //打印做法
-                            if (!(remark3 == null || "".Equals(remark3)))
+                            if (!(zuofa == null || "".Equals(zuofa)))
                             {
                                 // The preparation note is indented four spaces and printed at
                                 // normal size, whatever the dish font size is.
-                                PosPrintService.ComBeiYangOPOS.POS_S_TextOut("    <" + remark3 + ">", 0, 1, 1, PosPrintService.ComBeiYangOPOS.POS_FONT_TYPE_STANDARD, PosPrintService.ComBeiYangOPOS.POS_FONT_STYLE_NORMAL);
+                                PosPrintService.ComBeiYangOPOS.POS_S_TextOut("    <" + zuofa + ">", 0, 1, 1, PosPrintService.ComBeiYangOPOS.POS_FONT_TYPE_STANDARD, PosPrintService.ComBeiYangOPOS.POS_FONT_STYLE_NORMAL);
                                 PosPrintService.ComBeiYangOPOS.POS_FeedLine();
                             }
 
@@ -338,12 +338,12 @@ namespace MilaLin.util
 
                     // "备注:" is 3 characters, so Length > 3 holds only when remark or customremark
                     // adds text. A missing key adds nothing to the concatenation.
-                    string remark1 = "备注:" + main["remark"] + main["customremark"];
-                    if (remark1.Length > 3)
+                    string remark = "备注:" + main["remark"] + main["customremark"];
+                    if (remark.Length > 3)
                     {
                         // The trailing newlines add blank lines ahead of the cut. The combined
                         // ticket uses six and each per-dish ticket uses four.
-                        PosPrintService.ComBeiYangOPOS.POS_S_TextOut(remark1 + "\n\n\n\n\n\n", 0, fonttimes, 2, PosPrintService.ComBeiYangOPOS.POS_FONT_TYPE_STANDARD, PosPrintService.ComBeiYangOPOS.POS_FONT_STYLE_NORMAL);
+                        PosPrintService.ComBeiYangOPOS.POS_S_TextOut(remark + "\n\n\n\n\n\n", 0, fonttimes, 2, PosPrintService.ComBeiYangOPOS.POS_FONT_TYPE_STANDARD, PosPrintService.ComBeiYangOPOS.POS_FONT_STYLE_NORMAL);
                         PosPrintService.ComBeiYangOPOS.POS_FeedLine();
 
                     }
@@ -364,10 +364,10 @@ namespace MilaLin.util
                         for (int i = 0; i < zitems.Count; i++)
                         {
                             Console.Write("：打印：" + i);
-                            object objprint = zitems[i]["isprint"];
+                            object isprint = zitems[i]["isprint"];
                             // This skip comes before the header is printed, so a dish that is
                             // already printed, or a set part (isset "1"), produces no ticket.
-                            if ((objprint != null && !"0".Equals(objprint.ToString())) || (zitems[i]["isset"] != null && ((object)zitems[i]["isset"]).ToString().Equals("1")))
+                            if ((isprint != null && !"0".Equals(isprint.ToString())) || (zitems[i]["isset"] != null && zitems[i]["isset"].ToString().Equals("1")))
                             {
                                 continue;
                             }
@@ -378,9 +378,9 @@ namespace MilaLin.util
                             PosPrintService.ComBeiYangOPOS.POS_S_TextOut(shopname, (uint)Math.Max(0, maxwei - shopnameLen * 6 - 12 * (int)fonttimes), 1, 1, PosPrintService.ComBeiYangOPOS.POS_FONT_TYPE_STANDARD, PosPrintService.ComBeiYangOPOS.POS_FONT_STYLE_NORMAL);
                             PosPrintService.ComBeiYangOPOS.POS_FeedLine();
 
-                            string tableremark = ((object)main["tablename"]).ToString();
-                            bool bret = HasChinese(tableremark);
-                            string xiaohao = ((object)main["serialno"]).ToString();
+                            string tableremark = main["tablename"].ToString();
+                            bool hasChinese = HasChinese(tableremark);
+                            string xiaohao = main["serialno"].ToString();
 
                             try
                             {
@@ -392,7 +392,7 @@ namespace MilaLin.util
                                 Console.WriteLine("结款小票的打印:" + ex.Message);
                             }
 
-                            if (bret)
+                            if (hasChinese)
                             {
                                 tableremark = tableremark + " " + xiaohao;
                             }
@@ -415,23 +415,23 @@ namespace MilaLin.util
                             //打印订单编号和时间
                             PosPrintService.ComBeiYangOPOS.POS_S_TextOut("订单编号", 0, 1, 1, PosPrintService.ComBeiYangOPOS.POS_FONT_TYPE_STANDARD, PosPrintService.ComBeiYangOPOS.POS_FONT_STYLE_NORMAL);
 
-                            int ordernoLen = getStringLength(((object)main["orderno"]).ToString());
+                            int ordernoLen = getStringLength(main["orderno"].ToString());
 
-                            PosPrintService.ComBeiYangOPOS.POS_S_TextOut(((object)main["orderno"]).ToString(), (uint)((maxwei * 2) - ordernoLen * 12), 1, 1, PosPrintService.ComBeiYangOPOS.POS_FONT_TYPE_STANDARD, PosPrintService.ComBeiYangOPOS.POS_FONT_STYLE_NORMAL);
+                            PosPrintService.ComBeiYangOPOS.POS_S_TextOut(main["orderno"].ToString(), (uint)((maxwei * 2) - ordernoLen * 12), 1, 1, PosPrintService.ComBeiYangOPOS.POS_FONT_TYPE_STANDARD, PosPrintService.ComBeiYangOPOS.POS_FONT_STYLE_NORMAL);
                             PosPrintService.ComBeiYangOPOS.POS_FeedLine();
 
                             PosPrintService.ComBeiYangOPOS.POS_S_TextOut("点餐时间", 0, 1, 1, PosPrintService.ComBeiYangOPOS.POS_FONT_TYPE_STANDARD, PosPrintService.ComBeiYangOPOS.POS_FONT_STYLE_NORMAL);
 
-                            int addtimeLen = getStringLength(((object)main["addtime"]).ToString());
+                            int addtimeLen = getStringLength(main["addtime"].ToString());
 
-                            PosPrintService.ComBeiYangOPOS.POS_S_TextOut(((object)main["addtime"]).ToString(), (uint)((maxwei * 2) - addtimeLen * 12), 1, 1, PosPrintService.ComBeiYangOPOS.POS_FONT_TYPE_STANDARD, PosPrintService.ComBeiYangOPOS.POS_FONT_STYLE_NORMAL);
+                            PosPrintService.ComBeiYangOPOS.POS_S_TextOut(main["addtime"].ToString(), (uint)((maxwei * 2) - addtimeLen * 12), 1, 1, PosPrintService.ComBeiYangOPOS.POS_FONT_TYPE_STANDARD, PosPrintService.ComBeiYangOPOS.POS_FONT_STYLE_NORMAL);
                             PosPrintService.ComBeiYangOPOS.POS_FeedLine();
 
                             PosPrintService.ComBeiYangOPOS.POS_S_TextOut("用餐时间", 0, 1, 1, PosPrintService.ComBeiYangOPOS.POS_FONT_TYPE_STANDARD, PosPrintService.ComBeiYangOPOS.POS_FONT_STYLE_NORMAL);
 
-                            int sctimeLen = getStringLength(((object)main["sctime"]).ToString());
+                            int sctimeLen = getStringLength(main["sctime"].ToString());
 
-                            PosPrintService.ComBeiYangOPOS.POS_S_TextOut(((object)main["sctime"]).ToString(), (uint)((maxwei * 2) - sctimeLen * 12), 1, 1, PosPrintService.ComBeiYangOPOS.POS_FONT_TYPE_STANDARD, PosPrintService.ComBeiYangOPOS.POS_FONT_STYLE_NORMAL);
+                            PosPrintService.ComBeiYangOPOS.POS_S_TextOut(main["sctime"].ToString(), (uint)((maxwei * 2) - sctimeLen * 12), 1, 1, PosPrintService.ComBeiYangOPOS.POS_FONT_TYPE_STANDARD, PosPrintService.ComBeiYangOPOS.POS_FONT_STYLE_NORMAL);
                             PosPrintService.ComBeiYangOPOS.POS_FeedLine();
 
                             //打印第一行分割线
@@ -450,53 +450,53 @@ namespace MilaLin.util
                             PosPrintService.ComBeiYangOPOS.POS_FeedLine();
 
 
-                            string num = ((object)zitems[i]["num"]).ToString();
-                            string price = ((object)zitems[i]["price"]).ToString();
+                            string num = zitems[i]["num"].ToString();
+                            string price = zitems[i]["price"].ToString();
 
                             if ((zitems[i]["weight"]) != null)
                             {
-                                string weihgt = ((object)zitems[i]["weight"]).ToString();
-                                float fweihgt = float.Parse(weihgt);
-                                if (fweihgt > 0.0f)
+                                string strweight = zitems[i]["weight"].ToString();
+                                float weight = float.Parse(strweight);
+                                if (weight > 0.0f)
                                 {
-                                    num = fweihgt + "";
+                                    num = weight + "";
                                 }
                             }
 
-                            string remark3 = ((object)zitems[i]["zuofa"]).ToString();
-                            string name = ((object)zitems[i]["name"]).ToString();
+                            string zuofa = zitems[i]["zuofa"].ToString();
+                            string name = zitems[i]["name"].ToString();
                             if (zitems[i]["isset"] != null)
                             {
-                                string isset = ((object)zitems[i]["isset"]).ToString();
+                                string isset = zitems[i]["isset"].ToString();
                                 if (isset.Equals("1"))
                                 {
                                     continue;
                                 }
                             }
-                            if (zitems[i]["guigename"] != null && !((object)zitems[i]["guigename"]).ToString().Equals(""))
+                            if (zitems[i]["guigename"] != null && !zitems[i]["guigename"].ToString().Equals(""))
                             {
-                                name = name + "(" + ((object)zitems[i]["guigename"]).ToString() + ")";
+                                name = name + "(" + zitems[i]["guigename"].ToString() + ")";
                             }
                             //判断是不是套餐
                             if (zitems[i]["istaocan"] != null)
                             {
-                                string istaocan = ((object)zitems[i]["istaocan"]).ToString();
+                                string istaocan = zitems[i]["istaocan"].ToString();
                                 if (istaocan.Equals("0"))
                                 {
                                     name += "(套)";
                                 }
                             }
 
-                            string name1 = "";
+                            string nameremain = "";
                             if (name.Length > tothlen)
                             {
-                                name1 = name.Substring(tothlen, name.Length - tothlen);
+                                nameremain = name.Substring(tothlen, name.Length - tothlen);
                                 name = name.Substring(0, tothlen);
                             }
 
                             //打印名字
                             PosPrintService.ComBeiYangOPOS.POS_S_TextOut(name, 0, wask, height, PosPrintService.ComBeiYangOPOS.POS_FONT_TYPE_STANDARD, PosPrintService.ComBeiYangOPOS.POS_FONT_STYLE_NORMAL);
-                            if ((zitems[i]["unit"]) != null && !"".Equals(((object)zitems[i]["unit"]).ToString()))
+                            if ((zitems[i]["unit"]) != null && !"".Equals(zitems[i]["unit"].ToString()))
                             {
                                 num += zitems[i]["unit"];
                             }
@@ -505,12 +505,12 @@ namespace MilaLin.util
                             int numlen = getStringLength(num);
                             if (numlen < 6)
                             {
-                                string patten = "{0,-" + (6 - numlen) + "}";
+                                string pattern = "{0,-" + (6 - numlen) + "}";
 
-                                string santy = String.Format(patten, "");
+                                string padding = String.Format(pattern, "");
 
 
-                                num = santy + num;
+                                num = padding + num;
                             }
                             else
                             {
@@ -531,17 +531,17 @@ namespace MilaLin.util
 
 
                             //打印剩余菜
-                            if (!name1.Equals(""))
+                            if (!nameremain.Equals(""))
                             {
-                                PosPrintService.ComBeiYangOPOS.POS_S_TextOut(name1, 0, wask, height, PosPrintService.ComBeiYangOPOS.POS_FONT_TYPE_STANDARD, PosPrintService.ComBeiYangOPOS.POS_FONT_STYLE_NORMAL);
+                                PosPrintService.ComBeiYangOPOS.POS_S_TextOut(nameremain, 0, wask, height, PosPrintService.ComBeiYangOPOS.POS_FONT_TYPE_STANDARD, PosPrintService.ComBeiYangOPOS.POS_FONT_STYLE_NORMAL);
                                 PosPrintService.ComBeiYangOPOS.POS_FeedLine();
 
                             }
 
                             //打印做法
-                            if (!(remark3 == null || "".Equals(remark3)))
+                            if (!(zuofa == null || "".Equals(zuofa)))
                             {
-                                PosPrintService.ComBeiYangOPOS.POS_S_TextOut("    <" + remark3 + ">", 0, 1, 1, PosPrintService.ComBeiYangOPOS.POS_FONT_TYPE_STANDARD, PosPrintService.ComBeiYangOPOS.POS_FONT_STYLE_NORMAL);
+                                PosPrintService.ComBeiYangOPOS.POS_S_TextOut("    <" + zuofa + ">", 0, 1, 1, PosPrintService.ComBeiYangOPOS.POS_FONT_TYPE_STANDARD, PosPrintService.ComBeiYangOPOS.POS_FONT_STYLE_NORMAL);
                                 PosPrintService.ComBeiYangOPOS.POS_FeedLine();
                             }
 
@@ -552,10 +552,10 @@ namespace MilaLin.util
 
 
 
-                            string remark1 = "备注:" + main["remark"] + main["customremark"];
-                            if (remark1.Length > 3)
+                            string remark = "备注:" + main["remark"] + main["customremark"];
+                            if (remark.Length > 3)
                             {
-                                PosPrintService.ComBeiYangOPOS.POS_S_TextOut(remark1 + "\n\n\n\n", 0, fonttimes, 2, PosPrintService.ComBeiYangOPOS.POS_FONT_TYPE_STANDARD, PosPrintService.ComBeiYangOPOS.POS_FONT_STYLE_NORMAL);
+                                PosPrintService.ComBeiYangOPOS.POS_S_TextOut(remark + "\n\n\n\n", 0, fonttimes, 2, PosPrintService.ComBeiYangOPOS.POS_FONT_TYPE_STANDARD, PosPrintService.ComBeiYangOPOS.POS_FONT_STYLE_NORMAL);
                                 PosPrintService.ComBeiYangOPOS.POS_FeedLine();
 
                             }
