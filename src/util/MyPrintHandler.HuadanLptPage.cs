@@ -76,8 +76,8 @@ namespace MilaLin.util
                     // A numeric serial is zero-padded to three digits and left-aligned in four
                     // columns, so 7 becomes "007 " and 12345 stays "12345". A non-numeric serial
                     // makes Convert throw, and the raw text is printed unchanged.
-                    int smain = Convert.ToInt32(serialno);
-                    serialno = String.Format("{0,-4:D3}", smain);
+                    int serialnum = Convert.ToInt32(serialno);
+                    serialno = String.Format("{0,-4:D3}", serialnum);
                 }
                 catch (Exception exmain)
                 {
@@ -96,10 +96,10 @@ namespace MilaLin.util
                 ser.OnWriteData(tablename + "\n\n", true, true, false, 2);
                 //俩个换行
                 // 打印出小票表体的信息
-                string orderno2 = mainjson["orderno"].ToString();
+                string orderno = mainjson["orderno"].ToString();
                 // Order numbers longer than 14 characters get three fewer spaces, so the number
                 // still ends near the right edge.
-                if (orderno2.Length > 14)
+                if (orderno.Length > 14)
                 {
                     ser.OnWriteData("订单编号       " + jianx + mainjson["orderno"] + "\n", false, false, false, 1);
                 }
@@ -396,8 +396,8 @@ namespace MilaLin.util
                 //再清洗一遍数据
                 try
                 {
-                    int smain = Convert.ToInt32(serialno);
-                    serialno = String.Format("{0,-4:D3}", smain);
+                    int serialnum = Convert.ToInt32(serialno);
+                    serialno = String.Format("{0,-4:D3}", serialnum);
                 }
                 catch (Exception exmain)
                 {
@@ -592,13 +592,13 @@ namespace MilaLin.util
                 {
                     Console.WriteLine("档口小票的打印:" + printname);
                     //网口打印机
-                    int index1 = printname.IndexOf("ip");
+                    int indexip = printname.IndexOf("ip");
                     //串口打印
-                    int index2 = printname.IndexOf("COM");
+                    int indexcom = printname.IndexOf("COM");
                     //USB打印机
-                    int index3 = printname.IndexOf("USB\\VID");
+                    int indexusb = printname.IndexOf("USB\\VID");
 
-                    int index4 = printname.IndexOf("LPT");
+                    int indexlpt = printname.IndexOf("LPT");
                     PrintDao dao1 = new PrintDao();
                     // A printer with no stored settings is dropped without requeueing.
                     Dictionary<String, Object> printer = dao1.getPrint(printname);
@@ -621,21 +621,19 @@ namespace MilaLin.util
                         return;
                     }
                     //网口打印机
-                    if (index1 == 0)
+                    if (indexip == 0)
                     {
                         PosPrintService.BeiYangOPOS ser = new PosPrintService.BeiYangOPOS();
                         try
                         {
                             // The text after "ip" is what OpenNetPort receives. The queued job
                             // adds "ip" back so that it routes here again on retry.
-                            printname = printname.Substring(index1 + 2);
+                            printname = printname.Substring(indexip + 2);
                             // Opening is tried twice before the job is queued for retry.
-                            bool flag1 = ser.OpenNetPort(printname);
-                            if (!flag1)
+                            if (!ser.OpenNetPort(printname))
                             {
                                 Console.WriteLine("初始化" + printname + "的打印机参数失败。请检测打印机配置");
-                                flag1 = ser.OpenNetPort(printname);
-                                if (!flag1)
+                                if (!ser.OpenNetPort(printname))
                                 {
                                     Console.WriteLine("初始化" + printname + "的打印机参数失败。请检测打印机配置");
                                     form.showmsg("初始化" + printname + "的打印机参数失败。请检测打印机配置");
@@ -657,7 +655,7 @@ namespace MilaLin.util
                             // cutter error, 0x40 paper near end and 0x80 paper out. Any one of
                             // them, including paper near end, sends the job back to the queue
                             // unprinted.
-                            int queryflag = PosPrintService.BeiYangOPOS.POS_NETQueryStatus(printname, out error);
+                            PosPrintService.BeiYangOPOS.POS_NETQueryStatus(printname, out error);
                             StringBuilder sb1 = new StringBuilder();
                             if ((error & 0x10) == 0x10)
                             {
@@ -719,7 +717,7 @@ namespace MilaLin.util
                         }
                         return;
                     }
-                    else if (index2 >= 0)
+                    else if (indexcom >= 0)
                     {
                         PosPrintService.ComBeiYangOPOS com = new PosPrintService.ComBeiYangOPOS();
                         try
@@ -727,12 +725,11 @@ namespace MilaLin.util
                             // Baud rate comes from pbites, which must be numeric, and data bits
                             // are 8. Parity, stop bits and handshake keep the SerialPort defaults.
                             SerialPort sp = new SerialPort();
-                            int port1 = int.Parse(printer["pbites"].ToString());
-                            sp.BaudRate = port1;
+                            int pbites = int.Parse(printer["pbites"].ToString());
+                            sp.BaudRate = pbites;
                             sp.PortName = printname;
                             sp.DataBits = 8;
-                            bool flag1 = com.OpenComPort(ref sp);
-                            if (!flag1)
+                            if (!com.OpenComPort(ref sp))
                             {
                                 //提示初始化状态
                                 String errormsg = string.Format("初始化{0}的打印机参数失败。请检测打印机配置", printname);
@@ -773,14 +770,14 @@ namespace MilaLin.util
                         }
                         return;
                     }
-                    else if (index3 >= 0)
+                    else if (indexusb >= 0)
                     {
                         // USB and LPT have no queueing of their own. Their exceptions go to the
                         // outer catch, which queues the job.
                         jiedanUsbPrintPage(printname, printer);
                         return;
                     }
-                    else if (index4 >= 0)
+                    else if (indexlpt >= 0)
                     {
                         jiedanLptPrintPage(printname, printer);
                         return;
