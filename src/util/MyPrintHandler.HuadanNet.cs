@@ -128,7 +128,7 @@ namespace MilaLin.util
                                 }
                             }
                             byte b;
-                            int ret = BeiYangOPOS.POS_NETQueryStatus(printname, out b);
+                            BeiYangOPOS.POS_NETQueryStatus(printname, out b);
                             StringBuilder pstatus = new StringBuilder();
                             if ((b & 0x10) == 0x10)
                             {
@@ -149,7 +149,7 @@ namespace MilaLin.util
                             if ((b & 0x40) == 0x40)
                             {
                                 // "Paper near end" also stops printing and queues the job, the
-                                // same as the hard faults. The return code ret is not checked;
+                                // same as the hard faults. The return code is not checked;
                                 // only the status byte b is read.
                                 pstatus.AppendLine("纸将尽！");
                             }
@@ -214,9 +214,9 @@ namespace MilaLin.util
                             bool result = printInstance.OpenComPort(ref serialPort);
                             if (!result)
                             {
-                                string wi = string.Format("初始化{0}的打印机参数失败。请检测打印机配置", printname);
-                                Console.WriteLine(wi);
-                                form.showmsg(wi);
+                                string errormsg = string.Format("初始化{0}的打印机参数失败。请检测打印机配置", printname);
+                                Console.WriteLine(errormsg);
+                                form.showmsg(errormsg);
                                 pcontent["ptype"] = "2";
                                 // COM retries keep the name unchanged, because the COM match uses
                                 // the name as stored.
@@ -362,10 +362,10 @@ namespace MilaLin.util
                 string serial = ((JValue)o1["serialno"]).ToString();
                 try
                 {
-                    int aaa = System.Convert.ToInt32(serial);
+                    int serialnum = System.Convert.ToInt32(serial);
                     // Zero-pad to three digits and left-align in four characters, so 7 becomes
                     // "007 ". A non-numeric serial is kept as it is.
-                    serial = String.Format("{0,-4:D3}", aaa);
+                    serial = String.Format("{0,-4:D3}", serialnum);
                 }
                 catch (Exception e)
                 {
@@ -496,8 +496,8 @@ namespace MilaLin.util
                             // so "10" and "10.0" do not match.
                             if (beans[i]["isexception"]!=null && !((JValue)beans[i]["isexception"]).ToString().Equals("1"))
                             {
-                                float ban = float.Parse(cprice);
-                                if (ban == 0)
+                                float fprice = float.Parse(cprice);
+                                if (fprice == 0)
                                 {
                                     cname = "(赠)" + cname;
                                 }
@@ -537,9 +537,9 @@ namespace MilaLin.util
                             // give 4 + 3 = 7. The split, however, cuts by character count at
                             // hanzinum. The name wraps only once, so cname1 can still be wider
                             // than a line.
-                            int hanzinum1 = GetHanNumFromString(cname);
-                            int yinwennum = (int)(Math.Ceiling((cname.Length - hanzinum1) / 2.0));
-                            int weinum = hanzinum1 + yinwennum;
+                            int namehanzinum = GetHanNumFromString(cname);
+                            int yinwennum = (int)(Math.Ceiling((cname.Length - namehanzinum) / 2.0));
+                            int weinum = namehanzinum + yinwennum;
 
                             if (weinum > hanzinum)
                             {
@@ -626,9 +626,9 @@ namespace MilaLin.util
 
                     BeiYangOPOS.POS_FeedLine();
                     BeiYangOPOS.POS_S_TextOut("实收", (uint)0, 1, 1, BeiYangOPOS.POS_FONT_TYPE_STANDARD, BeiYangOPOS.POS_FONT_STYLE_NORMAL);
-                    float cc = float.Parse(((JValue)o1["amount"]).ToString());
-                    string cm = Math.Round(cc - examount-youhui, 2) + "元";
-                    BeiYangOPOS.POS_S_TextOut(cm, (uint)((sheight - getpos(1, cm) * 12)*2), 1, 1, BeiYangOPOS.POS_FONT_TYPE_STANDARD, BeiYangOPOS.POS_FONT_STYLE_NORMAL);
+                    float amount = float.Parse(((JValue)o1["amount"]).ToString());
+                    string shishou = Math.Round(amount - examount-youhui, 2) + "元";
+                    BeiYangOPOS.POS_S_TextOut(shishou, (uint)((sheight - getpos(1, shishou) * 12)*2), 1, 1, BeiYangOPOS.POS_FONT_TYPE_STANDARD, BeiYangOPOS.POS_FONT_STYLE_NORMAL);
                     BeiYangOPOS.POS_FeedLine();
 
 
@@ -656,8 +656,7 @@ namespace MilaLin.util
                 // false, the exception goes to the caller, which queues the whole ticket again.
                 // The text already printed stays uncut.
                 System.Threading.Thread.Sleep(2000);
-                bool ret = getNetStatus(printname);
-                if (!ret)
+                if (!getNetStatus(printname))
                 {
                     throw new Exception("打印机状态错误");
                 }
