@@ -83,9 +83,8 @@ namespace MilaLin.util
                 string tablename = diningsheet["tablename"].ToString();
                 // A table name that HasChinese accepts is printed as given. Any other name, such
                 // as a bare number, gets "号桌" appended.
-                bool has = HasChinese(tablename);
                 string smart = "";
-                if (has)
+                if (HasChinese(tablename))
                 {
                     tablename = tablename + " " + smart;
                 }
@@ -383,8 +382,8 @@ namespace MilaLin.util
                 if (fuwu > 0)
                 {
                     PosPrintService.BeiYangOPOS.POS_S_TextOut("服务费", 0, 1, 1, PosPrintService.BeiYangOPOS.POS_FONT_TYPE_STANDARD, PosPrintService.BeiYangOPOS.POS_FONT_STYLE_NORMAL);
-                    int lenofyouhui = getStringLength(diningsheet["fuwufei"].ToString() + "元");
-                    PosPrintService.BeiYangOPOS.POS_S_TextOut(diningsheet["fuwufei"].ToString() + "元", (uint)(width * 2 - lenofyouhui * 12), 1, 1, PosPrintService.BeiYangOPOS.POS_FONT_TYPE_STANDARD, PosPrintService.BeiYangOPOS.POS_FONT_STYLE_NORMAL);
+                    int lenoffuwufei = getStringLength(diningsheet["fuwufei"].ToString() + "元");
+                    PosPrintService.BeiYangOPOS.POS_S_TextOut(diningsheet["fuwufei"].ToString() + "元", (uint)(width * 2 - lenoffuwufei * 12), 1, 1, PosPrintService.BeiYangOPOS.POS_FONT_TYPE_STANDARD, PosPrintService.BeiYangOPOS.POS_FONT_STYLE_NORMAL);
 
                     PosPrintService.BeiYangOPOS.POS_FeedLine();
                 }
@@ -473,13 +472,13 @@ namespace MilaLin.util
                 }
 
                 PosPrintService.BeiYangOPOS.POS_S_TextOut(dline + "\n", 0, 1, 1, PosPrintService.BeiYangOPOS.POS_FONT_TYPE_STANDARD, PosPrintService.BeiYangOPOS.POS_FONT_STYLE_NORMAL);
-                string cr = "";
+                string remark = "";
                 // A missing remark or customremark adds nothing to the string. The length test
                 // therefore passes only when at least one of them has text beyond the 3-character
                 // "备注:" prefix.
-                cr = "备注:" + diningsheet["remark"] + diningsheet["customremark"];
-                if (cr.Length > 3)
-                    PosPrintService.BeiYangOPOS.POS_S_TextOut(cr + "\n", 0, doublewidth, 2, PosPrintService.BeiYangOPOS.POS_FONT_TYPE_STANDARD, PosPrintService.BeiYangOPOS.POS_FONT_STYLE_NORMAL);
+                remark = "备注:" + diningsheet["remark"] + diningsheet["customremark"];
+                if (remark.Length > 3)
+                    PosPrintService.BeiYangOPOS.POS_S_TextOut(remark + "\n", 0, doublewidth, 2, PosPrintService.BeiYangOPOS.POS_FONT_TYPE_STANDARD, PosPrintService.BeiYangOPOS.POS_FONT_STYLE_NORMAL);
 
                 // The closing text is optional and is printed only when pcontent has a "comm" key.
                 if (pcontent.Keys.Contains("comm"))
@@ -491,10 +490,9 @@ namespace MilaLin.util
                 // Waits two seconds so the printer can finish before its status is read.
                 Thread.Sleep(2000);
                 //读取状态，看看时候可以打印
-                bool status = getNetStatus(printname);
                 // On a bad status the receipt body has already been sent, but the paper is not cut
                 // and the exception goes to the caller.
-                if (!status)
+                if (!getNetStatus(printname))
                 {
                     throw new Exception("打印机状态错误");
                 }
