@@ -17,7 +17,7 @@ namespace MilaLin.util
         private void jiedanComPrintPage(String printname, Dictionary<String, Object> printer)
         {
             if (this.pcontent != null) {
-                JObject pro = (JObject)((JObject)pcontent["main"]);
+                JObject pro = (JObject)pcontent["main"];
                 UInt32 expandtype = 2;
                 int paper = int.Parse(printer["psize"].ToString());
                 // Paper sizes other than 58, 70, 76 and 80 keep halfsize equal to the psize number
@@ -70,12 +70,11 @@ namespace MilaLin.util
                 String tablestr = pro["tablename"].ToString();
                 // A table name that already contains Chinese text is printed as given. Any other
                 // name, such as a bare number, gets "号桌" appended.
-                bool bshangge = HasChinese(tablestr);
 
                 String daocident = "";
 
 
-                if (bshangge) {
+                if (HasChinese(tablestr)) {
                     tablestr = tablestr +" "+ daocident;
                 } else {
                     tablestr = tablestr + "号桌 " + daocident;
@@ -184,24 +183,24 @@ namespace MilaLin.util
                         // items still print.
                         if (arrcats[i]["catname"] != null && !arrcats[i]["catname"].ToString().Equals("")) {
                             String catstr = arrcats[i]["catname"].ToString();
-                            int num = getStringLength(catstr);
+                            int catnamelen = getStringLength(catstr);
                             // Names wider than alllen get a fixed "---" on each side instead of
                             // being centred with dashes.
-                            if (num > alllen) {
+                            if (catnamelen > alllen) {
                                 centerstr = "---";
                                 catstr = centerstr + arrcats[i]["catname"].ToString() + centerstr;
                             } else {
-                                // num <= alllen here, so the width is zero or negative. A negative
-                                // width left-aligns the empty string, which gives that many
-                                // spaces. With alllen 24 and num 10, (10 - 24)/2 = -7, so 7 dashes
-                                // go on each side.
-                                string centerblank = string.Format("{0," + ((num - alllen) / 2) + "}", "");
+                                // catnamelen <= alllen here, so the width is zero or negative. A
+                                // negative width left-aligns the empty string, which gives that many
+                                // spaces. With alllen 24 and catnamelen 10, (10 - 24)/2 = -7, so 7
+                                // dashes go on each side.
+                                string centerblank = string.Format("{0," + ((catnamelen - alllen) / 2) + "}", "");
                                 centerblank = centerblank.Replace(" ", "-");
                                 centerstr = centerblank;
                                 catstr = centerstr + arrcats[i]["catname"].ToString() + centerstr;
                             }
-                            num = getStringLength(catstr);
-                            POSApi.ComBeiYangOPOS.POS_S_TextOut(catstr, (UInt32)(halfsize - num * 6), 1, 1, POSApi.ComBeiYangOPOS.POS_FONT_TYPE_STANDARD, POSApi.ComBeiYangOPOS.POS_FONT_STYLE_NORMAL);
+                            catnamelen = getStringLength(catstr);
+                            POSApi.ComBeiYangOPOS.POS_S_TextOut(catstr, (UInt32)(halfsize - catnamelen * 6), 1, 1, POSApi.ComBeiYangOPOS.POS_FONT_TYPE_STANDARD, POSApi.ComBeiYangOPOS.POS_FONT_STYLE_NORMAL);
                             POSApi.ComBeiYangOPOS.POS_FeedLine();
                         }
                         JArray items = (JArray)arrcats[i]["items"];
@@ -212,8 +211,8 @@ namespace MilaLin.util
                             // the subtotal becomes price × weight. For example, price 12 and
                             // weight 0.5 give 6.
                             if (items[j]["weight"] != null) {
-                                string productnum = items[j]["weight"].ToString();
-                                float weight = float.Parse(productnum);
+                                string weightstr = items[j]["weight"].ToString();
+                                float weight = float.Parse(weightstr);
                               
                                 if (weight > 0) {
                                    
@@ -319,16 +318,16 @@ namespace MilaLin.util
                 POSApi.ComBeiYangOPOS.POS_FeedLine();
 
                 POSApi.ComBeiYangOPOS.POS_S_TextOut("总金额", 0, 1, 1, POSApi.ComBeiYangOPOS.POS_FONT_TYPE_STANDARD, POSApi.ComBeiYangOPOS.POS_FONT_STYLE_NORMAL);
-                int alllen1 = getStringLength(pro["amount"].ToString() + "元");
-                POSApi.ComBeiYangOPOS.POS_S_TextOut( pro["amount"].ToString() + "元", (UInt32)(halfsize * 2 - alllen1 * 12), 1, 1, POSApi.ComBeiYangOPOS.POS_FONT_TYPE_STANDARD, POSApi.ComBeiYangOPOS.POS_FONT_STYLE_NORMAL);
+                int lenofamount = getStringLength(pro["amount"].ToString() + "元");
+                POSApi.ComBeiYangOPOS.POS_S_TextOut( pro["amount"].ToString() + "元", (UInt32)(halfsize * 2 - lenofamount * 12), 1, 1, POSApi.ComBeiYangOPOS.POS_FONT_TYPE_STANDARD, POSApi.ComBeiYangOPOS.POS_FONT_STYLE_NORMAL);
                 POSApi.ComBeiYangOPOS.POS_FeedLine();
 
                 if (amountexception > 0) {
                     POSApi.ComBeiYangOPOS.POS_S_TextOut( "异常金额", 0, 1, 1, POSApi.ComBeiYangOPOS.POS_FONT_TYPE_STANDARD, POSApi.ComBeiYangOPOS.POS_FONT_STYLE_NORMAL);
                     // The minus sign is added only for display, after the numeric check.
                     feeexception = "-" + feeexception;
-                    int alllen2 = getStringLength(feeexception + "元");
-                    POSApi.ComBeiYangOPOS.POS_S_TextOut( feeexception + "元", (UInt32)(halfsize * 2 - alllen2 * 12), 1, 1, POSApi.ComBeiYangOPOS.POS_FONT_TYPE_STANDARD, POSApi.ComBeiYangOPOS.POS_FONT_STYLE_NORMAL);
+                    int lenofexception = getStringLength(feeexception + "元");
+                    POSApi.ComBeiYangOPOS.POS_S_TextOut( feeexception + "元", (UInt32)(halfsize * 2 - lenofexception * 12), 1, 1, POSApi.ComBeiYangOPOS.POS_FONT_TYPE_STANDARD, POSApi.ComBeiYangOPOS.POS_FONT_STYLE_NORMAL);
                     POSApi.ComBeiYangOPOS.POS_FeedLine();
                 }
 
@@ -337,8 +336,8 @@ namespace MilaLin.util
                 if (pro["youhui"] != null) youhui = float.Parse(pro["youhui"].ToString());
                 if (youhui > 0) {
                     POSApi.ComBeiYangOPOS.POS_S_TextOut( "优惠", 0, 1, 1, POSApi.ComBeiYangOPOS.POS_FONT_TYPE_STANDARD, POSApi.ComBeiYangOPOS.POS_FONT_STYLE_NORMAL);
-                    int alllen3 = getStringLength(pro["youhui"].ToString() + "元");
-                    POSApi.ComBeiYangOPOS.POS_S_TextOut( pro["youhui"].ToString() + "元", (UInt32)(halfsize * 2 - alllen3 * 12), 1, 1, POSApi.ComBeiYangOPOS.POS_FONT_TYPE_STANDARD, POSApi.ComBeiYangOPOS.POS_FONT_STYLE_NORMAL);
+                    int lenofyouhui = getStringLength(pro["youhui"].ToString() + "元");
+                    POSApi.ComBeiYangOPOS.POS_S_TextOut( pro["youhui"].ToString() + "元", (UInt32)(halfsize * 2 - lenofyouhui * 12), 1, 1, POSApi.ComBeiYangOPOS.POS_FONT_TYPE_STANDARD, POSApi.ComBeiYangOPOS.POS_FONT_STYLE_NORMAL);
                     POSApi.ComBeiYangOPOS.POS_FeedLine();
                 }
 
@@ -347,8 +346,8 @@ namespace MilaLin.util
                 if (fee>0) {
                     String fuwufeestr = String.Format("{0,7}", fee + "元");
                     POSApi.ComBeiYangOPOS.POS_S_TextOut( "服务费", 0, 1, 1, POSApi.ComBeiYangOPOS.POS_FONT_TYPE_STANDARD, POSApi.ComBeiYangOPOS.POS_FONT_STYLE_NORMAL);
-                    int alllen4 = getStringLength(pro["fuwufei"].ToString() + "元");
-                    POSApi.ComBeiYangOPOS.POS_S_TextOut( pro["fuwufei"].ToString() + "元", (UInt32)(halfsize * 2 - alllen4 * 12), 1, 1, POSApi.ComBeiYangOPOS.POS_FONT_TYPE_STANDARD, POSApi.ComBeiYangOPOS.POS_FONT_STYLE_NORMAL);
+                    int lenoffuwufei = getStringLength(pro["fuwufei"].ToString() + "元");
+                    POSApi.ComBeiYangOPOS.POS_S_TextOut( pro["fuwufei"].ToString() + "元", (UInt32)(halfsize * 2 - lenoffuwufei * 12), 1, 1, POSApi.ComBeiYangOPOS.POS_FONT_TYPE_STANDARD, POSApi.ComBeiYangOPOS.POS_FONT_STYLE_NORMAL);
                     POSApi.ComBeiYangOPOS.POS_FeedLine();
                 }
 
@@ -358,8 +357,8 @@ namespace MilaLin.util
                 if (dweifuamount > 0) {
                     if (yifuamount > 0) {
                         POSApi.ComBeiYangOPOS.POS_S_TextOut( "已付", 0, 1, 1, POSApi.ComBeiYangOPOS.POS_FONT_TYPE_STANDARD, POSApi.ComBeiYangOPOS.POS_FONT_STYLE_NORMAL);
-                        int alllen5 = getStringLength(yifufee + "元");
-                        POSApi.ComBeiYangOPOS.POS_S_TextOut( yifufee + "元", (UInt32)(halfsize * 2 - alllen5 * 12), 1, 1, POSApi.ComBeiYangOPOS.POS_FONT_TYPE_STANDARD, POSApi.ComBeiYangOPOS.POS_FONT_STYLE_NORMAL);
+                        int lenofyifu = getStringLength(yifufee + "元");
+                        POSApi.ComBeiYangOPOS.POS_S_TextOut( yifufee + "元", (UInt32)(halfsize * 2 - lenofyifu * 12), 1, 1, POSApi.ComBeiYangOPOS.POS_FONT_TYPE_STANDARD, POSApi.ComBeiYangOPOS.POS_FONT_STYLE_NORMAL);
                         POSApi.ComBeiYangOPOS.POS_FeedLine();
                     }
                     POSApi.ComBeiYangOPOS.POS_S_TextOut(fenge, 0, 1, 1, POSApi.ComBeiYangOPOS.POS_FONT_TYPE_STANDARD, POSApi.ComBeiYangOPOS.POS_FONT_STYLE_NORMAL);
@@ -368,8 +367,8 @@ namespace MilaLin.util
                     POSApi.ComBeiYangOPOS.POS_S_TextOut("需收", 0, 1, 1, POSApi.ComBeiYangOPOS.POS_FONT_TYPE_STANDARD, POSApi.ComBeiYangOPOS.POS_FONT_STYLE_NORMAL);
                     // Rounding to 2 places does not pad with zeros: 12.5 prints as "12.5元".
                     String weifustr = Math.Round(dweifuamount, 2) + "元";
-                    int alllen4 = getStringLength(weifustr);
-                    POSApi.ComBeiYangOPOS.POS_S_TextOut(weifustr, (UInt32)(halfsize * 2 - alllen4 * 12), 1, 1, POSApi.ComBeiYangOPOS.POS_FONT_TYPE_STANDARD, POSApi.ComBeiYangOPOS.POS_FONT_STYLE_NORMAL);
+                    int lenofweifu = getStringLength(weifustr);
+                    POSApi.ComBeiYangOPOS.POS_S_TextOut(weifustr, (UInt32)(halfsize * 2 - lenofweifu * 12), 1, 1, POSApi.ComBeiYangOPOS.POS_FONT_TYPE_STANDARD, POSApi.ComBeiYangOPOS.POS_FONT_STYLE_NORMAL);
                     POSApi.ComBeiYangOPOS.POS_FeedLine();
 
 
@@ -397,8 +396,8 @@ namespace MilaLin.util
                                     desp = paylist[i]["payway"].ToString() + "支付";
                                 }
                                 POSApi.ComBeiYangOPOS.POS_S_TextOut(desp, 0, 1, 1, POSApi.ComBeiYangOPOS.POS_FONT_TYPE_STANDARD, POSApi.ComBeiYangOPOS.POS_FONT_STYLE_NORMAL);
-                                int alllen7 = getStringLength(pricestr);
-                                POSApi.ComBeiYangOPOS.POS_S_TextOut(pricestr, (UInt32)(halfsize * 2 - alllen7 * 12), 1, 1, POSApi.ComBeiYangOPOS.POS_FONT_TYPE_STANDARD, POSApi.ComBeiYangOPOS.POS_FONT_STYLE_NORMAL);
+                                int lenofprice = getStringLength(pricestr);
+                                POSApi.ComBeiYangOPOS.POS_S_TextOut(pricestr, (UInt32)(halfsize * 2 - lenofprice * 12), 1, 1, POSApi.ComBeiYangOPOS.POS_FONT_TYPE_STANDARD, POSApi.ComBeiYangOPOS.POS_FONT_STYLE_NORMAL);
                                 POSApi.ComBeiYangOPOS.POS_FeedLine();
                             }
                             JArray reorders = (JArray)pro["reorders"];
@@ -411,8 +410,8 @@ namespace MilaLin.util
                                     // prints unsigned.
                                     String desp = "-"+reorders[i]["payway"].ToString() + "退款";
                                     POSApi.ComBeiYangOPOS.POS_S_TextOut(desp, 0, 1, 1, POSApi.ComBeiYangOPOS.POS_FONT_TYPE_STANDARD, POSApi.ComBeiYangOPOS.POS_FONT_STYLE_NORMAL);
-                                    int alllen7 = getStringLength(pricestr);
-                                    POSApi.ComBeiYangOPOS.POS_S_TextOut(pricestr, (UInt32)(halfsize * 2 - alllen7 * 12), 1, 1, POSApi.ComBeiYangOPOS.POS_FONT_TYPE_STANDARD, POSApi.ComBeiYangOPOS.POS_FONT_STYLE_NORMAL);
+                                    int lenofprice = getStringLength(pricestr);
+                                    POSApi.ComBeiYangOPOS.POS_S_TextOut(pricestr, (UInt32)(halfsize * 2 - lenofprice * 12), 1, 1, POSApi.ComBeiYangOPOS.POS_FONT_TYPE_STANDARD, POSApi.ComBeiYangOPOS.POS_FONT_STYLE_NORMAL);
                                     POSApi.ComBeiYangOPOS.POS_FeedLine();
                                 }
                             }
@@ -423,8 +422,8 @@ namespace MilaLin.util
 
                             POSApi.ComBeiYangOPOS.POS_S_TextOut("实收", 0, 1, 1, POSApi.ComBeiYangOPOS.POS_FONT_TYPE_STANDARD, POSApi.ComBeiYangOPOS.POS_FONT_STYLE_NORMAL);
                             yifufee += "元";
-                            int alllen6 = getStringLength(yifufee);
-                            POSApi.ComBeiYangOPOS.POS_S_TextOut(yifufee, (UInt32)(halfsize * 2 - alllen6 * 12), 1, 1, POSApi.ComBeiYangOPOS.POS_FONT_TYPE_STANDARD, POSApi.ComBeiYangOPOS.POS_FONT_STYLE_NORMAL);
+                            int lenofyifu = getStringLength(yifufee);
+                            POSApi.ComBeiYangOPOS.POS_S_TextOut(yifufee, (UInt32)(halfsize * 2 - lenofyifu * 12), 1, 1, POSApi.ComBeiYangOPOS.POS_FONT_TYPE_STANDARD, POSApi.ComBeiYangOPOS.POS_FONT_STYLE_NORMAL);
                             POSApi.ComBeiYangOPOS.POS_FeedLine();
 
                         }
