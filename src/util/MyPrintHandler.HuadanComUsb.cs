@@ -94,18 +94,18 @@ namespace MilaLin.util
             PosPrintService.ComBeiYangOPOS.POS_S_TextOut(tablename, (uint)(width - strWidth * 12 - (12 * mtimes)), mtimes, 2, PosPrintService.ComBeiYangOPOS.POS_FONT_TYPE_CHINESE, PosPrintService.ComBeiYangOPOS.POS_FONT_STYLE_NORMAL);
             PosPrintService.ComBeiYangOPOS.POS_FeedLine();
             PosPrintService.ComBeiYangOPOS.POS_S_TextOut("订单编号", (uint)(0), 1, 1, PosPrintService.ComBeiYangOPOS.POS_FONT_TYPE_STANDARD, PosPrintService.ComBeiYangOPOS.POS_FONT_STYLE_NORMAL);
-            int pos0len = getStringLength(main["orderno"].ToString());
+            int ordernoLen = getStringLength(main["orderno"].ToString());
             // Right-aligns the value against width*2. At psize 80 a value whose getStringLength is
             // 19 starts at 572 - 19*12 = 344.
-            PosPrintService.ComBeiYangOPOS.POS_S_TextOut(main["orderno"].ToString(), (uint)(width * 2 - pos0len * 12), 1, 1, PosPrintService.ComBeiYangOPOS.POS_FONT_TYPE_STANDARD, PosPrintService.ComBeiYangOPOS.POS_FONT_STYLE_NORMAL);
+            PosPrintService.ComBeiYangOPOS.POS_S_TextOut(main["orderno"].ToString(), (uint)(width * 2 - ordernoLen * 12), 1, 1, PosPrintService.ComBeiYangOPOS.POS_FONT_TYPE_STANDARD, PosPrintService.ComBeiYangOPOS.POS_FONT_STYLE_NORMAL);
             PosPrintService.ComBeiYangOPOS.POS_FeedLine();
             PosPrintService.ComBeiYangOPOS.POS_S_TextOut("点餐时间", (uint)(0), 1, 1, PosPrintService.ComBeiYangOPOS.POS_FONT_TYPE_STANDARD, PosPrintService.ComBeiYangOPOS.POS_FONT_STYLE_NORMAL);
-            int pos1len = getStringLength(main["addtime"].ToString());
-            PosPrintService.ComBeiYangOPOS.POS_S_TextOut(main["addtime"].ToString(), (uint)(width * 2 - pos1len * 12), 1, 1, PosPrintService.ComBeiYangOPOS.POS_FONT_TYPE_STANDARD, PosPrintService.ComBeiYangOPOS.POS_FONT_STYLE_NORMAL);
+            int addtimeLen = getStringLength(main["addtime"].ToString());
+            PosPrintService.ComBeiYangOPOS.POS_S_TextOut(main["addtime"].ToString(), (uint)(width * 2 - addtimeLen * 12), 1, 1, PosPrintService.ComBeiYangOPOS.POS_FONT_TYPE_STANDARD, PosPrintService.ComBeiYangOPOS.POS_FONT_STYLE_NORMAL);
             PosPrintService.ComBeiYangOPOS.POS_FeedLine();
             PosPrintService.ComBeiYangOPOS.POS_S_TextOut("用餐时间", (uint)(0), 1, 1, PosPrintService.ComBeiYangOPOS.POS_FONT_TYPE_STANDARD, PosPrintService.ComBeiYangOPOS.POS_FONT_STYLE_NORMAL);
-            int pos2len = getStringLength(main["sctime"].ToString());
-            PosPrintService.ComBeiYangOPOS.POS_S_TextOut(main["sctime"].ToString(), (uint)(width * 2 - pos2len * 12), 1, 1, PosPrintService.ComBeiYangOPOS.POS_FONT_TYPE_STANDARD, PosPrintService.ComBeiYangOPOS.POS_FONT_STYLE_NORMAL);
+            int sctimeLen = getStringLength(main["sctime"].ToString());
+            PosPrintService.ComBeiYangOPOS.POS_S_TextOut(main["sctime"].ToString(), (uint)(width * 2 - sctimeLen * 12), 1, 1, PosPrintService.ComBeiYangOPOS.POS_FONT_TYPE_STANDARD, PosPrintService.ComBeiYangOPOS.POS_FONT_STYLE_NORMAL);
             PosPrintService.ComBeiYangOPOS.POS_FeedLine();
             PosPrintService.ComBeiYangOPOS.POS_S_TextOut(line, (uint)(0), 1, 1, PosPrintService.ComBeiYangOPOS.POS_FONT_TYPE_STANDARD, PosPrintService.ComBeiYangOPOS.POS_FONT_STYLE_NORMAL);
 
@@ -239,16 +239,16 @@ namespace MilaLin.util
                     string _price = float.Parse(price).ToString("F2");
                     if (items[i]["isexception"] != null && !items[i]["isexception"].ToString().Equals("1")){
                         _price = string.Format("{0,6}", _price);
-                        int pos3len = getStringLength(_price);
+                        int priceLen = getStringLength(_price);
                         // The price is scaled by fs, so its offset also multiplies by fs to keep
                         // the right edge at width*2. At psize 80 with fs 2, "  5.00" of length 6
                         // starts at 572 - 144 = 428.
-                        PosPrintService.ComBeiYangOPOS.POS_S_TextOut(_price, (uint)(width * 2 - pos3len * 12 * fs), fs, lm, PosPrintService.ComBeiYangOPOS.POS_FONT_TYPE_STANDARD, PosPrintService.ComBeiYangOPOS.POS_FONT_STYLE_NORMAL);
+                        PosPrintService.ComBeiYangOPOS.POS_S_TextOut(_price, (uint)(width * 2 - priceLen * 12 * fs), fs, lm, PosPrintService.ComBeiYangOPOS.POS_FONT_TYPE_STANDARD, PosPrintService.ComBeiYangOPOS.POS_FONT_STYLE_NORMAL);
                     }
                     else {
                         _price = string.Format("{0,6}", _price);
-                        int pos3len = getStringLength(_price);
-                        PosPrintService.ComBeiYangOPOS.POS_S_TextOut(_price, (uint)(width * 2 - pos3len * 12 * fs), fs, lm, PosPrintService.ComBeiYangOPOS.POS_FONT_TYPE_STANDARD, PosPrintService.ComBeiYangOPOS.POS_FONT_STYLE_NORMAL);
+                        int priceLen = getStringLength(_price);
+                        PosPrintService.ComBeiYangOPOS.POS_S_TextOut(_price, (uint)(width * 2 - priceLen * 12 * fs), fs, lm, PosPrintService.ComBeiYangOPOS.POS_FONT_TYPE_STANDARD, PosPrintService.ComBeiYangOPOS.POS_FONT_STYLE_NORMAL);
                     }
                     PosPrintService.ComBeiYangOPOS.POS_FeedLine();
                     if (!name1.Equals(""))
@@ -272,34 +272,34 @@ namespace MilaLin.util
             // exceptionamount, youhui and amount must all be present and numeric. A missing key
             // fails at ToString and a non-numeric one at float.Parse, and the receipt stops there
             // without the cut.
-            float yh = float.Parse(main["exceptionamount"].ToString());
-            if (yh > 0)
+            float examount = float.Parse(main["exceptionamount"].ToString());
+            if (examount > 0)
             {
                 PosPrintService.ComBeiYangOPOS.POS_S_TextOut("异常金额", (uint)0, 1, 1, PosPrintService.ComBeiYangOPOS.POS_FONT_TYPE_STANDARD, PosPrintService.ComBeiYangOPOS.POS_FONT_STYLE_NORMAL);
-                int pos4len = getpos(1, main["exceptionamount"].ToString() + "元");
-                PosPrintService.ComBeiYangOPOS.POS_S_TextOut(main["exceptionamount"].ToString() + "元", (uint)((width - (pos4len * 12)) * 2+12), 1, 1, PosPrintService.ComBeiYangOPOS.POS_FONT_TYPE_STANDARD, PosPrintService.ComBeiYangOPOS.POS_FONT_STYLE_NORMAL);
+                int exceptionLen = getpos(1, main["exceptionamount"].ToString() + "元");
+                PosPrintService.ComBeiYangOPOS.POS_S_TextOut(main["exceptionamount"].ToString() + "元", (uint)((width - (exceptionLen * 12)) * 2+12), 1, 1, PosPrintService.ComBeiYangOPOS.POS_FONT_TYPE_STANDARD, PosPrintService.ComBeiYangOPOS.POS_FONT_STYLE_NORMAL);
                 PosPrintService.ComBeiYangOPOS.POS_FeedLine();
             }
             float youhui = float.Parse(main["youhui"].ToString());
             if (youhui > 0)
             {
                 PosPrintService.ComBeiYangOPOS.POS_S_TextOut("优惠", (uint)0, 1, 1, PosPrintService.ComBeiYangOPOS.POS_FONT_TYPE_STANDARD, PosPrintService.ComBeiYangOPOS.POS_FONT_STYLE_NORMAL);
-                int pos5len = getpos(1, main["youhui"].ToString() + "元");
-                PosPrintService.ComBeiYangOPOS.POS_S_TextOut(main["youhui"].ToString() + "元", (uint)((width - pos5len * 12) * 2+12), 1, 1, PosPrintService.ComBeiYangOPOS.POS_FONT_TYPE_STANDARD, PosPrintService.ComBeiYangOPOS.POS_FONT_STYLE_NORMAL);
+                int youhuiLen = getpos(1, main["youhui"].ToString() + "元");
+                PosPrintService.ComBeiYangOPOS.POS_S_TextOut(main["youhui"].ToString() + "元", (uint)((width - youhuiLen * 12) * 2+12), 1, 1, PosPrintService.ComBeiYangOPOS.POS_FONT_TYPE_STANDARD, PosPrintService.ComBeiYangOPOS.POS_FONT_STYLE_NORMAL);
                 PosPrintService.ComBeiYangOPOS.POS_FeedLine();
             }
             // The amount received is shown only when there is an exception amount or a discount.
             // Example: 100 - 5 - 10.5 = 84.5. Rounding to two places removes float noise, and
             // trailing zeros are dropped, so the text reads "84.5元".
-            if ((youhui + yh) > 0)
+            if ((youhui + examount) > 0)
             {
                 PosPrintService.ComBeiYangOPOS.POS_S_TextOut(line, (uint)(0), 1, 1, PosPrintService.ComBeiYangOPOS.POS_FONT_TYPE_STANDARD, PosPrintService.ComBeiYangOPOS.POS_FONT_STYLE_NORMAL);
                 PosPrintService.ComBeiYangOPOS.POS_FeedLine();
                 PosPrintService.ComBeiYangOPOS.POS_S_TextOut("实收", (uint)(0), 1, 1, PosPrintService.ComBeiYangOPOS.POS_FONT_TYPE_STANDARD, PosPrintService.ComBeiYangOPOS.POS_FONT_STYLE_NORMAL);
                 float hj = float.Parse(main["amount"].ToString());
-                string sp = Math.Round((double)(hj - yh - youhui), 2) + "元";
-                int pos6len = getpos(1, sp);
-                PosPrintService.ComBeiYangOPOS.POS_S_TextOut(sp, (uint)((width - pos6len * 12) * 2), 1, 1, PosPrintService.ComBeiYangOPOS.POS_FONT_TYPE_STANDARD, PosPrintService.ComBeiYangOPOS.POS_FONT_STYLE_NORMAL);
+                string shishou = Math.Round((double)(hj - examount - youhui), 2) + "元";
+                int shishouLen = getpos(1, shishou);
+                PosPrintService.ComBeiYangOPOS.POS_S_TextOut(shishou, (uint)((width - shishouLen * 12) * 2), 1, 1, PosPrintService.ComBeiYangOPOS.POS_FONT_TYPE_STANDARD, PosPrintService.ComBeiYangOPOS.POS_FONT_STYLE_NORMAL);
                 PosPrintService.ComBeiYangOPOS.POS_FeedLine();
             }
             PosPrintService.ComBeiYangOPOS.POS_S_TextOut(line, (uint)(0), 1, 1, PosPrintService.ComBeiYangOPOS.POS_FONT_TYPE_STANDARD, PosPrintService.ComBeiYangOPOS.POS_FONT_STYLE_NORMAL);
@@ -544,8 +544,8 @@ namespace MilaLin.util
                     // so the totals end in the same column. "88元" becomes "    88元".
                     string totalprice = string.Format("{0,7}", main["amount"].ToString() + "元");
                     OnWriteData(outfile, "总金额                  " + totalprice, false, false, false, 1);
-                    float yh = float.Parse(main["exceptionamount"].ToString());
-                    if (yh > 0)
+                    float examount = float.Parse(main["exceptionamount"].ToString());
+                    if (examount > 0)
                     {
                         string exceptionamount = main["exceptionamount"].ToString();
                         exceptionamount = string.Format("{0,7}", (exceptionamount + "元"));
@@ -561,11 +561,11 @@ namespace MilaLin.util
                         OnWriteData(outfile, "优惠                    " + discount, false, false, false, 1);
 
                     }
-                    if ((youhui + yh) > 0)
+                    if ((youhui + examount) > 0)
                     {
                         OnWriteData(outfile, line, false, false, false, 1);
                         float hj = float.Parse(main["amount"].ToString());
-                        string shishou = Math.Round((double)(hj - yh - youhui), 2) + "元";
+                        string shishou = Math.Round((double)(hj - examount - youhui), 2) + "元";
                         shishou = string.Format("{0,7}", shishou);
                         OnWriteData(outfile, "实收                    " + shishou, false, false, false, 1);
                     }
