@@ -30,28 +30,28 @@ namespace MilaLin.util
                 String centerstr = "-------";
                 int alllen = 24;
                 if (paper==58) {
-                    expandtype = (UInt32)1;
-                    POSApi.ComBeiYangOPOS.POS_SetLineSpacing((uint)30);
+                    expandtype = 1;
+                    POSApi.ComBeiYangOPOS.POS_SetLineSpacing(30);
                     halfsize = 190;
                     fenge = @"--------------------------------";
                     catlen = 5;
                 }
                 else if (paper == 70) {
-                    expandtype = (UInt32)2;
+                    expandtype = 2;
                     halfsize = 250;
                     fenge = @"-----------------------------------------";
                     catlen = 6;
                     centerstr = "------";
                     alllen = 32;
                 } else if (paper == 76) {
-                    expandtype = (UInt32)2;
+                    expandtype = 2;
                     halfsize = 270;
                     fenge = @"---------------------------------------------";
                     catlen = 6;
                     centerstr = "------";
                     alllen = 32;
                 } else if (paper == 80) {
-                    expandtype = (UInt32)2;
+                    expandtype = 2;
                     halfsize = 286;
                     centerstr = "--------";
                     alllen = 34;
@@ -59,7 +59,7 @@ namespace MilaLin.util
                 // Right spacing and line spacing are set for every paper size before the first
                 // line, so earlier jobs' settings do not carry over.
                 POSApi.ComBeiYangOPOS.POS_SetRightSpacing(0);
-                POSApi.ComBeiYangOPOS.POS_SetLineSpacing((uint)30);
+                POSApi.ComBeiYangOPOS.POS_SetLineSpacing(30);
                 int len = getStringLength(shopname);
                 // Centres the text by taking half of len*12 from halfsize, then moves it left by
                 // 12 per expandtype. For 80 mm with len 10 that is 286 - 60 - 24 = 202. This only
@@ -451,7 +451,7 @@ namespace MilaLin.util
                 POSApi.ComBeiYangOPOS.POS_FeedLine();
                 // This blocks the calling thread for one second before the cut command goes out.
                 System.Threading.Thread.Sleep(1000);
-                POSApi.ComBeiYangOPOS.POS_CutPaper(1, (uint)30);
+                POSApi.ComBeiYangOPOS.POS_CutPaper(1, 30);
 
             }
         }
