@@ -69,8 +69,7 @@ namespace MilaLin.util
                 string tableName = pcontent["tablename"].ToString();
                 // Names containing Chinese are printed as given; others, such as "12", become
                 // "12号桌 ". The trailing space counts in the length used for placement.
-                bool blChinese = HasChinese(tableName);
-                if (blChinese)
+                if (HasChinese(tableName))
                 {
                     tableName += " ";
                 }
@@ -276,8 +275,7 @@ namespace MilaLin.util
 
                 //绘制桌名转 字符串
                 string tableName = pcontent["tablename"].ToString();
-                bool blChinese = HasChinese(tableName);
-                if (blChinese)
+                if (HasChinese(tableName))
                 {
                     tableName += " ";
                 }
