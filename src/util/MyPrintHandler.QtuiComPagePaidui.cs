@@ -82,8 +82,7 @@ namespace MilaLin.util
             string tablename = pcontent["tablename"].ToString();
             // A name that HasChinese reports as containing Chinese is printed as given. A bare
             // name such as "12" gets the 号桌 suffix and reads "12号桌".
-            bool hasch = HasChinese(tablename);
-            if (hasch)
+            if (HasChinese(tablename))
             {
                 tablename += " ";
             }
@@ -118,29 +117,29 @@ namespace MilaLin.util
             ComBeiYangOPOS.POS_FeedLine();
             ComBeiYangOPOS.POS_S_TextOut(cutline, (uint)(0), 1, 1, ComBeiYangOPOS.POS_FONT_TYPE_STANDARD, ComBeiYangOPOS.POS_FONT_STYLE_NORMAL);//打印间隔线
             ComBeiYangOPOS.POS_FeedLine();
-            string pos1 = pcontent["num"].ToString();
-            string pos2 = pcontent["price"].ToString();
-            string pos3 = pcontent["name"].ToString()+"(退)";
-            string pos4 = "";
+            string num = pcontent["num"].ToString();
+            string pricetext = pcontent["price"].ToString();
+            string name = pcontent["name"].ToString()+"(退)";
+            string namerest = "";
             // Right-aligns the quantity in three characters, so "2" becomes "  2".
-            pos1 = string.Format("{0,3}", pos1);
+            num = string.Format("{0,3}", num);
             // price must parse as a float under the current culture. "12.5" becomes "12.50", and a
             // non-numeric value throws FormatException.
-            string price = float.Parse(pos2).ToString("F2");
+            string price = float.Parse(pricetext).ToString("F2");
             // Non-Han characters count as half a unit each, rounded up. A name over 6 units is
             // split after its sixth character, not its sixth unit. If GetHanNumFromString counts 6
             // Han characters in "宫保鸡丁饭(退)", tn is 6 + ceil(2 / 2) = 7, giving "宫保鸡丁饭(" and "退)".
             // Because tn never exceeds the string length, the Substring calls stay in range.
-            int zh = GetHanNumFromString(pos3);
-            int en = (int)Math.Ceiling((pos3.Length - zh) / 2.0);
+            int zh = GetHanNumFromString(name);
+            int en = (int)Math.Ceiling((name.Length - zh) / 2.0);
             int tn = zh + en;
             if (tn > 6)
             {
-                pos4 = pos3.Substring(6, pos3.Length - 6);
-                pos3 = pos3.Substring(0, 6);
+                namerest = name.Substring(6, name.Length - 6);
+                name = name.Substring(0, 6);
             }
-            ComBeiYangOPOS.POS_S_TextOut(pos3, (uint)(0), width, 2, ComBeiYangOPOS.POS_FONT_TYPE_STANDARD, ComBeiYangOPOS.POS_FONT_STYLE_NORMAL);//打印菜名
-            ComBeiYangOPOS.POS_S_TextOut(pos1, (uint)((pagex-120)*2), width, 2, ComBeiYangOPOS.POS_FONT_TYPE_STANDARD, ComBeiYangOPOS.POS_FONT_STYLE_NORMAL);//数量
+            ComBeiYangOPOS.POS_S_TextOut(name, 0, width, 2, ComBeiYangOPOS.POS_FONT_TYPE_STANDARD, ComBeiYangOPOS.POS_FONT_STYLE_NORMAL);//打印菜名
+            ComBeiYangOPOS.POS_S_TextOut(num, (uint)((pagex-120)*2), width, 2, ComBeiYangOPOS.POS_FONT_TYPE_STANDARD, ComBeiYangOPOS.POS_FONT_STYLE_NORMAL);//数量
             //金额
             price = "-"+price;
             price = string.Format("{0,6}", price);
@@ -149,9 +148,9 @@ namespace MilaLin.util
             // still ends at pagex * 2.
             ComBeiYangOPOS.POS_S_TextOut(price, (uint)(pagex * 2 - pricewdith * 12 * width), width, 2, ComBeiYangOPOS.POS_FONT_TYPE_STANDARD, ComBeiYangOPOS.POS_FONT_STYLE_NORMAL);//打印金额
             ComBeiYangOPOS.POS_FeedLine();
-            if (!pos4.Equals(""))
+            if (!namerest.Equals(""))
             {
-                ComBeiYangOPOS.POS_S_TextOut(pos4, 0, width, 2, ComBeiYangOPOS.POS_FONT_TYPE_STANDARD, ComBeiYangOPOS.POS_FONT_STYLE_NORMAL);//打印菜名剩余部分
+                ComBeiYangOPOS.POS_S_TextOut(namerest, 0, width, 2, ComBeiYangOPOS.POS_FONT_TYPE_STANDARD, ComBeiYangOPOS.POS_FONT_STYLE_NORMAL);//打印菜名剩余部分
                 ComBeiYangOPOS.POS_FeedLine();
             }
 
@@ -206,8 +205,7 @@ namespace MilaLin.util
             e.Graphics.DrawString("【退】", drawFont1, Brushes.Black, titlerf, format);
 
             string plate = pcontent["tablename"].ToString();
-            bool hasch = HasChinese(plate);
-            if (hasch)
+            if (HasChinese(plate))
             {
                 plate += " ";
             }
@@ -234,15 +232,15 @@ namespace MilaLin.util
 
             string num = pcontent["num"].ToString();
             string price = pcontent["price"].ToString();
-            string pos3 = pcontent["name"].ToString()+"(退)";
-            int zh = GetHanNumFromString(pos3);
-            int en = (int)Math.Ceiling((pos3.Length - zh) / 2.0);
+            string name = pcontent["name"].ToString()+"(退)";
+            int zh = GetHanNumFromString(name);
+            int en = (int)Math.Ceiling((name.Length - zh) / 2.0);
 
             // Row height starts at 25 and is multiplied by the number of lines the name needs, at
             // 12 length units per line, or 16 when the page is wider than 200. A length of 20 on a
             // 280-wide page gives ceil(20 / 16) = 2 lines, 50 high.
             double _h = 25.0;//每行的高度
-            int nameLength = getStringLength(pos3);
+            int nameLength = getStringLength(name);
             double maxPrintCharCount = 12;
             if (pagex > 200)
             {
@@ -260,7 +258,7 @@ namespace MilaLin.util
             sf_Right.FormatFlags = StringFormatFlags.LineLimit;//菜名文字不会超出边界
             Point ps = new Point(0, curY);//打印菜名
             Rectangle rTxt = new Rectangle(ps, new Size((int)(pagex - 89), Math.Max(50, (int)_h)));
-            e.Graphics.DrawString(pos3, drawFont2, (Brush)new SolidBrush(Color.Black), rTxt, sf_Right);
+            e.Graphics.DrawString(name, drawFont2, new SolidBrush(Color.Black), rTxt, sf_Right);
 
             e.Graphics.DrawString(num, drawFont2, Brushes.Black, pagex - 89 + (49 - e.Graphics.MeasureString(num, drawFont2).Width) / 2, curY);
             // The raw price string is drawn right-aligned, without the minus sign or two-decimal
@@ -344,7 +342,7 @@ namespace MilaLin.util
                             byte Status = 0;
                             // Any of these status bits stops the job and queues it again,
                             // including 64 (paper near end). Bits 1 and 8 are not checked.
-                            int queryState = BeiYangOPOS.POS_NETQueryStatus(printname, out Status);
+                            BeiYangOPOS.POS_NETQueryStatus(printname, out Status);
 
                             StringBuilder statusStr = new StringBuilder();
                             if ((Status & 16) == 16) {
@@ -608,7 +606,6 @@ namespace MilaLin.util
             LPTControls lc = new LPTControls();
             lc.Open(printname);
 
-            Dictionary<String, Object> msg = pcontent;
             int psize = int.Parse(printer["psize"].ToString());
             int pagex = psize;
             String cutline = "------------------------------------------------";
@@ -756,8 +753,7 @@ namespace MilaLin.util
             // the cut, so the network branch's catch in paiduiPrint queues the ticket again and
             // warns the staff.
             Thread.Sleep(2000);
-            bool bt = getNetStatus(printname);
-            if (!bt)
+            if (!getNetStatus(printname))
             {
                 throw new Exception("打印机状态错误");
             }
