@@ -82,42 +82,42 @@ namespace MilaLin.util
 
                 // Maps the table-size codes A, B, C and F to a party-size range. Any other code is
                 // printed as it is, followed by "用餐".
-                string text = pcontent["tablesize"].ToString();
-                if (text.Equals("A"))//小桌
+                string tablesize = pcontent["tablesize"].ToString();
+                if (tablesize.Equals("A"))//小桌
                 {
-                    text = "1-2人";
+                    tablesize = "1-2人";
                 }
-                else if (text.Equals("B"))//中桌
+                else if (tablesize.Equals("B"))//中桌
                 {
-                    text = "3-4人";
+                    tablesize = "3-4人";
                 }
-                else if (text.Equals("C"))//大桌
+                else if (tablesize.Equals("C"))//大桌
                 {
-                    text = "5-6人";
+                    tablesize = "5-6人";
                 }
-                else if (text.Equals("F"))//超大桌
+                else if (tablesize.Equals("F"))//超大桌
                 {
-                    text = "6人+";
+                    tablesize = "6人+";
                 }
-                text = text + "用餐";
+                tablesize = tablesize + "用餐";
 
                 // Uses the raw tablesize code rather than the mapped text. Code "A" with number 15
                 // prints "A15号".
-                string text2 = pcontent["tablesize"] + pcontent["number"].ToString() + "号";
+                string number = pcontent["tablesize"] + pcontent["number"].ToString() + "号";
 
 
 
-                string text3 = "当前等待" + pcontent["cnt"].ToString() + "桌";
+                string next = "当前等待" + pcontent["cnt"].ToString() + "桌";
 
-                ComBeiYangOPOS.POS_S_TextOut(text + "\n\n", (uint)(lensize - getStringLength(text) * 6), 1, 1,
+                ComBeiYangOPOS.POS_S_TextOut(tablesize + "\n\n", (uint)(lensize - getStringLength(tablesize) * 6), 1, 1,
                ComBeiYangOPOS.POS_FONT_TYPE_STANDARD, ComBeiYangOPOS.POS_FONT_STYLE_NORMAL);
                 ComBeiYangOPOS.POS_FeedLine();
-                ComBeiYangOPOS.POS_S_TextOut(text2 + "\n\n", (uint)(lensize - getStringLength(text2) * 18), 3, 3, ComBeiYangOPOS.POS_FONT_TYPE_STANDARD,
+                ComBeiYangOPOS.POS_S_TextOut(number + "\n\n", (uint)(lensize - getStringLength(number) * 18), 3, 3, ComBeiYangOPOS.POS_FONT_TYPE_STANDARD,
                 ComBeiYangOPOS.POS_FONT_STYLE_NORMAL);
                 ComBeiYangOPOS.POS_FeedLine();
 
 
-                ComBeiYangOPOS.POS_S_TextOut(text3 + "\n", (uint)(lensize - getStringLength(text3) * 6), 1, 1,
+                ComBeiYangOPOS.POS_S_TextOut(next + "\n", (uint)(lensize - getStringLength(next) * 6), 1, 1,
                ComBeiYangOPOS.POS_FONT_TYPE_STANDARD, ComBeiYangOPOS.POS_FONT_STYLE_NORMAL);
                 ComBeiYangOPOS.POS_FeedLine();
 
@@ -163,43 +163,43 @@ namespace MilaLin.util
                 format.LineAlignment = StringAlignment.Center; // 既然要自己画，那么g.DrawString中y的坐标就是string的中间，不加这句的话x,y坐标是string的左上角。  
                 format.Alignment = StringAlignment.Center;
 
-                string text = pcontent["tablesize"].ToString();
-                if (text.Equals("A"))//小桌
+                string tablesize = pcontent["tablesize"].ToString();
+                if (tablesize.Equals("A"))//小桌
                 {
-                    text = "1-2人";
+                    tablesize = "1-2人";
                 }
-                else if (text.Equals("B"))//中桌
+                else if (tablesize.Equals("B"))//中桌
                 {
-                    text = "3-4人";
+                    tablesize = "3-4人";
                 }
-                else if (text.Equals("C"))//大桌
+                else if (tablesize.Equals("C"))//大桌
                 {
-                    text = "5-6人";
+                    tablesize = "5-6人";
                 }
-                else if (text.Equals("F"))//超大桌
+                else if (tablesize.Equals("F"))//超大桌
                 {
-                    text = "6人+";
+                    tablesize = "6人+";
                 }
-                text = text + "用餐";
+                tablesize = tablesize + "用餐";
 
-                string text2 = pcontent["tablesize"] + pcontent["number"].ToString() + "号";
+                string number = pcontent["tablesize"] + pcontent["number"].ToString() + "号";
 
 
 
-                string text3 = "当前等待" + pcontent["cnt"].ToString() + "桌";
+                string next = "当前等待" + pcontent["cnt"].ToString() + "桌";
 
-                string text4 = "取号时间：" + DateTime.Now.ToString();
+                string time = "取号时间：" + DateTime.Now.ToString();
 
-                RectangleF rectangf4 = new RectangleF(0, 0, width, e.Graphics.MeasureString(text4, KaiTi9ft).Height);
-                e.Graphics.DrawString(text4, KaiTi9ft, Brushes.Black, rectangf4, format);
-                RectangleF rectangf3 = new RectangleF(0, 35, width, e.Graphics.MeasureString(shopname, KaiTi12ft).Height);
-                e.Graphics.DrawString(shopname, KaiTi12ft, Brushes.Black, rectangf3, format);
-                RectangleF rectangf = new RectangleF(0, 65, width, e.Graphics.MeasureString(text, KaiTi9ft).Height);
-                e.Graphics.DrawString(text, KaiTi9ft, Brushes.Black, rectangf, format);
-                RectangleF rectangf2 = new RectangleF(0, 90, width, e.Graphics.MeasureString(text2, KaiTi16ft).Height);
-                e.Graphics.DrawString(text2, KaiTi16ft, Brushes.Black, rectangf2, format);
-                RectangleF rectangfqqq = new RectangleF(0, 120, width, e.Graphics.MeasureString(text3, KaiTi9ft).Height);
-                e.Graphics.DrawString(text3, KaiTi9ft, Brushes.Black, rectangfqqq, format);
+                RectangleF timeRect = new RectangleF(0, 0, width, e.Graphics.MeasureString(time, KaiTi9ft).Height);
+                e.Graphics.DrawString(time, KaiTi9ft, Brushes.Black, timeRect, format);
+                RectangleF shopnameRect = new RectangleF(0, 35, width, e.Graphics.MeasureString(shopname, KaiTi12ft).Height);
+                e.Graphics.DrawString(shopname, KaiTi12ft, Brushes.Black, shopnameRect, format);
+                RectangleF tablesizeRect = new RectangleF(0, 65, width, e.Graphics.MeasureString(tablesize, KaiTi9ft).Height);
+                e.Graphics.DrawString(tablesize, KaiTi9ft, Brushes.Black, tablesizeRect, format);
+                RectangleF numberRect = new RectangleF(0, 90, width, e.Graphics.MeasureString(number, KaiTi16ft).Height);
+                e.Graphics.DrawString(number, KaiTi16ft, Brushes.Black, numberRect, format);
+                RectangleF nextRect = new RectangleF(0, 120, width, e.Graphics.MeasureString(next, KaiTi9ft).Height);
+                e.Graphics.DrawString(next, KaiTi9ft, Brushes.Black, nextRect, format);
                 g.Dispose(); KaiTi9ft.Dispose(); KaiTi16ft.Dispose(); KaiTi12ft.Dispose(); p.Dispose(); format.Dispose();
             }
         }
@@ -277,7 +277,7 @@ namespace MilaLin.util
                             byte bByte = 0x00;
                             //异步方式只能判断当前打印机是不是错误的、
                             //这样写，如果让打印机断电，程序会直接卡死。
-                            int rs = BeiYangOPOS.POS_NETQueryStatus(printname, out bByte);
+                            BeiYangOPOS.POS_NETQueryStatus(printname, out bByte);
                             StringBuilder sb = new StringBuilder();
 
                             // Each set bit adds its own line to one combined message: 16 is error,
@@ -559,18 +559,17 @@ namespace MilaLin.util
 
 
 
-                        string text = pcontent["tablename"].ToString();
-                        bool hasch = HasChinese(text);
-                        if (hasch)
+                        string tablename = pcontent["tablename"].ToString();
+                        if (HasChinese(tablename))
                         {
-                            text = text + " ";
+                            tablename = tablename + " ";
                         }
                         else
                         {
-                            text = text + "号桌 ";
+                            tablename = tablename + "号桌 ";
                         }
 
-                        OnWriteData(fileStream, "   " + text, true, true, false, 2);
+                        OnWriteData(fileStream, "   " + tablename, true, true, false, 2);
                         OnWriteData(fileStream, "下单时间     " + pcontent["createdate"].ToString(), false, false, false, 1);
                         OnWriteData(fileStream, "催菜时间     " + pcontent["ctime"].ToString(), false, false, false, 1);
 
@@ -650,7 +649,6 @@ namespace MilaLin.util
             {
                 LPTControls lc = new LPTControls();
                 lc.Open(printname);
-                var data = pcontent;
                 int psize = int.Parse(printer["psize"].ToString());
                 int lensize = psize;
                 string lenline = "------------------------------------------------";
@@ -677,17 +675,16 @@ namespace MilaLin.util
                 //设置打印文字字体大小
 
                 lc.OnWriteData("【催菜】\n\n", true, true, false, 2);
-                string text = pcontent["tablename"].ToString();
-                bool hasch = HasChinese(text);
-                if (hasch)
+                string tablename = pcontent["tablename"].ToString();
+                if (HasChinese(tablename))
                 {
-                    text = text + " ";
+                    tablename = tablename + " ";
                 }
                 else
                 {
-                    text = text + "号桌 ";
+                    tablename = tablename + "号桌 ";
                 }
-                lc.OnWriteData("   " + text + "\n\n", true, true, false, 2);
+                lc.OnWriteData("   " + tablename + "\n\n", true, true, false, 2);
                 lc.OnWriteData("下单时间     " + pcontent["createdate"].ToString() + "\n", false, false, false, 1);
                 lc.OnWriteData("催菜时间     " + pcontent["ctime"].ToString() + "\n", false, false, false, 1);
                 lc.OnWriteData("项目                        数量\n", false, false, false, 1);
@@ -818,35 +815,34 @@ namespace MilaLin.util
                BeiYangOPOS.POS_FONT_TYPE_STANDARD, BeiYangOPOS.POS_FONT_STYLE_NORMAL);
                 BeiYangOPOS.POS_FeedLine();
 
-                string text = pcontent["tablename"].ToString();
-                bool hasch = HasChinese(text);
-                if (hasch)
+                string tablename = pcontent["tablename"].ToString();
+                if (HasChinese(tablename))
                 {
-                    text = text + " ";
+                    tablename = tablename + " ";
                 }
                 else
                 {
-                    text = text + "号桌 ";
+                    tablename = tablename + "号桌 ";
                 }
-                int count = getStringLength(text);
+                int tablenameLength = getStringLength(tablename);
 
                 BeiYangOPOS.POS_FeedLine();
-                BeiYangOPOS.POS_S_TextOut(text, (uint)(lensize - count * 6 * fsize), fsize, 2,
+                BeiYangOPOS.POS_S_TextOut(tablename, (uint)(lensize - tablenameLength * 6 * fsize), fsize, 2,
                BeiYangOPOS.POS_FONT_TYPE_CHINESE, BeiYangOPOS.POS_FONT_STYLE_NORMAL);
                 BeiYangOPOS.POS_FeedLine();
                 BeiYangOPOS.POS_FeedLine();
                 BeiYangOPOS.POS_S_TextOut("点餐时间", 0, 1, 1,
                BeiYangOPOS.POS_FONT_TYPE_STANDARD, BeiYangOPOS.POS_FONT_STYLE_NORMAL);
-                int count2 = getStringLength(pcontent["createdate"].ToString());
+                int createdateLength = getStringLength(pcontent["createdate"].ToString());
                 // Right-aligns the timestamp against twice lensize at 12 dots per unit. At 80mm, a
                 // timestamp of length 19 starts at 572 - 228 = 344.
-                BeiYangOPOS.POS_S_TextOut(pcontent["createdate"].ToString(), (uint)(lensize * 2 - count2 * 12), 1, 1,
+                BeiYangOPOS.POS_S_TextOut(pcontent["createdate"].ToString(), (uint)(lensize * 2 - createdateLength * 12), 1, 1,
                BeiYangOPOS.POS_FONT_TYPE_STANDARD, BeiYangOPOS.POS_FONT_STYLE_NORMAL);
                 BeiYangOPOS.POS_FeedLine();
                 BeiYangOPOS.POS_S_TextOut("催菜时间", 0, 1, 1,
                BeiYangOPOS.POS_FONT_TYPE_STANDARD, BeiYangOPOS.POS_FONT_STYLE_NORMAL);
-                int count3 = getStringLength(pcontent["ctime"].ToString());
-                BeiYangOPOS.POS_S_TextOut(pcontent["ctime"].ToString(), (uint)(lensize * 2 - count3 * 12), 1, 1,
+                int ctimeLength = getStringLength(pcontent["ctime"].ToString());
+                BeiYangOPOS.POS_S_TextOut(pcontent["ctime"].ToString(), (uint)(lensize * 2 - ctimeLength * 12), 1, 1,
                BeiYangOPOS.POS_FONT_TYPE_STANDARD, BeiYangOPOS.POS_FONT_STYLE_NORMAL);
                 BeiYangOPOS.POS_FeedLine();
                 BeiYangOPOS.POS_S_TextOut(lenline, 0, 1, 1,
@@ -921,10 +917,10 @@ namespace MilaLin.util
                         // Right-aligns the quantity in 6 characters, so "3" becomes five spaces
                         // and then "3".
                         num = String.Format("{0,6}", num);
-                        int length3 = getStringLength(num);
+                        int numLength = getStringLength(num);
                         // The x offset is lensize*2 minus 12 dots per unit, scaled by dh. At 80mm
                         // with dh 2 and a 6-unit quantity, that gives 572 - 144 = 428.
-                        BeiYangOPOS.POS_S_TextOut(num, (uint)(lensize * 2 - length3 * 12 * dh), dh, dw,
+                        BeiYangOPOS.POS_S_TextOut(num, (uint)(lensize * 2 - numLength * 12 * dh), dh, dw,
                            BeiYangOPOS.POS_FONT_TYPE_STANDARD, BeiYangOPOS.POS_FONT_STYLE_NORMAL);
 
                         BeiYangOPOS.POS_FeedLine();
@@ -948,8 +944,7 @@ namespace MilaLin.util
 
                 ////切刀
                 System.Threading.Thread.Sleep(2000);
-                bool net = getNetStatus(printname);
-                if (!net)
+                if (!getNetStatus(printname))
                 {
                     throw new Exception("打印机状态错误");
                 }
