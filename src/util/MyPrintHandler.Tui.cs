@@ -76,7 +76,7 @@ namespace MilaLin.util
                             // Any of these status bits aborts the job and requeues it: 16 error, 2
                             // offline, 4 cover open, 32 cutter, 64 paper near end, 128 out of
                             // paper. Paper near end alone is enough to block printing.
-                            int ret = BeiYangOPOS.POS_NETQueryStatus(printname, out status);
+                            BeiYangOPOS.POS_NETQueryStatus(printname, out status);
                             StringBuilder sb = new StringBuilder();
                             if ((status & 16) == 16)
                             {
@@ -284,8 +284,7 @@ namespace MilaLin.util
                         string tableName = pcontent["tablename"].ToString();
                         // Table names that contain Chinese are printed as given. Others get the 号桌
                         // suffix, so "12" becomes "12号桌 ".
-                        bool ischines = HasChinese(tableName);
-                        if (ischines)
+                        if (HasChinese(tableName))
                         {
                             tableName += " ";
                         }
@@ -391,8 +390,7 @@ namespace MilaLin.util
 
                 control.OnWriteData("【退菜】\n\n", true, true, false, 2);
                 string tableName = row["tablename"].ToString();
-                bool ischines = HasChinese(tableName);
-                if (ischines)
+                if (HasChinese(tableName))
                 {
                     tableName += " ";
                 }
@@ -494,8 +492,7 @@ namespace MilaLin.util
                 BeiYangOPOS.POS_S_TextOut("【退】", (uint)(maxlen - rtlen * 6) - 12 * fontsize, 1, 1, BeiYangOPOS.POS_FONT_TYPE_STANDARD, BeiYangOPOS.POS_FONT_STYLE_NORMAL);
                 BeiYangOPOS.POS_FeedLine();
                 string tableName = pcontent["tablename"].ToString();
-                bool ischines = HasChinese(tableName);
-                if (ischines)
+                if (HasChinese(tableName))
                 {
                     tableName += " ";
                 }
@@ -599,8 +596,7 @@ namespace MilaLin.util
                 // exception skips the cut and reaches the network catch in tuiPrint, which
                 // requeues the whole slip. Text already sent stays on the paper.
                 System.Threading.Thread.Sleep(2000);
-                Boolean stat = getNetStatus(printname);
-                if (!stat)
+                if (!getNetStatus(printname))
                 {
                     throw new Exception("打印机状态错误");
                 }
@@ -651,8 +647,7 @@ namespace MilaLin.util
                 ComBeiYangOPOS.POS_S_TextOut("【退】", (uint)(maxlen - rtlen * 6) - 12 * fontsize, 1, 1, ComBeiYangOPOS.POS_FONT_TYPE_STANDARD, ComBeiYangOPOS.POS_FONT_STYLE_NORMAL);
                 ComBeiYangOPOS.POS_FeedLine();
                 string tableName = pcontent["tablename"].ToString();
-                bool ischines = HasChinese(tableName);
-                if (ischines)
+                if (HasChinese(tableName))
                 {
                     tableName += " ";
                 }
