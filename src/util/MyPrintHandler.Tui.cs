@@ -336,11 +336,11 @@ namespace MilaLin.util
                         prn_num = string.Format("{0,3}", prn_num);
                         OnWriteData(sm,prn_name + "    " + prn_num + prn_othername,false, true, false, 1);
                         OnWriteData(sm, user_split, false, false, false, 1);
-                        string str1 = "备注:" + pcontent["mark"];
+                        string mark = "备注:" + pcontent["mark"];
                         // "备注:" is 3 characters long, so the note line is printed only when mark
                         // is non-empty. A null mark concatenates as empty and is skipped.
-                        if(str1.Length>3)
-                            OnWriteData(sm, str1, true, true, false, 1);
+                        if(mark.Length>3)
+                            OnWriteData(sm, mark, true, true, false, 1);
                         cutPage(sm);
                         System.Threading.Thread.Sleep(1000); 
                         sm.Close();
@@ -435,9 +435,9 @@ namespace MilaLin.util
                 prn_num = string.Format("{0,3}", prn_num);
                 control.OnWriteData(prn_name + "    " + prn_num + prn_othername + "\n", false, true, false, 1);
                 control.OnWriteData(user_split + "\n", false, false, false, 1);
-                string str1 = "备注:" + row["mark"];
-                if (str1.Length > 3)
-                    control.OnWriteData(str1 + "\n\n\n\n", true, true, false, 1);
+                string mark = "备注:" + row["mark"];
+                if (mark.Length > 3)
+                    control.OnWriteData(mark + "\n\n\n\n", true, true, false, 1);
                 control.CutPaper();
                 System.Threading.Thread.Sleep(1000);
                 control.Close();
@@ -584,11 +584,11 @@ namespace MilaLin.util
 
                 BeiYangOPOS.POS_S_TextOut(user_split, 0, 1, 1, BeiYangOPOS.POS_FONT_TYPE_STANDARD, BeiYangOPOS.POS_FONT_STYLE_NORMAL);
                 BeiYangOPOS.POS_FeedLine();
-                string str1 = "备注:" + pcontent["mark"];
+                string mark = "备注:" + pcontent["mark"];
                 // The note uses the paper-size fontsize at double height, not the item font
                 // setting.
-                if (str1.Length > 3)
-                    BeiYangOPOS.POS_S_TextOut(str1, 0, fontsize, 2, BeiYangOPOS.POS_FONT_TYPE_STANDARD, BeiYangOPOS.POS_FONT_STYLE_NORMAL);
+                if (mark.Length > 3)
+                    BeiYangOPOS.POS_S_TextOut(mark, 0, fontsize, 2, BeiYangOPOS.POS_FONT_TYPE_STANDARD, BeiYangOPOS.POS_FONT_STYLE_NORMAL);
 
                 BeiYangOPOS.POS_S_TextOut("\n\n", 0, 1, 1, BeiYangOPOS.POS_FONT_TYPE_STANDARD, BeiYangOPOS.POS_FONT_STYLE_NORMAL);
                 BeiYangOPOS.POS_FeedLine();
@@ -729,9 +729,9 @@ namespace MilaLin.util
 
                 ComBeiYangOPOS.POS_S_TextOut(user_split, 0, 1, 1, ComBeiYangOPOS.POS_FONT_TYPE_STANDARD, ComBeiYangOPOS.POS_FONT_STYLE_NORMAL);
                 ComBeiYangOPOS.POS_FeedLine();
-                string str1 = "备注:" + pcontent["mark"];
-                if (str1.Length > 3)
-                    ComBeiYangOPOS.POS_S_TextOut(str1, 0, fontsize, 2, ComBeiYangOPOS.POS_FONT_TYPE_STANDARD, ComBeiYangOPOS.POS_FONT_STYLE_NORMAL);
+                string mark = "备注:" + pcontent["mark"];
+                if (mark.Length > 3)
+                    ComBeiYangOPOS.POS_S_TextOut(mark, 0, fontsize, 2, ComBeiYangOPOS.POS_FONT_TYPE_STANDARD, ComBeiYangOPOS.POS_FONT_STYLE_NORMAL);
 
                 ComBeiYangOPOS.POS_S_TextOut("\n\n", 0, 1, 1, ComBeiYangOPOS.POS_FONT_TYPE_STANDARD, ComBeiYangOPOS.POS_FONT_STYLE_NORMAL);
                 ComBeiYangOPOS.POS_FeedLine();
