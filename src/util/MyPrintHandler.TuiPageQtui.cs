@@ -41,8 +41,7 @@ namespace MilaLin.util
                 string tablename = pcontent["tablename"].ToString();
                 // A name containing Chinese is printed as it is. Otherwise it is treated as a
                 // table number, so "12" becomes "12号桌 ".
-                bool isexistChinese = HasChinese(tablename);
-                if (isexistChinese)
+                if (HasChinese(tablename))
                 {
                     tablename = tablename + " ";
                 }
@@ -186,7 +185,7 @@ namespace MilaLin.util
 
                             }
                             byte status = 0;
-                            int bStatus = BeiYangOPOS.POS_NETQueryStatus(printname, out status);
+                            BeiYangOPOS.POS_NETQueryStatus(printname, out status);
                             StringBuilder result = new StringBuilder();
                             if ((status & 0x10) == 0x10) result.AppendLine("打印机出错！"); //打印机错误  
                             if ((status & 0x02) == 0x02) result.AppendLine("打印机脱机！"); //打印机脱机
@@ -392,8 +391,7 @@ namespace MilaLin.util
                         OnWriteData(fs, "【退菜】\n", true, true, false, 2);
 
                         string tablename = pcontent["tablename"].ToString();
-                        bool isexistChinese = HasChinese(tablename);
-                        if (isexistChinese)
+                        if (HasChinese(tablename))
                         {
                             tablename = tablename + " ";
                         }
@@ -500,8 +498,7 @@ namespace MilaLin.util
                 lpt.OnWriteData( "【退菜】\n\n", true, true, false, 2);
 
                 string tablename = pcontent["tablename"].ToString();
-                bool isexistChinese = HasChinese(tablename);
-                if (isexistChinese)
+                if (HasChinese(tablename))
                 {
                     tablename = tablename + " ";
                 }
@@ -612,8 +609,7 @@ namespace MilaLin.util
 
                 BeiYangOPOS.POS_FeedLine();
                 string tablename = pcontent["tablename"].ToString();
-                bool isexistChinese = HasChinese(tablename);
-                if (isexistChinese)
+                if (HasChinese(tablename))
                 {
                     tablename = tablename + " ";
                 }
@@ -716,8 +712,7 @@ namespace MilaLin.util
                 // the check fails, the exception skips the cut and goes to the catch in qtuiPrint,
                 // which requeues the job.
                 System.Threading.Thread.Sleep(2000);
-                bool normalPrint = getNetStatus(printname);
-                if (!normalPrint)
+                if (!getNetStatus(printname))
                 {
                     throw new Exception("打印机状态错误");
                 }
