@@ -70,7 +70,7 @@ namespace MilaLin.util
                 e.Graphics.DrawLine(pen, 0, 130, w, 130);
 
                 //菜品
-                int lisi = 135;
+                int ypos = 135;
                 string counts = pcontent["num"].ToString();//x
                 string price = pcontent["price"].ToString();
                 string name = pcontent["name"].ToString() + "(退)";
@@ -85,18 +85,18 @@ namespace MilaLin.util
                 {
                     // Reserves 25 pixels per started 12 units of name length. A length of 30 gives
                     // ceil(30 / 12) = 3, so 75 pixels before the separator.
-                    hightsize = hightsize * Math.Ceiling(((double)namelength / (double)12));
+                    hightsize = hightsize * Math.Ceiling(((double)namelength / 12));
 
                 }
-                Point startPoint = new Point(0, lisi);
+                Point startPoint = new Point(0, ypos);
                 // The box is w - 40 wide, leaving the last 40 pixels for the quantity column.
                 // LineLimit lays out only whole lines that fit its height: the row's, at least 50.
                 Rectangle activeRectangle = new Rectangle(startPoint, new Size(w - 40, Math.Max(50, (int)hightsize)));
                 e.Graphics.DrawString(name, ct, new SolidBrush(Color.Black), activeRectangle, stringFormat);
-                e.Graphics.DrawString(counts, ct, Brushes.Black, w - 40 + (40 - e.Graphics.MeasureString(counts, ct).Width) / 2, lisi);
-                lisi = lisi + (int)hightsize;
-                lisi = lisi + 2;
-                e.Graphics.DrawLine(pen, 0, lisi, w, lisi);
+                e.Graphics.DrawString(counts, ct, Brushes.Black, w - 40 + (40 - e.Graphics.MeasureString(counts, ct).Width) / 2, ypos);
+                ypos = ypos + (int)hightsize;
+                ypos = ypos + 2;
+                e.Graphics.DrawLine(pen, 0, ypos, w, ypos);
                 //备注
                 string mark = "备注:" + pcontent["mark"];
                 // "备注:" is 3 characters, so the remark prints only when pcontent["mark"] is
@@ -104,7 +104,7 @@ namespace MilaLin.util
                 if (mark.Length > 3)
                 {
                     mark = AutomaticLine(mark, 8, w);
-                    RectangleF rfa = new RectangleF(0, lisi + 5, w, e.Graphics.MeasureString(mark, tt).Height);
+                    RectangleF rfa = new RectangleF(0, ypos + 5, w, e.Graphics.MeasureString(mark, tt).Height);
                     e.Graphics.DrawString(mark, tt, Brushes.Black, rfa);
 
                 }
@@ -124,13 +124,13 @@ namespace MilaLin.util
                     Console.WriteLine("档口小票的打印:" + printname);
                     
                     //修改为网络打印
-                    int indexplpt = printname.IndexOf("ip");
+                    int indexIp = printname.IndexOf("ip");
                     //Com口打印
                     int indexCom = printname.IndexOf("COM");
                     //usb口打印
                     int indexUsb = printname.IndexOf("USB\\VID");
                     //并口打印
-                    int inddexlpt = printname.IndexOf("LPT");
+                    int indexLpt = printname.IndexOf("LPT");
 
                     PrintDao dao = new PrintDao();
                     Dictionary<string, object> printer = dao.getPrint(printname);
@@ -150,7 +150,7 @@ namespace MilaLin.util
                         return;
                     }
 
-                    if (indexplpt == 0)
+                    if (indexIp == 0)
                     {
                         //网络打印
                         BeiYangOPOS PosPrinter = new BeiYangOPOS();
@@ -159,7 +159,7 @@ namespace MilaLin.util
                             // Keeps only the part after "ip" as the port argument, so "ipX"
                             // becomes "X". Requeued items put "ip" back on the front so a retry
                             // takes this network branch again.
-                            printname = printname.Substring(indexplpt + 2);
+                            printname = printname.Substring(indexIp + 2);
                             bool bCreate = PosPrinter.OpenNetPort(printname);
 
                             if (!bCreate)
@@ -309,7 +309,7 @@ namespace MilaLin.util
                         qtuiUsbPrintPage(printname, printer);
                         return;
                     }
-                    if (inddexlpt >= 0)
+                    if (indexLpt >= 0)
                     {
                         qtuiLptPrintPage(printname, printer);
                         return;
@@ -412,14 +412,14 @@ namespace MilaLin.util
                         string counts = pcontent["num"].ToString();//x
                         string price = pcontent["price"].ToString();
                         string name = pcontent["name"].ToString() + "(退)";
-                        string name1 = "";
+                        string othername = "";
 
                         int namelength = getStringLength(name);
                         // A getStringLength over 18 keeps the first 9 characters in the name
                         // column. The rest is appended after the price on the same write.
                         if (namelength > 18)
                         {
-                            name1 = name.Substring(9, name.Length - 9);
+                            othername = name.Substring(9, name.Length - 9);
                             name = name.Substring(0, 9);
                         }
 
@@ -441,7 +441,7 @@ namespace MilaLin.util
 
                         // Right-aligns the amount in 6 places, so "12.5" becomes "  12.5".
                         price = String.Format("{0,6}", price);
-                        OnWriteData(fs, name + counts + "     " + price + name1, false, true, false, 1);
+                        OnWriteData(fs, name + counts + "     " + price + othername, false, true, false, 1);
 
                         //虚线
                         OnWriteData(fs, line, false, false, false, 1);
@@ -519,12 +519,12 @@ namespace MilaLin.util
                 string counts = pcontent["num"].ToString();//x
                 string price = pcontent["price"].ToString();
                 string name = pcontent["name"].ToString() +"(退)";
-                string name1 = "";
+                string othername = "";
 
                 int namelength = getStringLength(name);
                 if (namelength > 18)
                 {
-                    name1 = name.Substring(9, name.Length - 9);
+                    othername = name.Substring(9, name.Length - 9);
                     name = name.Substring(0, 9);
                 }
 
@@ -541,7 +541,7 @@ namespace MilaLin.util
                 }
 
                 price = String.Format("{0,6}", price);
-                lpt.OnWriteData( name + counts + "     " + price + name1 + "\n\n", false, true, false, 1);
+                lpt.OnWriteData( name + counts + "     " + price + othername + "\n\n", false, true, false, 1);
 
                 //虚线
                 lpt.OnWriteData(line + "\n", false, false, false, 1);
@@ -602,10 +602,10 @@ namespace MilaLin.util
                 BeiYangOPOS.POS_SetRightSpacing(0);//设置右边线距,+1相当于向右平移0.125毫米
                 BeiYangOPOS.POS_SetLineSpacing(30);//设置默认行间距,行间距为(30/2.83)毫米
 
-                int newsizeone0 = getStringLength("【退】");
+                int rtlen = getStringLength("【退】");
                 // Places the heading at pp - 6 × length - 12 × size. For 58 mm (pp 190, size 1)
                 // and a length of n, that is 178 - 6n.
-                BeiYangOPOS.POS_S_TextOut("【退】", (uint)(pp - (int)(newsizeone0 * 6) - 12 * size), 1, 1, BeiYangOPOS.POS_FONT_TYPE_STANDARD, BeiYangOPOS.POS_FONT_STYLE_NORMAL);
+                BeiYangOPOS.POS_S_TextOut("【退】", (uint)(pp - rtlen * 6 - 12 * size), 1, 1, BeiYangOPOS.POS_FONT_TYPE_STANDARD, BeiYangOPOS.POS_FONT_STYLE_NORMAL);
 
                 BeiYangOPOS.POS_FeedLine();
                 string tablename = pcontent["tablename"].ToString();
@@ -617,23 +617,23 @@ namespace MilaLin.util
                 {
                     tablename = tablename + "号桌 ";
                 }
-                int newsizeone = getStringLength(tablename);
+                int tablelen = getStringLength(tablename);
                 BeiYangOPOS.POS_FeedLine();
                 // Centres the table line around pp, offset by 12 per length unit and 12 × size.
-                BeiYangOPOS.POS_S_TextOut(tablename, (uint)(pp - (int)(newsizeone * 12) - 12 * size), size, 2, BeiYangOPOS.POS_FONT_TYPE_CHINESE, BeiYangOPOS.POS_FONT_STYLE_NORMAL);
+                BeiYangOPOS.POS_S_TextOut(tablename, (uint)(pp - tablelen * 12 - 12 * size), size, 2, BeiYangOPOS.POS_FONT_TYPE_CHINESE, BeiYangOPOS.POS_FONT_STYLE_NORMAL);
                 BeiYangOPOS.POS_FeedLine();
                 BeiYangOPOS.POS_FeedLine();
 
                 BeiYangOPOS.POS_S_TextOut("点餐时间", 0, 1, 1, BeiYangOPOS.POS_FONT_TYPE_STANDARD, BeiYangOPOS.POS_FONT_STYLE_NORMAL);
 
-                int newsizex = getStringLength(pcontent["createdate"].ToString());
+                int createdatelen = getStringLength(pcontent["createdate"].ToString());
                 // Right-aligns the date against pp × 2. For 80 mm, 572 - 12 × length, so a length
                 // of 19 starts at 344.
-                BeiYangOPOS.POS_S_TextOut(pcontent["createdate"].ToString(), (uint)(pp * 2 - (int)(newsizex * 12)), 1, 1, BeiYangOPOS.POS_FONT_TYPE_STANDARD, BeiYangOPOS.POS_FONT_STYLE_NORMAL);
+                BeiYangOPOS.POS_S_TextOut(pcontent["createdate"].ToString(), (uint)(pp * 2 - createdatelen * 12), 1, 1, BeiYangOPOS.POS_FONT_TYPE_STANDARD, BeiYangOPOS.POS_FONT_STYLE_NORMAL);
                 BeiYangOPOS.POS_FeedLine();
                 BeiYangOPOS.POS_S_TextOut("退菜时间", 0, 1, 1, BeiYangOPOS.POS_FONT_TYPE_STANDARD, BeiYangOPOS.POS_FONT_STYLE_NORMAL);
-                int newsizez = getStringLength(pcontent["tctime"].ToString());
-                BeiYangOPOS.POS_S_TextOut(pcontent["tctime"].ToString(), (uint)(pp * 2 - (int)(newsizez * 12)), 1, 1, BeiYangOPOS.POS_FONT_TYPE_STANDARD, BeiYangOPOS.POS_FONT_STYLE_NORMAL);
+                int tctimelen = getStringLength(pcontent["tctime"].ToString());
+                BeiYangOPOS.POS_S_TextOut(pcontent["tctime"].ToString(), (uint)(pp * 2 - tctimelen * 12), 1, 1, BeiYangOPOS.POS_FONT_TYPE_STANDARD, BeiYangOPOS.POS_FONT_STYLE_NORMAL);
                 BeiYangOPOS.POS_FeedLine();
                 //虚线
                 BeiYangOPOS.POS_S_TextOut(line, 0, 1, 1, BeiYangOPOS.POS_FONT_TYPE_STANDARD, BeiYangOPOS.POS_FONT_STYLE_NORMAL);
@@ -655,7 +655,7 @@ namespace MilaLin.util
                     string counts = pcontent["num"].ToString();//x
                     string price = pcontent["price"].ToString();
                     string name = pcontent["name"].ToString() + "(退)";
-                    string name1 = "";
+                    string othername = "";
 
                     counts = String.Format("{0,3}", counts);
                     // Throws on a price that is not numeric, which ends up requeued by the caller.
@@ -663,15 +663,15 @@ namespace MilaLin.util
                     string newprice = float.Parse(price).ToString("F2");
                     // Width counts each counted character as one and every other character as a
                     // half, rounded up. For example, 5 counted plus 3 others gives 5 + 2 = 7.
-                    int newArrayHan = GetHanNumFromString(name);//汉字数量
-                    int newArrayyin = name.Length - newArrayHan;
-                    int artyp = (int)Math.Ceiling((double)newArrayyin / 2);//英文占的位置/2
-                    int sipztotal = newArrayHan + artyp;
+                    int hannum = GetHanNumFromString(name);//汉字数量
+                    int othernum = name.Length - hannum;
+                    int otherwidth = (int)Math.Ceiling((double)othernum / 2);//英文占的位置/2
+                    int namewidth = hannum + otherwidth;
                     // A name over 6 width units is split after its sixth character. The remainder
                     // goes on its own line below the amount.
-                    if (sipztotal > 6)
+                    if (namewidth > 6)
                     {
-                        name1 = name.Substring(6, name.Length - 6);
+                        othername = name.Substring(6, name.Length - 6);
                         name = name.Substring(0, 6);
                     }
 
@@ -691,9 +691,9 @@ namespace MilaLin.util
                     // this is 572 - 144 = 428.
                     BeiYangOPOS.POS_S_TextOut(newprice, (uint)(pp * 2 - newlength * 12 * size), size, 2, BeiYangOPOS.POS_FONT_TYPE_STANDARD, BeiYangOPOS.POS_FONT_STYLE_NORMAL);
                     BeiYangOPOS.POS_FeedLine();
-                    if (!name1.Equals(""))
+                    if (!othername.Equals(""))
                     {
-                        BeiYangOPOS.POS_S_TextOut(name1, 0, size, 2, BeiYangOPOS.POS_FONT_TYPE_STANDARD, BeiYangOPOS.POS_FONT_STYLE_NORMAL);
+                        BeiYangOPOS.POS_S_TextOut(othername, 0, size, 2, BeiYangOPOS.POS_FONT_TYPE_STANDARD, BeiYangOPOS.POS_FONT_STYLE_NORMAL);
                         BeiYangOPOS.POS_FeedLine();
                     }
                 //虚线
