@@ -77,9 +77,8 @@ namespace MilaLin.util
                             byte pstatus = 0;
 
 
-                            int nRtn = 0;
 
-                            nRtn = BeiYangOPOS.POS_NETQueryStatus(printname, out pstatus);
+                            BeiYangOPOS.POS_NETQueryStatus(printname, out pstatus);
                             StringBuilder sb = new StringBuilder();
                             // Any of these six bits blocks printing, including paper-near-end. For
                             // example, pstatus 0x42 reports offline and paper near end, and the
@@ -187,14 +186,12 @@ namespace MilaLin.util
                         return;
                     }
                     Console.WriteLine("划单小票的打印:" + printname);
-                    PrintController printController1;
                     this.printDocument1 = new System.Drawing.Printing.PrintDocument();
 
 
                     // StandardPrintController prints without the progress dialog that the default
                     // controller shows.
-                    printController1 = new System.Drawing.Printing.StandardPrintController();
-                    printDocument1.PrintController = printController1;
+                    printDocument1.PrintController = new System.Drawing.Printing.StandardPrintController();
 
 
                     // An empty name or "default" leaves PrinterSettings on the system default
@@ -412,8 +409,7 @@ namespace MilaLin.util
                 // Status is read again only after all text has been sent. On failure the exception
                 // skips the cut and the caller requeues the whole job, so lines already printed
                 // can come out again on the retry.
-                bool ret = getNetStatus(printname);
-                if (!ret)
+                if (!getNetStatus(printname))
                 {
                     throw new Exception("打印机状态错误");
                 }
