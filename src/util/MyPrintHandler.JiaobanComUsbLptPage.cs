@@ -284,12 +284,12 @@ namespace MilaLin.util
                                 // the amount right.
                                 if (paywaylen < 16)
                                 {
-                                    int num = 16 - paywaylen;
-                                    if (num > 0)
+                                    int padlen = 16 - paywaylen;
+                                    if (padlen > 0)
                                     {
-                                        // Formatting an empty string with alignment -num yields
-                                        // exactly num spaces.
-                                        string strSpace = string.Format("{0,-" + num + "}", "");
+                                        // Formatting an empty string with alignment -padlen yields
+                                        // exactly padlen spaces.
+                                        string strSpace = string.Format("{0,-" + padlen + "}", "");
                                         payway += strSpace;
 
                                     }
@@ -315,10 +315,10 @@ namespace MilaLin.util
                         int paywaylen = getStringLength(yuechongname);
                         if (paywaylen < 16)
                         {
-                            int num = 16 - paywaylen;
-                            if (num > 0)
+                            int padlen = 16 - paywaylen;
+                            if (padlen > 0)
                             {
-                                string strSpace = string.Format("{0,-" + num + "}", "");
+                                string strSpace = string.Format("{0,-" + padlen + "}", "");
                                 yuechongname += strSpace;
 
                             }
@@ -500,10 +500,10 @@ namespace MilaLin.util
                             int paywaylen = getStringLength(payway);
                             if (paywaylen < 16)
                             {
-                                int num = 16 - paywaylen;
-                                if (num > 0)
+                                int padlen = 16 - paywaylen;
+                                if (padlen > 0)
                                 {
-                                    string strSpace = string.Format("{0,-" + num + "}", "");
+                                    string strSpace = string.Format("{0,-" + padlen + "}", "");
                                     payway += strSpace;
 
                                 }
@@ -528,10 +528,10 @@ namespace MilaLin.util
                     int paywaylen = getStringLength(yuechongname);
                     if (paywaylen < 16)
                     {
-                        int num = 16 - paywaylen;
-                        if (num > 0)
+                        int padlen = 16 - paywaylen;
+                        if (padlen > 0)
                         {
-                            string strSpace = string.Format("{0,-" + num + "}", "");
+                            string strSpace = string.Format("{0,-" + padlen + "}", "");
                             yuechongname += strSpace;
                         }
                     }
