@@ -625,9 +625,9 @@ namespace MilaLin.util
                             string payway = "—" + item["payway"].ToString();
                             string money = item["money"].ToString();
                             money = (float.Parse(money).ToString("F2"));
-                            StringFormat format2 = new StringFormat();
-                            format2.LineAlignment = StringAlignment.Near;
-                            format2.FormatFlags = StringFormatFlags.LineLimit;
+                            StringFormat labelFormat = new StringFormat();
+                            labelFormat.LineAlignment = StringAlignment.Near;
+                            labelFormat.FormatFlags = StringFormatFlags.LineLimit;
                             double gaoduplus = 25;
                             int paywaylen = getStringLength(payway);
                             // A label is assumed to fit 12 length units per line, or 16 when the
@@ -643,12 +643,12 @@ namespace MilaLin.util
                             {
                                 gaoduplus = gaoduplus * Math.Ceiling(paywaylen / ziganlen + 0.0);
                             }
-                            Point p1 = new Point(0, gaodu);//列位置
+                            Point labelPos = new Point(0, gaodu);//列位置
                             // The label box leaves 89 units on the right for the amount. LineLimit
                             // draws only lines that fit completely in the box's 50-unit height, so
                             // anything past that is not drawn.
-                            Rectangle rectangle1 = new Rectangle(p1, new Size(titleWidth - 89, 50));
-                            e.Graphics.DrawString(payway, NormalTextFont, System.Drawing.Brushes.Black, rectangle1, format2);
+                            Rectangle labelRect = new Rectangle(labelPos, new Size(titleWidth - 89, 50));
+                            e.Graphics.DrawString(payway, NormalTextFont, System.Drawing.Brushes.Black, labelRect, labelFormat);
                             e.Graphics.DrawString(money, NormalTextFont, System.Drawing.Brushes.Black, titleWidth - (e.Graphics.MeasureString(money, NormalTextFont).Width), gaodu);
                             gaodu += (int)gaoduplus;
                         }
@@ -667,13 +667,13 @@ namespace MilaLin.util
                         // below the line.
                         e.Graphics.DrawLine(p, 0, gaodu, titleWidth, gaodu);
                         gaodu = gaodu + 5;
-                        Point p1 = new Point(0, gaodu);//列位置
-                        Rectangle rectangle1 = new Rectangle(p1, new Size(titleWidth - 89, 50));
-                        StringFormat format2 = new StringFormat();
-                        format2.LineAlignment = StringAlignment.Near;
-                        format2.FormatFlags = StringFormatFlags.LineLimit;
+                        Point labelPos = new Point(0, gaodu);//列位置
+                        Rectangle labelRect = new Rectangle(labelPos, new Size(titleWidth - 89, 50));
+                        StringFormat labelFormat = new StringFormat();
+                        labelFormat.LineAlignment = StringAlignment.Near;
+                        labelFormat.FormatFlags = StringFormatFlags.LineLimit;
                         yuechongname += "消费";
-                        e.Graphics.DrawString(yuechongname, NormalTextFont, System.Drawing.Brushes.Black, rectangle1, format2);
+                        e.Graphics.DrawString(yuechongname, NormalTextFont, System.Drawing.Brushes.Black, labelRect, labelFormat);
                         e.Graphics.DrawString(yuechongpayway, NormalTextFont, System.Drawing.Brushes.Black, titleWidth - (e.Graphics.MeasureString(yuechongpayway, NormalTextFont).Width), gaodu);
                     }
 
