@@ -316,8 +316,8 @@ namespace MilaLin.util
                                 // "{0,-n}" applied to "" yields n spaces. This pads the name
                                 // column to 24 by getStringLength, so the quantity column starts
                                 // at the same offset on every slip.
-                                string newstr = string.Format("{0,-" + space + "}", "");
-                                prn_name += newstr;
+                                string padding = string.Format("{0,-" + space + "}", "");
+                                prn_name += padding;
 
                             }
                         }
@@ -326,8 +326,8 @@ namespace MilaLin.util
                             int space = 24 - getStringLength(prn_name);
                             if (space > 0)
                             {
-                                string newstr = string.Format("{0,-" + space + "}", "");
-                                prn_name += newstr;
+                                string padding = string.Format("{0,-" + space + "}", "");
+                                prn_name += padding;
                             }
                         }
 
@@ -417,8 +417,8 @@ namespace MilaLin.util
                     int space = 24 - getStringLength(prn_name);
                     if (space > 0)
                     {
-                        string newstr = string.Format("{0,-" + space + "}", "");
-                        prn_name += newstr;
+                        string padding = string.Format("{0,-" + space + "}", "");
+                        prn_name += padding;
 
                     }
                 }
@@ -427,8 +427,8 @@ namespace MilaLin.util
                     int space = 24 - getStringLength(prn_name);
                     if (space > 0)
                     {
-                        string newstr = string.Format("{0,-" + space + "}", "");
-                        prn_name += newstr;
+                        string padding = string.Format("{0,-" + space + "}", "");
+                        prn_name += padding;
                     }
                 }
 
