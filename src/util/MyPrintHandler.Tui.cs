@@ -76,7 +76,7 @@ namespace MilaLin.util
                             // Any of these status bits aborts the job and requeues it: 16 error, 2
                             // offline, 4 cover open, 32 cutter, 64 paper near end, 128 out of
                             // paper. Paper near end alone is enough to block printing.
-                            int ret = BeiYangOPOS.POS_NETQueryStatus(printname, out status);
+                            BeiYangOPOS.POS_NETQueryStatus(printname, out status);
                             StringBuilder sb = new StringBuilder();
                             if ((status & 16) == 16)
                             {
@@ -284,8 +284,7 @@ namespace MilaLin.util
                         string tableName = pcontent["tablename"].ToString();
                         // Table names that contain Chinese are printed as given. Others get the 号桌
                         // suffix, so "12" becomes "12号桌 ".
-                        bool ischines = HasChinese(tableName);
-                        if (ischines)
+                        if (HasChinese(tableName))
                         {
                             tableName += " ";
                         }
@@ -317,8 +316,8 @@ namespace MilaLin.util
                                 // "{0,-n}" applied to "" yields n spaces. This pads the name
                                 // column to 24 by getStringLength, so the quantity column starts
                                 // at the same offset on every slip.
-                                string newstr = string.Format("{0,-" + space + "}", "");
-                                prn_name += newstr;
+                                string padding = string.Format("{0,-" + space + "}", "");
+                                prn_name += padding;
 
                             }
                         }
@@ -327,8 +326,8 @@ namespace MilaLin.util
                             int space = 24 - getStringLength(prn_name);
                             if (space > 0)
                             {
-                                string newstr = string.Format("{0,-" + space + "}", "");
-                                prn_name += newstr;
+                                string padding = string.Format("{0,-" + space + "}", "");
+                                prn_name += padding;
                             }
                         }
 
@@ -337,11 +336,11 @@ namespace MilaLin.util
                         prn_num = string.Format("{0,3}", prn_num);
                         OnWriteData(sm,prn_name + "    " + prn_num + prn_othername,false, true, false, 1);
                         OnWriteData(sm, user_split, false, false, false, 1);
-                        string str1 = "备注:" + pcontent["mark"];
+                        string mark = "备注:" + pcontent["mark"];
                         // "备注:" is 3 characters long, so the note line is printed only when mark
                         // is non-empty. A null mark concatenates as empty and is skipped.
-                        if(str1.Length>3)
-                            OnWriteData(sm, str1, true, true, false, 1);
+                        if(mark.Length>3)
+                            OnWriteData(sm, mark, true, true, false, 1);
                         cutPage(sm);
                         System.Threading.Thread.Sleep(1000); 
                         sm.Close();
@@ -391,8 +390,7 @@ namespace MilaLin.util
 
                 control.OnWriteData("【退菜】\n\n", true, true, false, 2);
                 string tableName = row["tablename"].ToString();
-                bool ischines = HasChinese(tableName);
-                if (ischines)
+                if (HasChinese(tableName))
                 {
                     tableName += " ";
                 }
@@ -419,8 +417,8 @@ namespace MilaLin.util
                     int space = 24 - getStringLength(prn_name);
                     if (space > 0)
                     {
-                        string newstr = string.Format("{0,-" + space + "}", "");
-                        prn_name += newstr;
+                        string padding = string.Format("{0,-" + space + "}", "");
+                        prn_name += padding;
 
                     }
                 }
@@ -429,17 +427,17 @@ namespace MilaLin.util
                     int space = 24 - getStringLength(prn_name);
                     if (space > 0)
                     {
-                        string newstr = string.Format("{0,-" + space + "}", "");
-                        prn_name += newstr;
+                        string padding = string.Format("{0,-" + space + "}", "");
+                        prn_name += padding;
                     }
                 }
 
                 prn_num = string.Format("{0,3}", prn_num);
                 control.OnWriteData(prn_name + "    " + prn_num + prn_othername + "\n", false, true, false, 1);
                 control.OnWriteData(user_split + "\n", false, false, false, 1);
-                string str1 = "备注:" + row["mark"];
-                if (str1.Length > 3)
-                    control.OnWriteData(str1 + "\n\n\n\n", true, true, false, 1);
+                string mark = "备注:" + row["mark"];
+                if (mark.Length > 3)
+                    control.OnWriteData(mark + "\n\n\n\n", true, true, false, 1);
                 control.CutPaper();
                 System.Threading.Thread.Sleep(1000);
                 control.Close();
@@ -494,8 +492,7 @@ namespace MilaLin.util
                 BeiYangOPOS.POS_S_TextOut("【退】", (uint)(maxlen - rtlen * 6) - 12 * fontsize, 1, 1, BeiYangOPOS.POS_FONT_TYPE_STANDARD, BeiYangOPOS.POS_FONT_STYLE_NORMAL);
                 BeiYangOPOS.POS_FeedLine();
                 string tableName = pcontent["tablename"].ToString();
-                bool ischines = HasChinese(tableName);
-                if (ischines)
+                if (HasChinese(tableName))
                 {
                     tableName += " ";
                 }
@@ -587,11 +584,11 @@ namespace MilaLin.util
 
                 BeiYangOPOS.POS_S_TextOut(user_split, 0, 1, 1, BeiYangOPOS.POS_FONT_TYPE_STANDARD, BeiYangOPOS.POS_FONT_STYLE_NORMAL);
                 BeiYangOPOS.POS_FeedLine();
-                string str1 = "备注:" + pcontent["mark"];
+                string mark = "备注:" + pcontent["mark"];
                 // The note uses the paper-size fontsize at double height, not the item font
                 // setting.
-                if (str1.Length > 3)
-                    BeiYangOPOS.POS_S_TextOut(str1, 0, fontsize, 2, BeiYangOPOS.POS_FONT_TYPE_STANDARD, BeiYangOPOS.POS_FONT_STYLE_NORMAL);
+                if (mark.Length > 3)
+                    BeiYangOPOS.POS_S_TextOut(mark, 0, fontsize, 2, BeiYangOPOS.POS_FONT_TYPE_STANDARD, BeiYangOPOS.POS_FONT_STYLE_NORMAL);
 
                 BeiYangOPOS.POS_S_TextOut("\n\n", 0, 1, 1, BeiYangOPOS.POS_FONT_TYPE_STANDARD, BeiYangOPOS.POS_FONT_STYLE_NORMAL);
                 BeiYangOPOS.POS_FeedLine();
@@ -599,8 +596,7 @@ namespace MilaLin.util
                 // exception skips the cut and reaches the network catch in tuiPrint, which
                 // requeues the whole slip. Text already sent stays on the paper.
                 System.Threading.Thread.Sleep(2000);
-                Boolean stat = getNetStatus(printname);
-                if (!stat)
+                if (!getNetStatus(printname))
                 {
                     throw new Exception("打印机状态错误");
                 }
@@ -651,8 +647,7 @@ namespace MilaLin.util
                 ComBeiYangOPOS.POS_S_TextOut("【退】", (uint)(maxlen - rtlen * 6) - 12 * fontsize, 1, 1, ComBeiYangOPOS.POS_FONT_TYPE_STANDARD, ComBeiYangOPOS.POS_FONT_STYLE_NORMAL);
                 ComBeiYangOPOS.POS_FeedLine();
                 string tableName = pcontent["tablename"].ToString();
-                bool ischines = HasChinese(tableName);
-                if (ischines)
+                if (HasChinese(tableName))
                 {
                     tableName += " ";
                 }
@@ -734,9 +729,9 @@ namespace MilaLin.util
 
                 ComBeiYangOPOS.POS_S_TextOut(user_split, 0, 1, 1, ComBeiYangOPOS.POS_FONT_TYPE_STANDARD, ComBeiYangOPOS.POS_FONT_STYLE_NORMAL);
                 ComBeiYangOPOS.POS_FeedLine();
-                string str1 = "备注:" + pcontent["mark"];
-                if (str1.Length > 3)
-                    ComBeiYangOPOS.POS_S_TextOut(str1, 0, fontsize, 2, ComBeiYangOPOS.POS_FONT_TYPE_STANDARD, ComBeiYangOPOS.POS_FONT_STYLE_NORMAL);
+                string mark = "备注:" + pcontent["mark"];
+                if (mark.Length > 3)
+                    ComBeiYangOPOS.POS_S_TextOut(mark, 0, fontsize, 2, ComBeiYangOPOS.POS_FONT_TYPE_STANDARD, ComBeiYangOPOS.POS_FONT_STYLE_NORMAL);
 
                 ComBeiYangOPOS.POS_S_TextOut("\n\n", 0, 1, 1, ComBeiYangOPOS.POS_FONT_TYPE_STANDARD, ComBeiYangOPOS.POS_FONT_STYLE_NORMAL);
                 ComBeiYangOPOS.POS_FeedLine();
