@@ -25,7 +25,7 @@ namespace MilaLin.util
                 // A non-numeric psize throws FormatException here, before anything is printed.
                 int paperWidth = int.Parse(printer["psize"].ToString());
                 int k = paperWidth;
-                string aaa = "------------------------------------------------";
+                string xline = "------------------------------------------------";
                 // Only 58, 70, 76 and 80 set their own layout; 80 keeps the 48-dash default rule.
                 // Any other width leaves k equal to the raw width and keeps the 48-dash rule.
                 if (paperWidth == 58)
@@ -33,19 +33,19 @@ namespace MilaLin.util
                     BeiYangOPOS.POS_SetLineSpacing(30);
                     a = 0x01;
                     k = 190;
-                    aaa = "-------------------------------";
+                    xline = "-------------------------------";
                 }
                 else if (paperWidth == 70)
                 {
                     a = 0x02;
                     k = 250;
-                    aaa = "-----------------------------------------";
+                    xline = "-----------------------------------------";
                 }
                 else if (paperWidth == 76)
                 {
                     a = 0x02;
                     k = 260;
-                    aaa = "----------------------------------------";
+                    xline = "----------------------------------------";
                 }
                 else if (paperWidth == 80)
                 {
@@ -137,7 +137,7 @@ namespace MilaLin.util
                 BeiYangOPOS.POS_S_TextOut("用餐时间", 0, 0x01, 0x01, BeiYangOPOS.POS_FONT_TYPE_STANDARD, BeiYangOPOS.POS_FONT_STYLE_NORMAL);
                 BeiYangOPOS.POS_S_TextOut(map["jctime"].ToString(), (uint)((k - getStringLength(map["jctime"].ToString()) * 6) * 2), 0x01, 0x01, BeiYangOPOS.POS_FONT_TYPE_STANDARD, BeiYangOPOS.POS_FONT_STYLE_NORMAL);
                 BeiYangOPOS.POS_FeedLine();
-                BeiYangOPOS.POS_S_TextOut(aaa, 0, 0x01, 0x01, BeiYangOPOS.POS_FONT_TYPE_STANDARD, BeiYangOPOS.POS_FONT_STYLE_NORMAL);
+                BeiYangOPOS.POS_S_TextOut(xline, 0, 0x01, 0x01, BeiYangOPOS.POS_FONT_TYPE_STANDARD, BeiYangOPOS.POS_FONT_STYLE_NORMAL);
                 BeiYangOPOS.POS_FeedLine();
                 BeiYangOPOS.POS_S_TextOut("项目", 0, 0x01, 0x01, BeiYangOPOS.POS_FONT_TYPE_STANDARD, BeiYangOPOS.POS_FONT_STYLE_NORMAL);
                 // The quantity heading sits at k + 48 while item quantities print at k + 60, so
@@ -145,7 +145,7 @@ namespace MilaLin.util
                 BeiYangOPOS.POS_S_TextOut("数量", (uint)(k + 48), 0x01, 0x01, BeiYangOPOS.POS_FONT_TYPE_STANDARD, BeiYangOPOS.POS_FONT_STYLE_NORMAL);
                 BeiYangOPOS.POS_S_TextOut("金额", (uint)((k - getStringLength("金额") * 6) * 2), 0x01, 0x01, BeiYangOPOS.POS_FONT_TYPE_STANDARD, BeiYangOPOS.POS_FONT_STYLE_NORMAL);
                 BeiYangOPOS.POS_FeedLine();
-                BeiYangOPOS.POS_S_TextOut(aaa, 0, 0x01, 0x01, BeiYangOPOS.POS_FONT_TYPE_STANDARD, BeiYangOPOS.POS_FONT_STYLE_NORMAL);
+                BeiYangOPOS.POS_S_TextOut(xline, 0, 0x01, 0x01, BeiYangOPOS.POS_FONT_TYPE_STANDARD, BeiYangOPOS.POS_FONT_STYLE_NORMAL);
                 BeiYangOPOS.POS_FeedLine();
                 // The cast throws InvalidCastException if items is not a JSON array. An empty
                 // array prints the headings and the total with no rows between them.
@@ -197,9 +197,9 @@ namespace MilaLin.util
                         // of 6, so the first 6 characters print here and the other 4 print on
                         // their own line below. The cut is made by character count, not by this
                         // estimate.
-                        int yy = (int)Math.Ceiling(((double)itemname.Length - hannum) / 2);
-                        int yyy = hannum + yy;
-                        if (yyy > maxlen)
+                        int restwidth = (int)Math.Ceiling(((double)itemname.Length - hannum) / 2);
+                        int namewidth = hannum + restwidth;
+                        if (namewidth > maxlen)
                         {
                             yushi = itemname.Substring(maxlen, itemname.Length - maxlen);
                             itemname = itemname.Substring(0, maxlen);
@@ -222,7 +222,7 @@ namespace MilaLin.util
                         }
                     }
                 }
-                BeiYangOPOS.POS_S_TextOut(aaa, 0, 0x01, 0x01, BeiYangOPOS.POS_FONT_TYPE_STANDARD, BeiYangOPOS.POS_FONT_STYLE_NORMAL);
+                BeiYangOPOS.POS_S_TextOut(xline, 0, 0x01, 0x01, BeiYangOPOS.POS_FONT_TYPE_STANDARD, BeiYangOPOS.POS_FONT_STYLE_NORMAL);
                 BeiYangOPOS.POS_FeedLine();
                 BeiYangOPOS.POS_S_TextOut("总金额", 0, 0x01, 0x01, BeiYangOPOS.POS_FONT_TYPE_STANDARD, BeiYangOPOS.POS_FONT_STYLE_NORMAL);
                 // realamount is printed as given, with 元 appended, and is not recomputed from the
@@ -232,7 +232,7 @@ namespace MilaLin.util
                 BeiYangOPOS.POS_FeedLine();
               
 
-                BeiYangOPOS.POS_S_TextOut(aaa, 0, 0x01, 0x01, BeiYangOPOS.POS_FONT_TYPE_STANDARD, BeiYangOPOS.POS_FONT_STYLE_NORMAL);
+                BeiYangOPOS.POS_S_TextOut(xline, 0, 0x01, 0x01, BeiYangOPOS.POS_FONT_TYPE_STANDARD, BeiYangOPOS.POS_FONT_STYLE_NORMAL);
                 BeiYangOPOS.POS_FeedLine();
                 string comm = "备注:" + map["comm"];
                 // "备注:" is already 3 characters, so the note prints only when comm converts to a
@@ -265,8 +265,7 @@ namespace MilaLin.util
                 // The 2 s pause comes before the status check. When getNetStatus returns false,
                 // all the text has already been sent, and the exception stops only the cut.
                 Thread.Sleep(2000);
-                bool str=getNetStatus(printname);
-                if (!str)
+                if (!getNetStatus(printname))
                 {
                     throw new Exception("打印机状态错误");
                 }
@@ -286,25 +285,25 @@ namespace MilaLin.util
                 uint a = 0x02;
                 int paperWidth = int.Parse(printer["psize"].ToString());
                 int k = paperWidth;
-                string aaa = "------------------------------------------------";
+                string xline = "------------------------------------------------";
                 if (paperWidth == 58)
                 {
                     ComBeiYangOPOS.POS_SetLineSpacing(30);
                     a = 0x01;
                     k = 190;
-                    aaa = "-------------------------------";
+                    xline = "-------------------------------";
                 }
                 else if (paperWidth == 70)
                 {
                     a = 0x02;
                     k = 250;
-                    aaa = "-----------------------------------------";
+                    xline = "-----------------------------------------";
                 }
                 else if (paperWidth == 76)
                 {
                     a = 0x02;
                     k = 260;
-                    aaa = "----------------------------------------";
+                    xline = "----------------------------------------";
                 }
                 else if (paperWidth == 80)
                 {
@@ -383,13 +382,13 @@ namespace MilaLin.util
                 ComBeiYangOPOS.POS_S_TextOut("用餐时间", 0, 0x01, 0x01, ComBeiYangOPOS.POS_FONT_TYPE_STANDARD, ComBeiYangOPOS.POS_FONT_STYLE_NORMAL);
                 ComBeiYangOPOS.POS_S_TextOut(map["jctime"].ToString(), (uint)((k - getStringLength(map["jctime"].ToString()) * 6) * 2), 0x01, 0x01, ComBeiYangOPOS.POS_FONT_TYPE_STANDARD, ComBeiYangOPOS.POS_FONT_STYLE_NORMAL);
                 ComBeiYangOPOS.POS_FeedLine();
-                ComBeiYangOPOS.POS_S_TextOut(aaa, 0, 0x01, 0x01, ComBeiYangOPOS.POS_FONT_TYPE_STANDARD, ComBeiYangOPOS.POS_FONT_STYLE_NORMAL);
+                ComBeiYangOPOS.POS_S_TextOut(xline, 0, 0x01, 0x01, ComBeiYangOPOS.POS_FONT_TYPE_STANDARD, ComBeiYangOPOS.POS_FONT_STYLE_NORMAL);
                 ComBeiYangOPOS.POS_FeedLine();
                 ComBeiYangOPOS.POS_S_TextOut("项目", 0, 0x01, 0x01, ComBeiYangOPOS.POS_FONT_TYPE_STANDARD, ComBeiYangOPOS.POS_FONT_STYLE_NORMAL);
                 ComBeiYangOPOS.POS_S_TextOut("数量", (uint)(k + 48), 0x01, 0x01, ComBeiYangOPOS.POS_FONT_TYPE_STANDARD, ComBeiYangOPOS.POS_FONT_STYLE_NORMAL);
                 ComBeiYangOPOS.POS_S_TextOut("金额", (uint)((k - getStringLength("金额") * 6) * 2), 0x01, 0x01, ComBeiYangOPOS.POS_FONT_TYPE_STANDARD, ComBeiYangOPOS.POS_FONT_STYLE_NORMAL);
                 ComBeiYangOPOS.POS_FeedLine();
-                ComBeiYangOPOS.POS_S_TextOut(aaa, 0, 0x01, 0x01, ComBeiYangOPOS.POS_FONT_TYPE_STANDARD, ComBeiYangOPOS.POS_FONT_STYLE_NORMAL);
+                ComBeiYangOPOS.POS_S_TextOut(xline, 0, 0x01, 0x01, ComBeiYangOPOS.POS_FONT_TYPE_STANDARD, ComBeiYangOPOS.POS_FONT_STYLE_NORMAL);
                 ComBeiYangOPOS.POS_FeedLine();
                 JArray items = (JArray)pcontent["items"];
                 if (items.Count > 0)
@@ -426,10 +425,10 @@ namespace MilaLin.util
                         }
                         string yushi = "";
                         int hannum = GetHanNumFromString(itemname);
-                        int yy = (int)Math.Ceiling(((double)itemname.Length - hannum) / 2);
-                        int yyy = hannum + yy;
+                        int restwidth = (int)Math.Ceiling(((double)itemname.Length - hannum) / 2);
+                        int namewidth = hannum + restwidth;
                         // Same name-wrap rule and numbers as bookPrintPage.
-                        if (yyy > maxlen)
+                        if (namewidth > maxlen)
                         {
                             yushi = itemname.Substring(maxlen, itemname.Length - maxlen);
                             itemname = itemname.Substring(0, maxlen);
@@ -447,7 +446,7 @@ namespace MilaLin.util
                         }
                     }
                 }
-                ComBeiYangOPOS.POS_S_TextOut(aaa, 0, 0x01, 0x01, ComBeiYangOPOS.POS_FONT_TYPE_STANDARD, ComBeiYangOPOS.POS_FONT_STYLE_NORMAL);
+                ComBeiYangOPOS.POS_S_TextOut(xline, 0, 0x01, 0x01, ComBeiYangOPOS.POS_FONT_TYPE_STANDARD, ComBeiYangOPOS.POS_FONT_STYLE_NORMAL);
                 ComBeiYangOPOS.POS_FeedLine();
                 ComBeiYangOPOS.POS_S_TextOut("总金额", 0, 0x01, 0x01, ComBeiYangOPOS.POS_FONT_TYPE_STANDARD, ComBeiYangOPOS.POS_FONT_STYLE_NORMAL);
                 ComBeiYangOPOS.POS_S_TextOut(map["realamount"].ToString() + "元", (uint)((k - getStringLength(map["realamount"].ToString() + "元") * 6) * 2), 0x01, 0x01, ComBeiYangOPOS.POS_FONT_TYPE_STANDARD, ComBeiYangOPOS.POS_FONT_STYLE_NORMAL);
@@ -455,7 +454,7 @@ namespace MilaLin.util
                 ComBeiYangOPOS.POS_FeedLine();
 
 
-                ComBeiYangOPOS.POS_S_TextOut(aaa, 0, 0x01, 0x01, ComBeiYangOPOS.POS_FONT_TYPE_STANDARD, ComBeiYangOPOS.POS_FONT_STYLE_NORMAL);
+                ComBeiYangOPOS.POS_S_TextOut(xline, 0, 0x01, 0x01, ComBeiYangOPOS.POS_FONT_TYPE_STANDARD, ComBeiYangOPOS.POS_FONT_STYLE_NORMAL);
                 ComBeiYangOPOS.POS_FeedLine();
                 // The note prints only when comm is non-empty, since the prefix alone is 3
                 // characters.
