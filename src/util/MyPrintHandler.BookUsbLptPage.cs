@@ -166,25 +166,25 @@ namespace MilaLin.util
 
                                 string productname = json[i]["name"].ToString();
                                 string two = "";
-                                string two2 = "";
+                                string changeline = "";
                                 //计算字符总数
                                 int snum = getStringLength(productname);
                                 // A name wider than defaultlen, as measured by getStringLength, is
-                                // cut at defaultlen / 2 = 9 characters. The remainder (two2) is
+                                // cut at defaultlen / 2 = 9 characters. The remainder (changeline) is
                                 // printed on the same line after the price, not on its own line.
                                 // For example, a 12-character name keeps 9 characters in the
                                 // column and 3 after the price.
                                 if (snum > defaultlen)
                                 {
                                     int idx = defaultlen / 2;
-                                    two2 = productname.Substring(idx, productname.Length - idx);
+                                    changeline = productname.Substring(idx, productname.Length - idx);
                                     productname = productname.Substring(0, idx);
                                 }
                                 //用空格补齐
-                                int num2 = defaultlen - getStringLength(productname);
-                                if (num2 > 0)
+                                int blanklen = defaultlen - getStringLength(productname);
+                                if (blanklen > 0)
                                 {
-                                    string strblank = string.Format("{0,-" + num2 + "}", "");
+                                    string strblank = string.Format("{0,-" + blanklen + "}", "");
                                     productname += strblank;
                                 }
                                 if (json[i]["unit"] != null && !"".Equals(json[i]["unit"].ToString()))
@@ -211,9 +211,9 @@ namespace MilaLin.util
                                 string numtemp = float.Parse(ytprice).ToString("F2");
                                 numtemp = string.Format("{0,6}", numtemp);
                                 if (i == json.Count - 1)
-                                    OnWriteData(stream, productname + num + "   " + numtemp + two2, bold, isTwoTimes, showFlag, 1);
+                                    OnWriteData(stream, productname + num + "   " + numtemp + changeline, bold, isTwoTimes, showFlag, 1);
                                 else
-                                    OnWriteData(stream, productname + num + "   " + numtemp + two2, bold, isTwoTimes, showFlag, 1);
+                                    OnWriteData(stream, productname + num + "   " + numtemp + changeline, bold, isTwoTimes, showFlag, 1);
                             }
                         }
 
@@ -229,10 +229,9 @@ namespace MilaLin.util
                         // least one character. A null comm concatenates as empty and is skipped.
                         if (comm.Length > 3)
                             OnWriteData(stream, comm, true, true, false, 1);
-                        string stype2 = settles["type"].ToString();
                         // Type "1" prints the delivery address. Every other type prints the party
                         // size instead.
-                        if ("1".Equals(stype2))
+                        if ("1".Equals(settles["type"].ToString()))
                         {
                             // Concatenating with "" turns a null value into an empty line instead
                             // of throwing.
@@ -401,20 +400,20 @@ namespace MilaLin.util
 
                             string productname = json[i]["name"].ToString();
                             string two = "";
-                            string two2 = "";
+                            string changeline = "";
                             //计算字符总数
                             int snum = getStringLength(productname);
                             if (snum > defaultlen)
                             {
                                 int idx = defaultlen / 2;
-                                two2 = productname.Substring(idx, productname.Length - idx);
+                                changeline = productname.Substring(idx, productname.Length - idx);
                                 productname = productname.Substring(0, idx);
                             }
                             //用空格补齐
-                            int num2 = defaultlen - getStringLength(productname);
-                            if (num2 > 0)
+                            int blanklen = defaultlen - getStringLength(productname);
+                            if (blanklen > 0)
                             {
-                                string strblank = string.Format("{0,-" + num2 + "}", "");
+                                string strblank = string.Format("{0,-" + blanklen + "}", "");
                                 productname += strblank;
                             }
                             if (json[i]["unit"] != null && !"".Equals(json[i]["unit"].ToString()))
@@ -440,11 +439,11 @@ namespace MilaLin.util
                             // directly. The other items are followed by a blank line.
                             if (i == json.Count - 1)
                             {//最后一行
-                                controls.OnWriteData(productname + num + "   " + numtemp + two2 + "\n", bold, isTwoTimes, showFlag, 1);
+                                controls.OnWriteData(productname + num + "   " + numtemp + changeline + "\n", bold, isTwoTimes, showFlag, 1);
                             }
                             else
                             {
-                                controls.OnWriteData(productname + num + "   " + numtemp + two2 + "\n\n", bold, isTwoTimes, showFlag, 1);
+                                controls.OnWriteData(productname + num + "   " + numtemp + changeline + "\n\n", bold, isTwoTimes, showFlag, 1);
                             }
                         }
                     }
@@ -459,8 +458,7 @@ namespace MilaLin.util
                     string comm = "备注:" + settles["comm"];
                     if (comm.Length > 3)
                         controls.OnWriteData(comm + "\n\n", true, true, false, 1);
-                    string stype2 = settles["type"].ToString();
-                    if ("1".Equals(stype2))
+                    if ("1".Equals(settles["type"].ToString()))
                     {
                         string address = settles["address"] + "\n";
                         controls.OnWriteData(address, true, true, false, 1);
@@ -690,15 +688,14 @@ namespace MilaLin.util
                         lineheight = lineheight * Math.Ceiling((double)comm.Length / 7);
                     }
 
-                    RectangleF ff = new RectangleF(0, m, websize, (int)lineheight);
-                    e.Graphics.DrawString(comm, orderfont, Brushes.Black, ff, null);
+                    RectangleF rtcomm = new RectangleF(0, m, websize, (int)lineheight);
+                    e.Graphics.DrawString(comm, orderfont, Brushes.Black, rtcomm, null);
                     m = m + (int)lineheight + 5;
                 }
-                string stype2 = settles["type"].ToString();
 
                 // The contact block is the last thing drawn, so m is not advanced after it. This
                 // layout never prints the party size.
-                if ("1".Equals(stype2))
+                if ("1".Equals(settles["type"].ToString()))
                 {
                     //订单地址
                     string smsg = settles["address"] + "\n" + settles["linkman"] + "  " + settles["sex"] + "\n" + settles["linktel"] + "\n\n";
