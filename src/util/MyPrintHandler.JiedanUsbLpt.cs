@@ -179,20 +179,20 @@ namespace MilaLin.util
                                 {
                                     if (vcats[v]["catname"] != null && vcats[v]["catname"].ToString() != "")
                                     {
-                                        string kongge1 = vcats[v]["catname"].ToString();
+                                        string catname = vcats[v]["catname"].ToString();
 
                                         // The heading is centred in 24 columns with dashes. For a
                                         // name of width 10, (10 - 24) / 2 = -7, and "{0,-7}" gives
                                         // 7 spaces, so 7 dashes go on each side: 7 + 10 + 7 = 24.
-                                        int width1 = getStringLength(kongge1);
-                                        if (width1 > 24)
+                                        int catwidth = getStringLength(catname);
+                                        if (catwidth > 24)
                                         {
                                             // A name wider than 24 gets one dash on each side,
                                             // because "---" trimmed by 2 leaves "-". kongge is
                                             // overwritten by every heading.
                                             kongge = "---";
                                             kongge = kongge.Substring(0, kongge.Length - 2);
-                                            kongge1 = kongge + vcats[v]["catname"].ToString() + kongge;
+                                            catname = kongge + vcats[v]["catname"].ToString() + kongge;
                                             
                                         }
                                         else
@@ -202,13 +202,13 @@ namespace MilaLin.util
                                             // gives alignment 0 and no dashes. Integer division
                                             // drops the odd column, so width 11 gives 6 dashes on
                                             // each side and a total of 23.
-                                            string wid = string.Format("{0," + (width1 - 24) / 2 + "}", "");
+                                            string wid = string.Format("{0," + (catwidth - 24) / 2 + "}", "");
                                             wid = wid.Replace(" ", "-");
                                             kongge = wid;
-                                            kongge1 = kongge + vcats[v]["catname"].ToString() + kongge;
+                                            catname = kongge + vcats[v]["catname"].ToString() + kongge;
                                            
                                         }
-                                        OnWriteData(writer, kongge1, false, false, false, 2);
+                                        OnWriteData(writer, catname, false, false, false, 2);
                                     }
 
 
@@ -245,7 +245,7 @@ namespace MilaLin.util
                                             double fprice = double.Parse(price);
                                             price = (fprice * fnum) + "";
                                         }
-                                        string name2 = itemarray[w]["name"].ToString();
+                                        string itemname = itemarray[w]["name"].ToString();
                                         // A missing or empty agioprice counts as 0, so the item
                                         // gets no discount marker.
                                         string agioprice = "0";
@@ -270,7 +270,7 @@ namespace MilaLin.util
 
                                         if (itemarray[w]["guigename"] != null && !itemarray[w]["guigename"].ToString().Equals(""))
                                         {
-                                            name2 = name2 + "（"+itemarray[w]["guigename"].ToString()+"）";
+                                            itemname = itemname + "（"+itemarray[w]["guigename"].ToString()+"）";
                                         }
                                        
                                        
@@ -287,7 +287,7 @@ namespace MilaLin.util
                                             // on strings, so "10" and "10.00" count as different.
                                             if (famountoff > 0&&!agioprice.Equals(discountprice))
                                             {
-                                                name2 ="(折)"+ name2;
+                                                itemname ="(折)"+ itemname;
                                                 ishaveoff += "  ";
                                             }
                                         }
@@ -298,7 +298,7 @@ namespace MilaLin.util
                                            // "-12.50" fills all six columns.
                                            money = "-" + money;
                                             money = string.Format("{0,6}", money);
-                                            name2 = "(退)" + name2;
+                                            itemname = "(退)" + itemname;
                                             ishaveoff += "  ";
                                         }
                                        
@@ -308,27 +308,27 @@ namespace MilaLin.util
 
                                         string changeline = "";
 
-                                        int namewidth1 = getStringLength(name2);
+                                        int itemwidth = getStringLength(itemname);
 
 
                                         // A name wider than size is split at character index size
                                         // / 2 = 9, not at a width. The rest goes into changeline,
                                         // which is written after the amount on the same write.
-                                        if (namewidth1 > size)
+                                        if (itemwidth > size)
                                         {
                                             int firstlinenamewidth = size / 2;
-                                            changeline = name2.Substring(firstlinenamewidth, name2.Length - firstlinenamewidth);
-                                            name2 = name2.Substring(0, firstlinenamewidth);
+                                            changeline = itemname.Substring(firstlinenamewidth, itemname.Length - firstlinenamewidth);
+                                            itemname = itemname.Substring(0, firstlinenamewidth);
                                         }
 
                                         // Pads the name to size columns. A split name that is
                                         // still wider than size gets no padding and pushes the
                                         // other columns right.
-                                        int namewidth = size - getStringLength(name2);
+                                        int namewidth = size - getStringLength(itemname);
                                         if (namewidth > 0)
                                         {
                                             string ss1 = string.Format("{0,-" + namewidth + "}", "");
-                                            name2 = name2 + ss1;
+                                            itemname = itemname + ss1;
                                             
                                         }
 
@@ -366,9 +366,9 @@ namespace MilaLin.util
                                          k = "   " + money;
                                      
                                         if (w == itemarray.Count - 1)
-                                            OnWriteData(writer, "" + name2 + num + k + changeline, bold, width, height, 1);
+                                            OnWriteData(writer, "" + itemname + num + k + changeline, bold, width, height, 1);
                                         else
-                                            OnWriteData(writer, "" + name2 +num +k + changeline, bold, width, height, 1);
+                                            OnWriteData(writer, "" + itemname +num +k + changeline, bold, width, height, 1);
                                     }
                                 }
                             }
@@ -378,11 +378,11 @@ namespace MilaLin.util
 
                         // The total, with 元, is right-aligned in 7 columns. Longer totals are not
                         // cut.
-                        string amoun1 = string.Format("{0,7}", mainjson["amount"].ToString() + "元");
+                        string zamount = string.Format("{0,7}", mainjson["amount"].ToString() + "元");
                         
                        
 
-                        OnWriteData(writer, "总金额                  " + amoun1, false, false, false, 1);
+                        OnWriteData(writer, "总金额                  " + zamount, false, false, false, 1);
 
                         
 
@@ -713,28 +713,28 @@ namespace MilaLin.util
                             {
                                 if (vcats[v]["catname"] != null && vcats[v]["catname"].ToString() != "")
                                 {
-                                    string kongge1 = vcats[v]["catname"].ToString();
+                                    string catname = vcats[v]["catname"].ToString();
 
-                                    int width1 = getStringLength(kongge1);
+                                    int catwidth = getStringLength(catname);
                                     // Same centring as the USB path: one dash on each side for
                                     // names wider than 24, otherwise (width - 24) / 2 dashes on
                                     // each side.
-                                    if (width1 > 24)
+                                    if (catwidth > 24)
                                     {
                                         kongge0 = "---";
                                         kongge0 = kongge0.Substring(0, kongge0.Length - 2);
-                                        kongge1 = kongge0 + vcats[v]["catname"].ToString() + kongge0;
+                                        catname = kongge0 + vcats[v]["catname"].ToString() + kongge0;
 
                                     }
                                     else
                                     {
-                                        string wid = string.Format("{0," + (width1 - 24) / 2 + "}", "");
+                                        string wid = string.Format("{0," + (catwidth - 24) / 2 + "}", "");
                                         wid = wid.Replace(" ", "-");
                                         kongge0 = wid;
-                                        kongge1 = kongge0 + vcats[v]["catname"].ToString() + kongge0;
+                                        catname = kongge0 + vcats[v]["catname"].ToString() + kongge0;
 
                                     }
-                                    usbcontrols.OnWriteData(kongge1, false, false, false, 2);
+                                    usbcontrols.OnWriteData(catname, false, false, false, 2);
                                 }
 
 
@@ -769,7 +769,7 @@ namespace MilaLin.util
                                         double fprice = double.Parse(price);
                                         price = (fprice * fnum) + "";
                                     }
-                                    string name2 = itemarray[w]["name"].ToString();
+                                    string itemname = itemarray[w]["name"].ToString();
                                     string agioprice = "0";
                                     if (itemarray[w]["agioprice"] != null && !"".Equals(itemarray[w]["agioprice"].ToString()))
                                         agioprice = itemarray[w]["agioprice"].ToString();
@@ -783,7 +783,7 @@ namespace MilaLin.util
 
                                     if (itemarray[w]["guigename"] != null && !itemarray[w]["guigename"].ToString().Equals(""))
                                     {
-                                        name2 = name2 + "（" + itemarray[w]["guigename"].ToString() + "）";
+                                        itemname = itemname + "（" + itemarray[w]["guigename"].ToString() + "）";
                                     }
 
 
@@ -795,7 +795,7 @@ namespace MilaLin.util
                                        
                                         if (famountoff > 0 && !agioprice.Equals(discountprice))
                                         {
-                                            name2 = "(折)" + name2;
+                                            itemname = "(折)" + itemname;
                                             ishaveoff += "  ";
                                         }
                                     }
@@ -803,7 +803,7 @@ namespace MilaLin.util
                                     {
 
                                         money = "-" + money;
-                                        name2 = "(退)" + name2;
+                                        itemname = "(退)" + itemname;
                                         ishaveoff += "  ";
                                     }
                                     // The pad is applied after the optional minus sign for both
@@ -817,23 +817,23 @@ namespace MilaLin.util
 
                                     string changeline = "";
 
-                                    int namewidth1 = getStringLength(name2);
+                                    int itemwidth = getStringLength(itemname);
 
 
                                     // Same split as the USB path: character index 9, with the rest
                                     // written after the amount.
-                                    if (namewidth1 > size)
+                                    if (itemwidth > size)
                                     {
                                         int firstlinenamewidth = size / 2;
-                                        changeline = name2.Substring(firstlinenamewidth, name2.Length - firstlinenamewidth);
-                                        name2 = name2.Substring(0, firstlinenamewidth);
+                                        changeline = itemname.Substring(firstlinenamewidth, itemname.Length - firstlinenamewidth);
+                                        itemname = itemname.Substring(0, firstlinenamewidth);
                                     }
 
-                                    int namewidth = size - getStringLength(name2);
+                                    int namewidth = size - getStringLength(itemname);
                                     if (namewidth > 0)
                                     {
                                         string ss1 = string.Format("{0,-" + namewidth + "}", "");
-                                        name2 = name2 + ss1;
+                                        itemname = itemname + ss1;
 
                                     }
 
@@ -866,9 +866,9 @@ namespace MilaLin.util
                                     // other item ends with two, leaving a blank line between
                                     // items.
                                     if (w == itemarray.Count - 1)
-                                        usbcontrols.OnWriteData(name2 + kongge + num + "   " + money + changeline + "\n", bold, width, height, 1);
+                                        usbcontrols.OnWriteData(itemname + kongge + num + "   " + money + changeline + "\n", bold, width, height, 1);
                                     else
-                                        usbcontrols.OnWriteData(name2 + kongge + num + "   " + money + changeline + "\n\n", bold, width, height, 1);
+                                        usbcontrols.OnWriteData(itemname + kongge + num + "   " + money + changeline + "\n\n", bold, width, height, 1);
                                 }
                             }
                         }
@@ -878,11 +878,11 @@ namespace MilaLin.util
 
                     // Totals here use 6-column amounts. Each optional total line starts with \n,
                     // which leaves a blank line above it.
-                    string amoun1 = string.Format("{0,6}", mainjson["amount"].ToString() + "元");
+                    string zamount = string.Format("{0,6}", mainjson["amount"].ToString() + "元");
 
 
 
-                    usbcontrols.OnWriteData("总金额                   " + kongge + amoun1 + "\n", false, false, false, 1);
+                    usbcontrols.OnWriteData("总金额                   " + kongge + zamount + "\n", false, false, false, 1);
 
 
 
