@@ -104,9 +104,9 @@ namespace MilaLin.util
                 {
                     tablename = tablename + "号桌  ";
                 }
-                RectangleF r1 = new RectangleF(0, 30 + 2, PrinterWidth,
+                RectangleF tableRect = new RectangleF(0, 30 + 2, PrinterWidth,
                             e.Graphics.MeasureString(tablename, TitleFont).Height);
-                e.Graphics.DrawString(tablename, TitleFont, Brushes.Black, r1, stringFormat);
+                e.Graphics.DrawString(tablename, TitleFont, Brushes.Black, tableRect, stringFormat);
                 e.Graphics.DrawString("订单编号", InformationFont, Brushes.Black, 0, 70);
                 e.Graphics.DrawString(main["orderno"].ToString(), InformationFont, Brushes.Black,
                     PrinterWidth - e.Graphics.MeasureString(main["orderno"].ToString(),
@@ -171,8 +171,8 @@ namespace MilaLin.util
                             {
                                 string t = "------";
                                 string catname = vcats[i]["catname"].ToString();
-                                int ndex = getStringLength(catname);
-                                if (ndex > 24)
+                                int catwidth = getStringLength(catname);
+                                if (catwidth > 24)
                                 {
                                     t = "---";
                                     t = t.Substring(0, t.Length - 2);
@@ -180,14 +180,14 @@ namespace MilaLin.util
                                 }
                                 else
                                 {
-                                    string s = string.Format("{0,"+((ndex-24)/2)+"}", "");
+                                    string s = string.Format("{0,"+((catwidth-24)/2)+"}", "");
                                     s = s.Replace(" ", "-");
                                     t = s;
                                     catname = t + vcats[i]["catname"].ToString() + t;
                                 }
-                                RectangleF r3 = new RectangleF(0, topheigh, PrinterWidth,
+                                RectangleF catRect = new RectangleF(0, topheigh, PrinterWidth,
                                             e.Graphics.MeasureString(catname, InformationFont).Height);
-                                e.Graphics.DrawString(catname, InformationFont, Brushes.Black, r3, stringFormat);
+                                e.Graphics.DrawString(catname, InformationFont, Brushes.Black, catRect, stringFormat);
                                 topheigh += (int)lineheigh;
                             }
                             for (int j = 0; j < vcatsitems.Count; j++)
@@ -251,7 +251,7 @@ namespace MilaLin.util
                                 vstringFormat.LineAlignment = StringAlignment.Near;
                                 vstringFormat.FormatFlags = StringFormatFlags.LineLimit;
                                 //打印菜品名称成数量
-                                Double fontheight1 = lineheigh;
+                                Double rowheight = lineheigh;
                                 int hanzi = GetHanNumFromString(name);
                                 int c = (int)Math.Ceiling(((double)name.Length - hanzi) / 2);
                                 int strlen = getStringLength(name);
@@ -262,10 +262,10 @@ namespace MilaLin.util
                                 }
                                 if (strlen > linelen)
                                 {
-                                    fontheight1 = fontheight1 * Math.Ceiling((strlen) / linelen);
+                                    rowheight = rowheight * Math.Ceiling((strlen) / linelen);
                                 }
-                                Point ptDraw1 = new Point(0, topheigh);
-                                Rectangle rect = new Rectangle(ptDraw1, new Size(PrinterWidth - 89, Math.Max(50, (int)fontheight1)));
+                                Point ptDraw = new Point(0, topheigh);
+                                Rectangle rect = new Rectangle(ptDraw, new Size(PrinterWidth - 89, Math.Max(50, (int)rowheight)));
                                 e.Graphics.DrawString(name, printFont, Brushes.Black, rect, vstringFormat);
                                 vstringFormat.Dispose();
                                 e.Graphics.DrawString(num, printFont, Brushes.Black,
@@ -273,7 +273,7 @@ namespace MilaLin.util
                                     topheigh);
                                 e.Graphics.DrawString(itemp, printFont, Brushes.Black,
                                     PrinterWidth - e.Graphics.MeasureString(itemp, printFont).Width, topheigh);
-                                topheigh += (int)fontheight1;
+                                topheigh += (int)rowheight;
                             }
                         }
 
@@ -405,9 +405,9 @@ namespace MilaLin.util
                     topheigh += 5;
                     string commit = (string)pcontent["comm"] + "\n\n";
                     commit = AutomaticLine(commit, 8, PrinterWidth);
-                    RectangleF r2 = new RectangleF(0, topheigh, PrinterWidth,
+                    RectangleF commRect = new RectangleF(0, topheigh, PrinterWidth,
                                 e.Graphics.MeasureString(commit, InformationFont).Height);
-                    e.Graphics.DrawString(commit, InformationFont, Brushes.Black, r2, null);
+                    e.Graphics.DrawString(commit, InformationFont, Brushes.Black, commRect, null);
                 }
                 g.Dispose();
                 printFont.Dispose();
@@ -567,10 +567,10 @@ namespace MilaLin.util
             byte[] dane = encoding.GetBytes("");
 
             fs.Write(dane, 0, dane.Length);
-            int ccc = (int)fs.Length;
-            byte[] bb = new byte[ccc];
-            int n1 = fs.Read(bb, 0, bb.Length);
-            string str = Encoding.UTF8.GetString(bb);
+            int length = (int)fs.Length;
+            byte[] buffer = new byte[length];
+            fs.Read(buffer, 0, buffer.Length);
+            string str = Encoding.UTF8.GetString(buffer);
             Console.WriteLine(str);
         }
         /// <summary>
@@ -699,7 +699,7 @@ namespace MilaLin.util
 
                             var status = (Byte)1;
 
-                            var SPsta = BeiYangOPOS.POS_NETQueryStatus(printname, out status);
+                            BeiYangOPOS.POS_NETQueryStatus(printname, out status);
 
                             var errmes = new StringBuilder();
 
@@ -766,9 +766,9 @@ namespace MilaLin.util
                             var b = comBeiYangIp.OpenComPort(ref serialPort);
                             if (!b)
                             {
-                                var msg1 = String.Format("初始化{0}的打印机参数失败。请检测打印机配置", printname);
-                                Console.WriteLine(msg1);
-                                form.showmsg(msg1);
+                                var msg = String.Format("初始化{0}的打印机参数失败。请检测打印机配置", printname);
+                                Console.WriteLine(msg);
+                                form.showmsg(msg);
                                 pcontent["ptype"] = "4";
                                 pcontent["printname"] = printname;
                                 pcontent["shopname"] = shopname;
