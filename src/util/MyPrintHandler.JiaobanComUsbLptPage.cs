@@ -19,7 +19,7 @@ namespace MilaLin.util
         /// PosPrintService.ComBeiYangOPOS calls. Nothing is printed when pcontent is null, and
         /// psize from the printer settings must parse as an integer.
         /// </summary>
-        private void jiaoCombanPrintPage(string printname, Dictionary<string, Object> printer)
+        private void jiaobanComPrintPage(string printname, Dictionary<string, Object> printer)
         {
             if (pcontent != null)
             {

@@ -151,7 +151,7 @@ namespace MilaLin.util
 
                                 return;
                             }
-                            this.jiaoCombanPrintPage(printname, printer);
+                            this.jiaobanComPrintPage(printname, printer);
                         }
                         catch
                         {
