@@ -606,8 +606,8 @@ namespace MilaLin.util
 
                 // The port is opened only after the settings are read, and closed in finally, also
                 // when a write or a parse before the cut throws.
-                LPTControls usbcontrols = new LPTControls();
-                usbcontrols.Open(printname);
+                LPTControls lptcontrols = new LPTControls();
+                lptcontrols.Open(printname);
                 try
                 {
 
@@ -643,7 +643,7 @@ namespace MilaLin.util
 
                     // The shop name is followed by a blank line. The table name is indented by 6
                     // spaces and also followed by a blank line.
-                    usbcontrols.OnWriteData(shopname + "\n\n", false, false, false, 2);
+                    lptcontrols.OnWriteData(shopname + "\n\n", false, false, false, 2);
 
 
                     string name = mainjson["tablename"].ToString();
@@ -659,22 +659,22 @@ namespace MilaLin.util
                         name = name + "号桌 " + tuicai;
                     }
 
-                    usbcontrols.OnWriteData("      " + name + "\n\n", true, true, false, 2);
+                    lptcontrols.OnWriteData("      " + name + "\n\n", true, true, false, 2);
 
                     string orderno = mainjson["orderno"].ToString();
                     // Order numbers longer than 14 characters get 3 fewer label spaces, which
                     // keeps a 15-character number ending in the same column as a 14-character one.
                     if(orderno.Length>14)
                     {
-                        usbcontrols.OnWriteData("订单编号       " + kongge + mainjson["orderno"].ToString() + "\n", false, false, false, 1);
+                        lptcontrols.OnWriteData("订单编号       " + kongge + mainjson["orderno"].ToString() + "\n", false, false, false, 1);
                     }
                     else
                     {
-                        usbcontrols.OnWriteData("订单编号          " + kongge + mainjson["orderno"].ToString() + "\n", false, false, false, 1);
+                        lptcontrols.OnWriteData("订单编号          " + kongge + mainjson["orderno"].ToString() + "\n", false, false, false, 1);
                     }
 
-                    usbcontrols.OnWriteData("点餐时间             " + kongge + mainjson["addtime"].ToString() + "\n", false, false, false, 1);
-                    usbcontrols.OnWriteData(fenge + "\n", false, false, false, 1);
+                    lptcontrols.OnWriteData("点餐时间             " + kongge + mainjson["addtime"].ToString() + "\n", false, false, false, 1);
+                    lptcontrols.OnWriteData(fenge + "\n", false, false, false, 1);
 
                     string amount = mainjson["amount"].ToString();
                     string weifuamount = mainjson["weifuamount"].ToString();
@@ -689,18 +689,18 @@ namespace MilaLin.util
 
                     if (fweifu > 0)
                     {
-                        usbcontrols.OnWriteData("未支付\n", false, false, false, 1);
+                        lptcontrols.OnWriteData("未支付\n", false, false, false, 1);
                     }
                     else
                     {
-                        usbcontrols.OnWriteData("已支付\n", false, false, false, 1);
+                        lptcontrols.OnWriteData("已支付\n", false, false, false, 1);
                     }
 
-                    usbcontrols.OnWriteData(fenge + "\n", false, false, false, 1);
+                    lptcontrols.OnWriteData(fenge + "\n", false, false, false, 1);
 
 
-                    usbcontrols.OnWriteData("项目              " + kongge + "数量      小计\n", false, false, false, 1);
-                    usbcontrols.OnWriteData(fenge + "\n", false, false, false, 1);
+                    lptcontrols.OnWriteData("项目              " + kongge + "数量      小计\n", false, false, false, 1);
+                    lptcontrols.OnWriteData(fenge + "\n", false, false, false, 1);
                     JArray vcats = (JArray)mainjson["vcats"];
 
 
@@ -734,7 +734,7 @@ namespace MilaLin.util
                                         catname = kongge0 + vcats[v]["catname"].ToString() + kongge0;
 
                                     }
-                                    usbcontrols.OnWriteData(catname, false, false, false, 2);
+                                    lptcontrols.OnWriteData(catname, false, false, false, 2);
                                 }
 
 
@@ -866,15 +866,15 @@ namespace MilaLin.util
                                     // other item ends with two, leaving a blank line between
                                     // items.
                                     if (w == itemarray.Count - 1)
-                                        usbcontrols.OnWriteData(itemname + kongge + num + "   " + money + changeline + "\n", bold, width, height, 1);
+                                        lptcontrols.OnWriteData(itemname + kongge + num + "   " + money + changeline + "\n", bold, width, height, 1);
                                     else
-                                        usbcontrols.OnWriteData(itemname + kongge + num + "   " + money + changeline + "\n\n", bold, width, height, 1);
+                                        lptcontrols.OnWriteData(itemname + kongge + num + "   " + money + changeline + "\n\n", bold, width, height, 1);
                                 }
                             }
                         }
                     }
 
-                    usbcontrols.OnWriteData(fenge + "\n", false, false, false, 1);
+                    lptcontrols.OnWriteData(fenge + "\n", false, false, false, 1);
 
                     // Totals here use 6-column amounts. Each optional total line starts with \n,
                     // which leaves a blank line above it.
@@ -882,7 +882,7 @@ namespace MilaLin.util
 
 
 
-                    usbcontrols.OnWriteData("总金额                   " + kongge + zamount + "\n", false, false, false, 1);
+                    lptcontrols.OnWriteData("总金额                   " + kongge + zamount + "\n", false, false, false, 1);
 
 
 
@@ -890,7 +890,7 @@ namespace MilaLin.util
                     {
                         amountexception = string.Format("{0,6}", amountexception + "元");
                         // Here the minus sign goes in front of the label, not the amount.
-                        usbcontrols.OnWriteData("\n-异常金额                " + kongge + amountexception + "\n", false, false, false, 1);
+                        lptcontrols.OnWriteData("\n-异常金额                " + kongge + amountexception + "\n", false, false, false, 1);
                     }
 
                     float youhui = 0;
@@ -899,7 +899,7 @@ namespace MilaLin.util
                     if (youhui > 0)
                     {
                         string yh = string.Format("{0,6}", youhui + "元");
-                        usbcontrols.OnWriteData("\n优惠                  " + kongge + yh + "\n", false, false, false, 1);
+                        lptcontrols.OnWriteData("\n优惠                  " + kongge + yh + "\n", false, false, false, 1);
 
                     }
                     float fuwufei = 0;
@@ -908,7 +908,7 @@ namespace MilaLin.util
                     if (fuwufei > 0)
                     {
                         string yh = string.Format("{0,7}", fuwufei + "元");
-                        usbcontrols.OnWriteData("\n服务费                  " + yh + "\n", false, false, false, 1);
+                        lptcontrols.OnWriteData("\n服务费                  " + yh + "\n", false, false, false, 1);
 
                     }
 
@@ -919,13 +919,13 @@ namespace MilaLin.util
                         if (fyifu > 0)
                         {
                             yifuamount = string.Format("{0,7}", yifuamount + "元");
-                            usbcontrols.OnWriteData("\n已付                    " + yifuamount + "\n", false, false, false, 1);
+                            lptcontrols.OnWriteData("\n已付                    " + yifuamount + "\n", false, false, false, 1);
                         }
-                        usbcontrols.OnWriteData(fenge + "\n", false, false, false, 1);
+                        lptcontrols.OnWriteData(fenge + "\n", false, false, false, 1);
                         string dfweifu = Math.Round(fweifu, 2) + "元";
                         dfweifu = string.Format("{0,7}", dfweifu);
 
-                        usbcontrols.OnWriteData("需收                    " + dfweifu + "\n", false, false, false, 1);
+                        lptcontrols.OnWriteData("需收                    " + dfweifu + "\n", false, false, false, 1);
 
                     }
                     else
@@ -937,7 +937,7 @@ namespace MilaLin.util
                             JArray payarr = (JArray)mainjson["pays"];
                             if (payarr != null && payarr.Count > 0)
                             {
-                                usbcontrols.OnWriteData( fenge + "\n", false, false, false, 1);
+                                lptcontrols.OnWriteData( fenge + "\n", false, false, false, 1);
                                 for (int x = 0; x < payarr.Count; x++)
                                 {
 
@@ -963,7 +963,7 @@ namespace MilaLin.util
                                         paywaydesc = paywaydesc + ss;
                                     }
 
-                                    usbcontrols.OnWriteData( paywaydesc + paymoney + "\n", false, false, false, 1);
+                                    lptcontrols.OnWriteData( paywaydesc + paymoney + "\n", false, false, false, 1);
                                 }
                                 JArray reorders = (JArray)mainjson["reorders"];
                                 if (reorders != null && reorders.Count > 0)
@@ -983,7 +983,7 @@ namespace MilaLin.util
                                             paywaydesc = paywaydesc + ss;
                                         }
 
-                                        usbcontrols.OnWriteData( paywaydesc + paymoney + "\n", false, false, false, 1);
+                                        lptcontrols.OnWriteData( paywaydesc + paymoney + "\n", false, false, false, 1);
                                     }
                                 }
 
@@ -993,36 +993,36 @@ namespace MilaLin.util
                                 
                                 // Without a payment list, a separator comes before the single 实收
                                 // line.
-                                usbcontrols.OnWriteData(fenge + "\n", false, false, false, 1);
+                                lptcontrols.OnWriteData(fenge + "\n", false, false, false, 1);
                                 string dfyifu = Math.Round(fyifu, 2) + "元";
                                 dfyifu = string.Format("{0,7}", dfyifu);
                                 yifuamount = string.Format("{0,7}", yifuamount + "元");
-                                usbcontrols.OnWriteData( "实收                    " + yifuamount + "\n", false, false, false, 1);
+                                lptcontrols.OnWriteData( "实收                    " + yifuamount + "\n", false, false, false, 1);
 
                             }
 
                         }
                     }
 
-                    usbcontrols.OnWriteData(fenge + "\n", false, false, false, 1);
+                    lptcontrols.OnWriteData(fenge + "\n", false, false, false, 1);
 
                     string remark = "备注:" + mainjson["remark"] + mainjson["customremark"];
                     // Printed only when remark or customremark adds text beyond the prefix.
                     if (remark.Length > "备注:".Length)
-                        usbcontrols.OnWriteData(remark, true, true, false, 1);
+                        lptcontrols.OnWriteData(remark, true, true, false, 1);
 
                     if (pcontent.Keys.Contains("comm"))
                     {
                         // comm is preceded by two line breaks.
                         string comm = "\n\n"+(string)pcontent["comm"];
-                        usbcontrols.OnWriteData(comm, false, false, false, 1);
+                        lptcontrols.OnWriteData(comm, false, false, false, 1);
                     }
 
 
 
 
                     // The cut is sent, then a one-second pause, before the port is closed.
-                    usbcontrols.CutPaper();
+                    lptcontrols.CutPaper();
 
 
 
@@ -1031,7 +1031,7 @@ namespace MilaLin.util
                 }
                 finally
                 {
-                    usbcontrols.Close();
+                    lptcontrols.Close();
                 }
             }
         }

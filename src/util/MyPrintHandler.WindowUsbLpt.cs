@@ -73,19 +73,19 @@ namespace MilaLin.util
                         // half of this value.
                         int fsize = 24;
                         bool bold = false;
-                        bool UnderLine = false;
-                        bool isBlackWhiteTurn = false;
+                        bool tall = false;
+                        bool wide = false;
                         if (fontsize != 0)
                         {
                             if (fontsize == 3)
                             {
-                                UnderLine = true;
+                                tall = true;
                                 bold = true;
                                 fsize = 20;
                             }
                             else if (fontsize == 2)
                             {
-                                UnderLine = true;
+                                tall = true;
                             }
                             else if (fontsize == 1)
                             {
@@ -166,7 +166,7 @@ namespace MilaLin.util
                                     }
                                     String zname = zitem[ii]["name"].ToString();
                                     String zuofa = zitem[ii]["zuofa"].ToString();
-                                    String zuo = "";
+                                    String namerest = "";
                                     // Items whose "isprint" is present and not "0" are left off,
                                     // and so are items whose "isset" is "1". A missing "isprint"
                                     // means the item prints.
@@ -208,12 +208,12 @@ namespace MilaLin.util
 
                                     // A name over the column width keeps only its first fsize/2
                                     // characters in the column: 12 at the normal size, 10 at size
-                                    // 3. The rest goes into zuo and is printed after the quantity
+                                    // 3. The rest goes into namerest and is printed after the quantity
                                     // on the same line.
                                     if (nameLen > fsize)
                                     {
                                         int substrlen = fsize / 2;
-                                        zuo = zname.Substring(substrlen, zname.Length - substrlen);
+                                        namerest = zname.Substring(substrlen, zname.Length - substrlen);
 
                                         zname = zname.Substring(0, substrlen);
                                     }
@@ -249,9 +249,9 @@ namespace MilaLin.util
                                         num = num.Substring(0, Math.Min(5, num.Length));
                                     }
                                     if (ii == zitem.Count - 1)
-                                        OnWriteData(filestream, zname + "  " + num + zuo, bold, UnderLine, isBlackWhiteTurn, 1);
+                                        OnWriteData(filestream, zname + "  " + num + namerest, bold, tall, wide, 1);
                                     else
-                                        OnWriteData(filestream, zname + "  " + num + zuo, bold, UnderLine, isBlackWhiteTurn, 1);
+                                        OnWriteData(filestream, zname + "  " + num + namerest, bold, tall, wide, 1);
 
                                     // Preparation notes go on their own line, indented and in
                                     // angle brackets. An empty note prints nothing.
@@ -344,7 +344,7 @@ namespace MilaLin.util
                                     }
                                     String zuofa = zitem[ii]["zuofa"].ToString();
                                     String zname = zitem[ii]["name"].ToString();
-                                    String zuo = "";
+                                    String namerest = "";
                                     Object ispr = zitem[ii]["isprint"];
                                     if (ispr != null && !"0".Equals(ispr.ToString()))
                                     {
@@ -375,7 +375,7 @@ namespace MilaLin.util
                                     if (nameLen > fsize)
                                     {
                                         int substrlen = fsize / 2;
-                                        zuo = zname.Substring(substrlen, zname.Length - substrlen);
+                                        namerest = zname.Substring(substrlen, zname.Length - substrlen);
 
                                         zname = zname.Substring(0, substrlen);
                                     }
@@ -404,9 +404,9 @@ namespace MilaLin.util
                                         num = num.Substring(0, Math.Min(5, num.Length));
                                     }
                                     if (ii == zitem.Count - 1)
-                                        OnWriteData(filestream, zname + "  " + num + zuo, bold, UnderLine, isBlackWhiteTurn, 1);
+                                        OnWriteData(filestream, zname + "  " + num + namerest, bold, tall, wide, 1);
                                     else
-                                        OnWriteData(filestream, zname + "  " + num + zuo, bold, UnderLine, isBlackWhiteTurn, 1);
+                                        OnWriteData(filestream, zname + "  " + num + namerest, bold, tall, wide, 1);
                                     if (zuofa != null && !"".Equals(zuofa))
                                     {
                                         OnWriteData(filestream, "    <" + zuofa + ">", false, false, false, 1);
@@ -473,19 +473,19 @@ namespace MilaLin.util
                 int fontsize = int.Parse(printer["fontsize"].ToString());
                 int fsize = 24;
                 bool bold = false;
-                bool UnderLine = false;
-                bool isBlackWhiteTurn = false;
+                bool tall = false;
+                bool wide = false;
                 if (fontsize != 0)
                 {
                     if (fontsize == 3)
                     {
-                        UnderLine = true;
+                        tall = true;
                         bold = true;
                         fsize = 20;
                     }
                     else if (fontsize == 2)
                     {
-                        UnderLine = true;
+                        tall = true;
                     }
                     else if (fontsize == 1)
                     {
@@ -563,7 +563,7 @@ namespace MilaLin.util
                             }
                             String zname = zitem[ii]["name"].ToString();
                             String zuofa = zitem[ii]["zuofa"].ToString();
-                            String zuo = "";
+                            String namerest = "";
                             Object ispr = zitem[ii]["isprint"];
                             if (ispr != null && !"0".Equals(ispr.ToString()))
                             {
@@ -595,7 +595,7 @@ namespace MilaLin.util
                             if (nameLen > fsize)
                             {
                                 int substrlen = fsize / 2;
-                                zuo = zname.Substring(substrlen, zname.Length - substrlen);
+                                namerest = zname.Substring(substrlen, zname.Length - substrlen);
 
                                 zname = zname.Substring(0, substrlen);
                             }
@@ -626,9 +626,9 @@ namespace MilaLin.util
                             // before the closing divider. Every other dish line is followed by a
                             // blank line.
                             if (ii == zitem.Count - 1)
-                                lpt.OnWriteData(zname + "  " + s14set + num + zuo + "\n", bold, UnderLine, isBlackWhiteTurn, 1);
+                                lpt.OnWriteData(zname + "  " + s14set + num + namerest + "\n", bold, tall, wide, 1);
                             else
-                                lpt.OnWriteData(zname + "  " + s14set + num + zuo + "\n\n", bold, UnderLine, isBlackWhiteTurn, 1);
+                                lpt.OnWriteData(zname + "  " + s14set + num + namerest + "\n\n", bold, tall, wide, 1);
                             if (zuofa != null && !"".Equals(zuofa))
                             {
                                 // A preparation note is followed by a blank line, separating it
@@ -714,7 +714,7 @@ namespace MilaLin.util
                             }
                             String zname = zitem[ii]["name"].ToString();
                             String zuofa = zitem[ii]["zuofa"].ToString();
-                            String zuo = "";
+                            String namerest = "";
                             Object ispr = zitem[ii]["isprint"];
                             if (ispr != null && !"0".Equals(ispr.ToString()))
                             {
@@ -747,7 +747,7 @@ namespace MilaLin.util
                             if (nameLen > fsize)
                             {
                                 int substrlen = fsize / 2;
-                                zuo = zname.Substring(substrlen, zname.Length - substrlen);
+                                namerest = zname.Substring(substrlen, zname.Length - substrlen);
 
                                 zname = zname.Substring(0, substrlen);
                             }
@@ -779,9 +779,9 @@ namespace MilaLin.util
                             // the ticket of the last item in the order drops the trailing blank
                             // line.
                             if (ii == zitem.Count - 1)
-                                lpt.OnWriteData(zname + "  " + s14set + num + zuo + "\n", bold, UnderLine, isBlackWhiteTurn, 1);
+                                lpt.OnWriteData(zname + "  " + s14set + num + namerest + "\n", bold, tall, wide, 1);
                             else
-                                lpt.OnWriteData(zname + "  " + s14set + num + zuo + "\n\n", bold, UnderLine, isBlackWhiteTurn, 1);
+                                lpt.OnWriteData(zname + "  " + s14set + num + namerest + "\n\n", bold, tall, wide, 1);
                             if (zuofa != null && !"".Equals(zuofa))
                             {
                                 lpt.OnWriteData("    <" + zuofa + ">\n\n", false, false, false, 1);
