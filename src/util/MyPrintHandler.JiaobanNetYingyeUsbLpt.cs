@@ -77,7 +77,6 @@ namespace MilaLin.util
                             byte pstatus = 0;
 
 
-
                             BeiYangOPOS.POS_NETQueryStatus(printname, out pstatus);
                             StringBuilder sb = new StringBuilder();
                             // Any of these six bits blocks printing, including paper-near-end. For

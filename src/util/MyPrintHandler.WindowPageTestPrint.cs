@@ -156,7 +156,7 @@ namespace MilaLin.util
 							object isprint = zitems[i]["isprint"];
 							// Only items whose isprint is missing or "0" are drawn. Any other
 							// value skips the item entirely, and so does isset "1" below.
-							if (!(isprint != null && !"0".Equals(isprint.ToString())))
+							if (isprint == null || "0".Equals(isprint.ToString()))
 							{
 								if (zitems[i]["isset"] != null)
 								{
@@ -302,7 +302,7 @@ namespace MilaLin.util
 							string zuofa = zitems[j]["zuofa"].ToString();
 							string name = zitems[j]["name"].ToString();
 							object isprint = zitems[j]["isprint"];
-							if (!(isprint != null && !"0".Equals(isprint.ToString())))
+							if (isprint == null || "0".Equals(isprint.ToString()))
 							{
 								if (zitems[j]["isset"] != null)
 								{
